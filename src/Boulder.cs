@@ -1,0 +1,149 @@
+using System;
+using System.Collections.Generic;
+using Godot;
+using System.Threading.Tasks;
+
+/// <summary>
+/// Provides static sprite lookup for boulder tiles. Init must be awaited fully before GetImage,
+/// because the tables fill up across several awaits.
+/// </summary>
+public class Boulder : Node
+{
+	public static ImageTools ImageTools;
+	public static Playfield Current;
+
+	// Animations
+	public const int ANIM_COUNT        =    5; // Available animations
+
+	public const int ANIMATION_IDLE = 0;
+	public const int ANIMATION_MOVE_UP = 1;
+	public const int ANIMATION_MOVE_DOWN = 2;
+	public const int ANIMATION_MOVE_LEFT = 3;
+	public const int ANIMATION_MOVE_RIGHT = 4;
+
+	public static Dictionary<int,Texture[]> UpFrames;
+	public static Dictionary<int,Texture[]> DownFrames;
+	public static Dictionary<int,Texture[]> LeftFrames;
+	public static Dictionary<int,Texture[]> RightFrames;
+	public static Dictionary<int,int[]> FrameOrder;
+
+	// Called after forming of tiles
+	public static async Task Init()
+	{
+		ImageTools = ( Engine.GetMainLoop() as SceneTree ).CurrentScene.GetNode<ImageTools>( "/root/App/ImageTools" );
+		Current = ( Engine.GetMainLoop() as SceneTree ).CurrentScene.GetNode<Playfield>( "/root/App/Current" );
+
+		UpFrames = new Dictionary<int,Texture[]>();
+		DownFrames = new Dictionary<int,Texture[]>();
+		LeftFrames = new Dictionary<int,Texture[]>();
+		RightFrames = new Dictionary<int,Texture[]>();
+		FrameOrder = new Dictionary<int,int[]>();
+
+		// Load anims
+		UpFrames[0] = ImageTools.LoadFrames( "Boulder/Boulder Upside Down", 1 );
+
+		// Vertical moves reuse the idle frame; only horizontal moves get generated transition
+		// frames.
+		UpFrames[1] = UpFrames[0];
+		UpFrames[2] = UpFrames[0];
+		// The last argument is 16 for left and 32 for right; GetImage then indexes each result
+		// with frame numbers 0 to 11.
+		UpFrames[3] = await ImageTools.MakeTransition( UpFrames[0][0], null, 16 );
+		UpFrames[4] = await ImageTools.MakeTransition( UpFrames[0][0], null, 32 );
+
+		DownFrames[0] = ImageTools.LoadFrames( "Boulder/Boulder", 1 );
+		DownFrames[1] = DownFrames[0];
+		DownFrames[2] = DownFrames[0];
+		DownFrames[3] = await ImageTools.MakeTransition( DownFrames[0][0], null, 16 );
+		DownFrames[4] = await ImageTools.MakeTransition( DownFrames[0][0], null, 32 );
+
+		// Builds the left-gravity sprite from the upside-down image and the right-gravity sprite
+		// from the normal one, each by a counter-clockwise rotation followed by a vertical flip.
+		LeftFrames[0] = ImageTools.FlipVertically( ImageTools.RotateCounterClockwise( UpFrames[0] ) );
+		LeftFrames[1] = LeftFrames[0];
+		LeftFrames[2] = LeftFrames[0];
+		LeftFrames[3] = await ImageTools.MakeTransition( LeftFrames[0][0], null, 16 );
+		LeftFrames[4] = await ImageTools.MakeTransition( LeftFrames[0][0], null, 32 );
+
+		RightFrames[0] = ImageTools.FlipVertically( ImageTools.RotateCounterClockwise( DownFrames[0] ) );
+		RightFrames[1] = RightFrames[0];
+		RightFrames[2] = RightFrames[0];
+		RightFrames[3] = await ImageTools.MakeTransition( RightFrames[0][0], null, 16 );
+		RightFrames[4] = await ImageTools.MakeTransition( RightFrames[0][0], null, 32 );
+
+		// These are assigned after all the awaits, so until Init finishes, GetImage shows frame 0
+		// for every move.
+		FrameOrder[3] = new int[] { 0,1,2,3,4,5,6,7,8,9,10,11 };
+		FrameOrder[4] = new int[] { 0,1,2,3,4,5,6,7,8,9,10,11 };
+	}
+
+	// Determines which animation should be displayed at this position
+	public static int DetermineAnimation( int X, int Y )
+	{
+		if( Current.FrontDX[X,Y] == 0 && Current.FrontDY[X,Y] < 0 )
+			return ANIMATION_MOVE_UP;
+		if( Current.FrontDX[X,Y] == 0 && Current.FrontDY[X,Y] > 0 )
+			return ANIMATION_MOVE_DOWN;
+		if( Current.FrontDX[X,Y] < 0 && Current.FrontDY[X,Y] == 0 )
+			return ANIMATION_MOVE_LEFT;
+		if( Current.FrontDX[X,Y] > 0 && Current.FrontDY[X,Y] == 0 )
+			return ANIMATION_MOVE_RIGHT;
+
+		return ANIMATION_IDLE;
+	}
+
+	/// <summary>
+	/// Uses the same screen-to-gravity mapping as Bomb; the two copies must be kept in step.
+	/// </summary>
+	public static int GetGravityRelativeAnimation( int Animation )
+	{
+		switch( Current.Gravity )
+		{
+			case Gravity.UP :
+				switch( Animation )
+				{
+					case ANIMATION_MOVE_UP:		return ANIMATION_MOVE_DOWN;
+					case ANIMATION_MOVE_DOWN:	return ANIMATION_MOVE_UP;
+					case ANIMATION_MOVE_LEFT:	return ANIMATION_MOVE_RIGHT;
+					case ANIMATION_MOVE_RIGHT:	return ANIMATION_MOVE_LEFT;
+				}
+			break;
+			case Gravity.LEFT :
+				switch( Animation )
+				{
+					case ANIMATION_MOVE_UP:		return ANIMATION_MOVE_LEFT;
+					case ANIMATION_MOVE_DOWN:	return ANIMATION_MOVE_RIGHT;
+					case ANIMATION_MOVE_LEFT:	return ANIMATION_MOVE_DOWN;
+					case ANIMATION_MOVE_RIGHT:	return ANIMATION_MOVE_UP;
+				}
+			break;
+			case Gravity.RIGHT :
+				switch( Animation )
+				{
+					case ANIMATION_MOVE_UP:		return ANIMATION_MOVE_RIGHT;
+					case ANIMATION_MOVE_DOWN:	return ANIMATION_MOVE_LEFT;
+					case ANIMATION_MOVE_LEFT:	return ANIMATION_MOVE_UP;
+					case ANIMATION_MOVE_RIGHT:	return ANIMATION_MOVE_DOWN;
+				}
+			break;
+		}
+		return Animation;
+	}
+
+	public static Texture GetImage( int X, int Y )
+	{
+		int Anim       = GetGravityRelativeAnimation( DetermineAnimation( X, Y ) );
+		int Frame      = 0;
+
+		if( FrameOrder.ContainsKey( Anim ) )
+			Frame = FrameOrder[Anim][Current.CyclesElapsed % ( FrameOrder[Anim].Length / 12 ) * 12 + Current.Frame];
+
+		switch( Current.Gravity )
+		{
+			case Gravity.UP:    return UpFrames   [Anim][Frame];
+			case Gravity.LEFT:  return LeftFrames [Anim][Frame];
+			case Gravity.RIGHT: return RightFrames[Anim][Frame];
+			default:		    return DownFrames [Anim][Frame];
+		}
+	}
+}

@@ -1,0 +1,603 @@
+using Godot;
+using System;
+using static Godot.GD;
+
+/// <summary>
+/// Play screen: runs the level in Current, keeps a copy in Quicksave, and routes all menu signals.
+/// </summary>
+public class Gameplay : Control
+{
+  public API API;
+  public App App;
+  public AppData AppData;
+  public EntityImage EntityImage;
+  public Level Level;
+  public SoundEffects SoundEffects;
+  public Playfield Current, Quicksave;
+  public PlayerControls PlayerControls;
+  public Randomizer Randomizer;
+
+  public PlayfieldView PlayfieldView;
+
+  public Label TimesLabel, PerformanceLabel;
+  public Control KeyControl;
+  public TextureRect Dynamite;
+  public Label DynamiteLabel, GemsLabel, ControlsLabel, TitleLabel;
+
+  public Confirm Confirm;
+
+  public InfoMenu InfoMenu;
+  public PauseMenu PauseMenu;
+  public DeathMenu DeathMenu;
+  public CompletedMenu CompletedMenu;
+
+  public bool InitDone;
+  public bool Playing = false;
+  public ulong LogicMS;
+  public ulong RenderMS;
+
+  public override void _Ready()
+  {
+    API = GetNode<API>("/root/App/API");
+    App = GetNode<App>("/root/App");
+    AppData = GetNode<AppData>("/root/App/AppData");
+    EntityImage = GetNode<EntityImage>("/root/App/EntityImage");
+    Level = GetNode<Level>("/root/App/Level");
+    SoundEffects = GetNode<SoundEffects>("/root/App/SoundEffects");
+    Current = GetNode<Playfield>("/root/App/Current");
+    Quicksave = GetNode<Playfield>("/root/App/Quicksave");
+    PlayerControls = GetNode<PlayerControls>("/root/App/PlayerControls");
+    Randomizer = GetNode<Randomizer>("/root/App/Randomizer");
+
+    PlayfieldView = GetNode<PlayfieldView>("PlayfieldView");
+
+    TimesLabel = FindNode("TimesLabel", true, true) as Label;
+    PerformanceLabel = FindNode("PerformanceLabel", true, true) as Label;
+    KeyControl = FindNode("KeyContainer", true, true) as HBoxContainer;
+    Dynamite = FindNode("Dynamite", true, true) as TextureRect;
+    DynamiteLabel = FindNode("DynamiteLabel", true, true) as Label;
+    GemsLabel = FindNode("GemsLabel", true, true) as Label;
+    ControlsLabel = FindNode("ControlsLabel", true, true) as Label;
+    TitleLabel = FindNode("TitleLabel", true, true) as Label;
+
+    Confirm = GetNode<Confirm>("Confirm");
+
+    InfoMenu = GetNode<InfoMenu>("InfoMenu");
+    InfoMenu.Connect("Play", this, nameof(InfoMenuPlayButtonPressed));
+    InfoMenu.Connect("GenerateNewLevel", this, nameof(InfoMenuGenerateNewLevelButtonPressed));
+    InfoMenu.Connect("Quit", this, nameof(InfoMenuQuitButtonPressed));
+
+    PauseMenu = GetNode<PauseMenu>("PauseMenu");
+    PauseMenu.Connect("ContinueSignal", this, nameof(PauseMenuContinueButtonPressed));
+    PauseMenu.Connect("QuickloadSignal", this, nameof(PauseMenuQuickloadButtonPressed));
+    PauseMenu.Connect("QuicksaveSignal", this, nameof(PauseMenuQuicksaveButtonPressed));
+    PauseMenu.Connect("RestartSignal", this, nameof(PauseMenuRestartButtonPressed));
+    PauseMenu.Connect("GenerateNewLevelSignal", this, nameof(PauseMenuGenerateNewLevelButtonPressed));
+    PauseMenu.Connect("QuitSignal", this, nameof(PauseMenuQuitButtonPressed));
+
+    DeathMenu = GetNode<DeathMenu>("DeathMenu");
+    DeathMenu.Connect("Restart", this, nameof(DeathMenuRestartButtonPressed));
+    DeathMenu.Connect("Quickload", this, nameof(DeathMenuQuickloadButtonPressed));
+    DeathMenu.Connect("Quit", this, nameof(DeathMenuQuitButtonPressed));
+
+    CompletedMenu = GetNode<CompletedMenu>("CompletedMenu");
+    CompletedMenu.Connect("PlayAgain", this, nameof(CompletedMenuPlayAgainButtonPressed));
+    CompletedMenu.Connect("GenerateNewLevel", this, nameof(CompletedMenuGenerateNewLevelButtonPressed));
+    CompletedMenu.Connect("Quit", this, nameof(CompletedMenuQuitButtonPressed));
+
+    Confirm.Connect("OK", this, "ConfirmOK");
+    Confirm.Connect("Cancel", this, "ConfirmCancel");
+
+    Current.Connect("PlayerDied", this, nameof(PlayerDied));
+    Current.Connect("PlayerExited", this, nameof(LevelCompleted));
+  }
+
+  /// <summary>
+  /// Runs on the fixed physics step so game ticks stay steady whatever the render rate.
+  /// </summary>
+  public override void _PhysicsProcess(float delta)
+  {
+    if (!Visible) { return; }
+
+    if (Playing)
+    {
+      int Repeat = 1;
+      // Warp runs six logic ticks in one physics frame and renders only once.
+      if (Input.IsActionPressed("warp")) { Repeat = 6; }
+
+      ulong BeforeTicks = OS.GetTicksMsec();
+      for (int LoopI = 0; LoopI < Repeat; LoopI++)
+      {
+        Current.Tick();
+        // Logic time is sampled only when the tick ends on frame 0.
+        if (Current.Frame == 0) { LogicMS = OS.GetTicksMsec() - BeforeTicks; }
+      }
+
+      ulong BeforeRender = OS.GetTicksMsec();
+      PlayfieldView.Update();
+      RenderMS = OS.GetTicksMsec() - BeforeRender;
+    }
+
+    // Labels refresh even while paused so menus and quickloads show current values.
+    UpdateTimesLabel();
+    UpdatePerformanceLabel();
+    UpdateInventory();
+    UpdateControlsLabel();
+    UpdateTitleLabel();
+  }
+
+  public void Init()
+  {
+    if (InitDone) { return; }
+    InitDone = true;
+  }
+
+  public void InfoMenuPlayButtonPressed()
+  {
+    InfoMenu.Hide();
+    Playing = true;
+    if (Level.Context == 2) { API.GeneratedLevelPlay(); }
+  }
+
+  public void InfoMenuGenerateNewLevelButtonPressed()
+  {
+    PauseMenuGenerateNewLevelButtonPressed();
+  }
+
+  public void InfoMenuQuitButtonPressed()
+  {
+    App.GoToMainMenu();
+  }
+
+  /// <summary>
+  /// Toggles the pause menu, so the same signal both opens and closes it.
+  /// </summary>
+  public void PauseMenuContinueButtonPressed()
+  {
+    if (!PauseMenu.Visible)
+    {
+      PauseMenu.Show();
+      Playing = false;
+      return;
+    }
+    PauseMenu.Hide();
+    Playing = true;
+  }
+
+  public void PauseMenuQuickloadButtonPressed()
+  {
+    DoQuickload();
+  }
+
+  public void PauseMenuQuicksaveButtonPressed()
+  {
+    // Saving a dead player would give a quickload that ends immediately in death.
+    if (!Current.Player.Alive) { return; }
+    DoQuicksave();
+  }
+
+  public void PauseMenuRestartButtonPressed()
+  {
+    Start();
+  }
+
+  public void PauseMenuGenerateNewLevelButtonPressed()
+  {
+    // Only context 2 levels can be regenerated; other contexts ignore the request.
+    if (Level.Context != 2) { return; }
+
+    Randomizer.GenerateLevel();
+    Start();
+  }
+
+  /// <summary>
+  /// The first call asks for confirmation; a second call while the dialog is open, as from
+  /// ConfirmOK, really quits.
+  /// </summary>
+  public void PauseMenuQuitButtonPressed()
+  {
+    if (Confirm.Visible)
+    {
+      Confirm.Hide();
+      EndGameplay();
+      return;
+    }
+    Confirm.Show("Quit level?");
+    Playing = false;
+  }
+
+  public void DeathMenuRestartButtonPressed()
+  {
+    Start();
+  }
+
+  public void DeathMenuQuickloadButtonPressed()
+  {
+    DoQuickload();
+  }
+
+  public void DeathMenuQuitButtonPressed()
+  {
+    DeathMenu.SetProcessUnhandledKeyInput(false);
+    EndGameplay();
+  }
+
+  public void CompletedMenuPlayAgainButtonPressed()
+  {
+    Start();
+  }
+
+  public void CompletedMenuGenerateNewLevelButtonPressed()
+  {
+    PauseMenuGenerateNewLevelButtonPressed();
+  }
+
+  public void CompletedMenuQuitButtonPressed()
+  {
+    EndGameplay();
+  }
+
+  public void ConfirmOK()
+  {
+    PauseMenuQuitButtonPressed();
+  }
+
+  public void ConfirmCancel()
+  {
+    Confirm.Hide();
+    // Play resumes only if the pause menu was not also showing.
+    if (!PauseMenu.Visible) { Playing = true; }
+  }
+
+  public void UpdateTimesLabel()
+  {
+    string Text = "Time left: " + Current.GetTimeLeft() + "   Time elapsed: " + Current.GetTimeElapsed();
+    // CyclesElapsed of zero marks an empty quicksave.
+    if (Quicksave.CyclesElapsed > 0) { Text += "   Quicksaved: " + Quicksave.GetTimeElapsed(); }
+    // Completion takes priority over death in the label.
+    if (Current.Player.CyclesElapsedAtCompletion > 0) { Text += "   Completed: " + Current.Player.GetTimeElapsedAtCompletion(); }
+    else if (!Current.Player.Alive) { Text += "   Died: " + Current.Player.GetTimeElapsedAtDeath(); }
+    TimesLabel.Text = Text;
+  }
+
+  public void UpdatePerformanceLabel()
+  {
+    string Text = string.Format("{0} ms logic   {1} ms render   {2} fps", LogicMS, RenderMS, Engine.GetFramesPerSecond());
+    PerformanceLabel.Text = Text;
+  }
+
+  public void UpdateInventory()
+  {
+    // Six key slots match the six child icons of KeyControl.
+    for (int KeyIndex = 0; KeyIndex < 6; KeyIndex++)
+    {
+      if (Current.Player.Keys[KeyIndex]) { KeyControl.GetChild<TextureRect>(KeyIndex).Texture = EntityImage.KeySmall[KeyIndex]; }
+      else { KeyControl.GetChild<TextureRect>(KeyIndex).Texture = EntityImage.KeySmallNone; }
+    }
+    
+    if (Current.Player.Dynamite > 0)
+    {
+      Dynamite.Texture = EntityImage.DynamiteSmall;
+      DynamiteLabel.Text = Current.Player.Dynamite.ToString();
+      DynamiteLabel.Show();
+    }
+    else
+    {
+      Dynamite.Texture = EntityImage.DynamiteSmallNone;
+      DynamiteLabel.Hide();
+    }
+
+    GemsLabel.Text = Current.Player.Gems.ToString() + "/" + Level.GemsNeeded.ToString();
+  }
+
+  public void UpdateControlsLabel()
+  {
+    string Text = "Esc: Menu   Arrows: Move   Shift+Arrows: Nudge   Enter: Dynamite   Space: Warp   Home: Quicksave";
+    if (Quicksave.CyclesElapsed > 0) { Text += "   R: Quickload   Shift+R: Restart"; }
+    else { Text += "   R: Restart"; }
+    if (Level.Context == 2) { Text += "   G: Generate New Level"; }
+    ControlsLabel.Text = Text;
+  }
+
+  public void UpdateTitleLabel()
+  {
+    string Text;
+    if (Level.Context == 2) { Text = "Generated Level"; }
+    else
+    {
+      if (Level.Title != "") { Text = Level.Title; }
+      else { Text = "Untitled"; }
+      if (Level.Username != "") { Text += " (by " + Level.Username + ")"; }
+      else if (Level.Context == 3 && AppData.Username != "") { Text += " (by " + AppData.Username + ")"; }
+    }
+    // Keeps title plus controls within 190 characters, leaving 3 for spacing.
+    int MaxLength = 190 - ControlsLabel.Text.Length - 3;
+    if (Text.Length > MaxLength) { Text = Text.Left(MaxLength); }
+    TitleLabel.Text = Text;
+  }
+
+  public void DoQuicksave()
+  {
+    // The saved copy is kept separate from the running state, so later ticks do not change it.
+    Current.CopyTo(Quicksave);
+    PauseMenu.UpdatePauseMenu();
+  }
+
+  public void DoQuickload()
+  {
+    Quicksave.CopyTo(Current);
+    // Refilling controls after loading discards input held before the load.
+    PlayerControls.Fill();
+    // Goes through the toggle so Playing becomes true together with the menu being hidden.
+    if (PauseMenu.Visible) { PauseMenuContinueButtonPressed(); }
+    DeathMenu.Hide();
+  }
+
+  public void EndGameplay()
+  {
+    if (Level.Context == 3) { App.GoToEditor(); }
+    else { App.GoToMainMenu(); }
+  }
+
+  public void ClearQuicksave()
+  {
+    // Only the cycle counter is reset; it is what marks a quicksave as present.
+    Quicksave.CyclesElapsed = 0;
+    PauseMenu.UpdatePauseMenu();
+  }
+
+  public void PlayerDied(string Reason)
+  {
+    DeathMenu.UpdateDeathMenu(Reason);
+    DeathMenu.SetProcessUnhandledKeyInput(true);
+    DeathMenu.Show();
+  }
+
+  public void LevelCompleted()
+  {
+    // A finished level drops its quicksave so it cannot be loaded after completion.
+    ClearQuicksave();
+    CompletedMenu.UpdateScoreRegistration();
+    CompletedMenu.Show();
+    // Logged-in players report completion only for context 2; others report for contexts 1 and 2.
+    if (App.IsLoggedIn())
+    {
+      if (Level.Context == 2) { API.LevelCompleted(); }
+    }
+    else
+    if (Level.Context == 1 || Level.Context == 2) { API.LevelCompleted(); }
+  }
+
+  /// <summary>
+  /// Builds a fresh playfield from the level tiles, resets menus and either starts play or shows
+  /// the info menu.
+  /// </summary>
+  public void Start()
+  {
+    Init();
+
+    // A level needs a player tile (3); without one nothing is reset and play does not start.
+    bool PlayerFound = false;
+    for (int y = 0; y < Level.Height; y++)
+    {
+      for (int x = 0; x < Level.Width; x++)
+      {
+        if (Level.GetTile(x, y) == 3) { PlayerFound = true; break; }
+      }
+    }
+    if (!PlayerFound)
+    {
+      Print("No player found.");
+      return;
+    }
+
+    Current.UpdateSize();
+    Current.Clear();
+    Current.SetGravity(Level.Gravity);
+
+    Quicksave.UpdateSize();
+
+    // Remote lists are rebuilt from the tiles below, so old entries must go first.
+    for (int DoorIndex = 0; DoorIndex < 6; DoorIndex++) { Level.DoorRemotes[DoorIndex].Clear(); }
+
+    // Playfield coordinates are one higher than level coordinates on each axis, so level tile
+    // (0,0) lands at (1,1).
+    for (int y = 1; y <= Level.Height; y++)
+    {
+      for (int x = 1; x <= Level.Width; x++)
+      {
+        int TileIndex = Level.GetTile(x - 1, y - 1);
+
+        // These ranges go straight to the back layer with no data.
+        if (TileIndex >= 208 && TileIndex <= 223
+          || TileIndex >= 224 && TileIndex <= 239
+          || TileIndex >= 240 && TileIndex <= 255
+          || TileIndex >= 128 && TileIndex <= 185
+        )
+        {
+          Current.Back[x, y] = TileIndex;
+        }
+        else
+        {
+          switch (TileIndex)
+          {
+            case 3: { Current.Player.X = x; Current.Player.Y = y; Current.Player.Alive = true; break; }
+
+            // A random 0 to 63 value is stored alongside this tile.
+            case 5: { Current.Front[x, y] = TileIndex; Current.FrontData[x, y] = App.RandomIntRange(0, 63); break; }
+            case 106: { Current.Front[x, y] = TileIndex; Current.FrontData[x, y] = App.RandomIntRange(0, 63); break; }
+
+            case 0:
+            case 11:
+            case 15:
+            case 20:
+            case 26:
+            case 28:
+            case 30:
+            case 113:
+            case 114:
+            case 115:
+            case 190:
+            case 193:
+            case 199:
+            case 202:
+              Current.Front[x, y] = TileIndex; break;
+
+            case 4:
+            case 34:
+            case 35:
+            case 36:
+            case 37:
+            case 38:
+            case 40:
+            case 122:
+            case 123:
+            case 124:
+            case 125:
+            case 126:
+            case 127:
+            case 196:
+            case 205:
+              Current.Back[x, y] = TileIndex; break;
+
+            case 17:
+            case 23:
+              Current.Back[x, y] = TileIndex;
+              Current.BackData[x, y] = App.RandomIntRange(0, 3);
+              break;
+
+            case 7:
+              Current.Back[x, y] = 7;
+              Current.BackData[x, y] = App.RandomIntRange(0, 63);
+              break;
+
+            // These tiles split into a front entity over a back tile 7 with random data.
+            case 12:
+              Current.Front[x, y] = 11;
+              Current.Back[x, y] = 7;
+              Current.BackData[x, y] = App.RandomIntRange(0, 63);
+              break;
+            case 27:
+              Current.Front[x, y] = 26;
+              Current.Back[x, y] = 7;
+              Current.BackData[x, y] = App.RandomIntRange(0, 63);
+              break;
+
+            case 33:
+              Current.Front[x, y] = 33;
+              Current.FrontData[x, y] = 0;
+              break;
+
+            case 39:
+              Current.Back[x, y] = 38;
+              Current.BackData[x, y] = 0;
+              Current.BeaconX = x;
+              Current.BeaconY = y;
+              break;
+
+            // Six-tile variant groups collapse into one base tile, with the variant index 0 to 5
+            // kept in data: tile 67 becomes 64 with data 2.
+            case 65:
+            case 66:
+            case 67:
+            case 68:
+            case 69:
+            case 70:
+              Current.Front[x, y] = 64;
+              Current.FrontData[x, y] = TileIndex - 65;
+              break;
+
+            case 84:
+            case 85:
+            case 86:
+            case 87:
+            case 88:
+            case 89:
+              Current.Back[x, y] = 83;
+              Current.BackData[x, y] = TileIndex - 84;
+              break;
+
+            case 75:
+            case 76:
+            case 77:
+            case 78:
+            case 79:
+            case 80:
+              Current.Back[x, y] = 74;
+              Current.BackData[x, y] = TileIndex - 75;
+              break;
+
+            case 46:
+            case 47:
+            case 48:
+            case 49:
+            case 50:
+            case 51:
+              Current.Back[x, y] = 90;
+              Current.BackData[x, y] = TileIndex - 46;
+              break;
+
+            case 58:
+            case 59:
+            case 60:
+            case 61:
+            case 62:
+            case 63:
+              Current.Back[x, y] = 95;
+              Current.BackData[x, y] = TileIndex - 58;
+              // Each remote's cell index is filed under its colour so the matching door can find
+              // it.
+              Level.DoorRemotes[TileIndex - 58].Add(Current.CoordsToIndex(x, y));
+              break;
+
+            case 52:
+            case 53:
+            case 54:
+            case 55:
+            case 56:
+            case 57:
+              Current.Back[x, y] = 92;
+              Current.BackData[x, y] = TileIndex - 52;
+              Level.DoorRemotes[TileIndex - 52].Add(Current.CoordsToIndex(x, y));
+              break;
+
+            // Direction tiles become one moving entity with a unit velocity; -1 on Y is up, -1 on
+            // X is left.
+            case 97: Current.Front[x, y] = 96; Current.FrontDY[x, y] = -1; break;
+            case 98: Current.Front[x, y] = 96; Current.FrontDY[x, y] = 1; break;
+            case 99: Current.Front[x, y] = 96; Current.FrontDX[x, y] = -1; break;
+            case 100: Current.Front[x, y] = 96; Current.FrontDX[x, y] = 1; break;
+
+            case 102: Current.Front[x, y] = 101; Current.FrontDY[x, y] = -1; break;
+            case 103: Current.Front[x, y] = 101; Current.FrontDY[x, y] = 1; break;
+            case 104: Current.Front[x, y] = 101; Current.FrontDX[x, y] = -1; break;
+            case 105: Current.Front[x, y] = 101; Current.FrontDX[x, y] = 1; break;
+
+            default: Print(string.Format("Unknown entity {0}", TileIndex)); break;
+          }
+        }
+      }
+    }
+
+    ClearQuicksave();
+    PauseMenu.Hide();
+    DeathMenu.Hide();
+    DeathMenu.SetProcessUnhandledKeyInput(false);
+    CompletedMenu.UpdateCompletedMenu();
+    CompletedMenu.Hide();
+
+    // Context 3 starts playing at once; other contexts show the info menu first.
+    if (Level.Context == 3)
+    {
+      InfoMenu.Hide();
+      Playing = true;
+    }
+    else
+    {
+      InfoMenu.UpdateInfoMenu();
+      InfoMenu.Show();
+      PlayfieldView.Update();
+      Playing = false;
+    }
+  }
+}
