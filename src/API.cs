@@ -68,6 +68,11 @@ public class API : Node
     public AppData AppData;
     public Level Level;
 
+    /// <summary>
+    /// The server address: URL, unless the environment variable API_URL names another.
+    /// </summary>
+    public string ServerURL;
+
     public HTTPRequest[] Requests;
     public string[] Codes;
 
@@ -80,6 +85,7 @@ public class API : Node
         App = GetNode<App>("/root/App");
         AppData = GetNode<AppData>("/root/App/AppData");
         Level = GetNode<Level>("/root/App/Level");
+        ServerURL = OS.GetEnvironment("API_URL") != "" ? OS.GetEnvironment("API_URL") : URL;
 
         // Requests and Codes are parallel arrays indexed by the endpoint constants, so each
         // endpoint has its own request node and path suffix.
@@ -147,7 +153,7 @@ public class API : Node
             Data["SessionID"] = AppData.SessionID;
         }
         // With no data and no session the body is an empty string rather than JSON.
-        Requests[Endpoint].Request(URL + Codes[Endpoint], null, true, HTTPClient.Method.Post, Data == null ? "" : JSON.Print(Data));
+        Requests[Endpoint].Request(ServerURL + Codes[Endpoint], null, true, HTTPClient.Method.Post, Data == null ? "" : JSON.Print(Data));
     }
 
     /// <summary>

@@ -87,7 +87,7 @@ public class Bomb : Node
 	{
 		switch( Current.Gravity )
 		{
-			case Gravity.UP :
+			case Playfield.GRAVITY_UP :
 				switch( Animation )
 				{
 					case ANIMATION_MOVE_UP:		return ANIMATION_MOVE_DOWN;
@@ -96,7 +96,7 @@ public class Bomb : Node
 					case ANIMATION_MOVE_RIGHT:	return ANIMATION_MOVE_LEFT;
 				}
 			break;
-			case Gravity.LEFT :
+			case Playfield.GRAVITY_LEFT :
 				switch( Animation )
 				{
 					case ANIMATION_MOVE_UP:		return ANIMATION_MOVE_LEFT;
@@ -105,7 +105,7 @@ public class Bomb : Node
 					case ANIMATION_MOVE_RIGHT:	return ANIMATION_MOVE_UP;
 				}
 			break;
-			case Gravity.RIGHT :
+			case Playfield.GRAVITY_RIGHT :
 				switch( Animation )
 				{
 					case ANIMATION_MOVE_UP:		return ANIMATION_MOVE_RIGHT;
@@ -128,9 +128,9 @@ public class Bomb : Node
 
 		switch( Current.Gravity )
 		{
-			case Gravity.UP:    return UpFrames   [Anim][Frame];
-			case Gravity.LEFT:  return LeftFrames [Anim][Frame];
-			case Gravity.RIGHT: return RightFrames[Anim][Frame];
+			case Playfield.GRAVITY_UP:    return UpFrames   [Anim][Frame];
+			case Playfield.GRAVITY_LEFT:  return LeftFrames [Anim][Frame];
+			case Playfield.GRAVITY_RIGHT: return RightFrames[Anim][Frame];
 			default:		    return DownFrames [Anim][Frame];
 		}
 	}

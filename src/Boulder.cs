@@ -99,7 +99,7 @@ public class Boulder : Node
 	{
 		switch( Current.Gravity )
 		{
-			case Gravity.UP :
+			case Playfield.GRAVITY_UP :
 				switch( Animation )
 				{
 					case ANIMATION_MOVE_UP:		return ANIMATION_MOVE_DOWN;
@@ -108,7 +108,7 @@ public class Boulder : Node
 					case ANIMATION_MOVE_RIGHT:	return ANIMATION_MOVE_LEFT;
 				}
 			break;
-			case Gravity.LEFT :
+			case Playfield.GRAVITY_LEFT :
 				switch( Animation )
 				{
 					case ANIMATION_MOVE_UP:		return ANIMATION_MOVE_LEFT;
@@ -117,7 +117,7 @@ public class Boulder : Node
 					case ANIMATION_MOVE_RIGHT:	return ANIMATION_MOVE_UP;
 				}
 			break;
-			case Gravity.RIGHT :
+			case Playfield.GRAVITY_RIGHT :
 				switch( Animation )
 				{
 					case ANIMATION_MOVE_UP:		return ANIMATION_MOVE_RIGHT;
@@ -140,9 +140,9 @@ public class Boulder : Node
 
 		switch( Current.Gravity )
 		{
-			case Gravity.UP:    return UpFrames   [Anim][Frame];
-			case Gravity.LEFT:  return LeftFrames [Anim][Frame];
-			case Gravity.RIGHT: return RightFrames[Anim][Frame];
+			case Playfield.GRAVITY_UP:    return UpFrames   [Anim][Frame];
+			case Playfield.GRAVITY_LEFT:  return LeftFrames [Anim][Frame];
+			case Playfield.GRAVITY_RIGHT: return RightFrames[Anim][Frame];
 			default:		    return DownFrames [Anim][Frame];
 		}
 	}

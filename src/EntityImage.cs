@@ -464,6 +464,7 @@ public class EntityImage : Node
 		await MakeEmeraldDissolving();
 		await MakeSapphireDissolving();
 		await MakeEntitiesInMud();
+		MakeChar();
 		MakeTileSet();
 	}
 

@@ -148,7 +148,7 @@ public class ImageTools : Node {
 		Viewport.QueueFree();
 	}
 
-	public async System.Threading.Tasks.Task<Texture[]> MakeTransition(Texture FromTexture, Texture ToTexture, int FromEffects, int ToEffects) {
+	public async System.Threading.Tasks.Task<Texture[]> MakeTransition(Texture FromTexture, Texture ToTexture, int FromEffects, int ToEffects = 0) {
 		var Viewport = SetUpViewport(12);
 		// Rotation angles rise to 45 degrees at the middle frames and fall back; they are further
 		// scaled by Frame / 12, so frame 0 is never rotated.

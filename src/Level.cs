@@ -99,7 +99,7 @@ public class Level : Node {
 		if(Width > OldWidth || Height > OldHeight) {
 			for(int Y = 0; Y < Height; Y++) {
 				for(int X = 0; X < Width; X++) {
-					if(X >= OldWidth || Y >= OldHeight) Draw(X, Y, (int)Entities.None);
+					if(X >= OldWidth || Y >= OldHeight) Draw(X, Y, Entity.SPACE);
 				}
 			}
 		}
@@ -129,7 +129,7 @@ public class Level : Node {
 		MagicWallTimeLimit = 0;
 		BeaconTimeLimit = 0;
 		GemsNeeded = 0;
-		Gravity = (int)Gravities.Normal;
+		Gravity = Playfield.GRAVITY_DOWN;
 		AddedOn = "";
 		Public = false;
 
@@ -256,9 +256,9 @@ public class Level : Node {
 	/// </summary>
 	public void RoundCorner(int X, int Y, int Bit) {
 		var Tile = GetTile(X, Y);
-		if(Tile >= (int)Entities.WallNorthwest && Tile <= (int)Entities.WallWest) Draw(X, Y, (int)Entities.WallNorthwest + ((Tile - (int)Entities.WallNorthwest) | Bit)); else
-		if(Tile >= (int)Entities.AcidUpNortheast && Tile <= (int)Entities.AcidUpWest) Draw(X, Y, (int)Entities.AcidUpNortheast + ((Tile - (int)Entities.AcidUpNortheast) | Bit)); else
-		if(Tile >= (int)Entities.AcidDownNortheast && Tile <= (int)Entities.AcidDownWest) Draw(X, Y, (int)Entities.AcidDownNortheast + ((Tile - (int)Entities.AcidDownNortheast) | Bit));
+		if(Tile >= Entity.WALL_0000 && Tile <= Entity.WALL_1111) Draw(X, Y, Entity.WALL_0000 + ((Tile - Entity.WALL_0000) | Bit)); else
+		if(Tile >= Entity.WALL_ACID_0000 && Tile <= Entity.WALL_ACID_1111) Draw(X, Y, Entity.WALL_ACID_0000 + ((Tile - Entity.WALL_ACID_0000) | Bit)); else
+		if(Tile >= Entity.WALL_TITANIUM_0000 && Tile <= Entity.WALL_TITANIUM_1111) Draw(X, Y, Entity.WALL_TITANIUM_0000 + ((Tile - Entity.WALL_TITANIUM_0000) | Bit));
 	}
 
 	/// <summary>
@@ -266,16 +266,16 @@ public class Level : Node {
 	/// </summary>
 	public void SquareCorner(int X, int Y, int Bit) {
 		var Tile = GetTile(X, Y);
-		if(Tile >= (int)Entities.WallNorthwest && Tile <= (int)Entities.WallWest) Draw(X, Y, (int)Entities.WallNorthwest + ((Tile - (int)Entities.WallNorthwest) & ~Bit)); else
-		if(Tile >= (int)Entities.AcidUpNortheast && Tile <= (int)Entities.AcidUpWest) Draw(X, Y, (int)Entities.AcidUpNortheast + ((Tile - (int)Entities.AcidUpNortheast) & ~Bit)); else
-		if(Tile >= (int)Entities.AcidDownNortheast && Tile <= (int)Entities.AcidDownWest) Draw(X, Y, (int)Entities.AcidDownNortheast + ((Tile - (int)Entities.AcidDownNortheast) & ~Bit));
+		if(Tile >= Entity.WALL_0000 && Tile <= Entity.WALL_1111) Draw(X, Y, Entity.WALL_0000 + ((Tile - Entity.WALL_0000) & ~Bit)); else
+		if(Tile >= Entity.WALL_ACID_0000 && Tile <= Entity.WALL_ACID_1111) Draw(X, Y, Entity.WALL_ACID_0000 + ((Tile - Entity.WALL_ACID_0000) & ~Bit)); else
+		if(Tile >= Entity.WALL_TITANIUM_0000 && Tile <= Entity.WALL_TITANIUM_1111) Draw(X, Y, Entity.WALL_TITANIUM_0000 + ((Tile - Entity.WALL_TITANIUM_0000) & ~Bit));
 	}
 
 	public bool CornerModeValid(int X, int Y) {
 		var Tile = GetTile(X, Y);
-		if(Tile >= (int)Entities.WallNorthwest && Tile <= (int)Entities.WallWest) return true;
-		if(Tile >= (int)Entities.AcidUpNortheast && Tile <= (int)Entities.AcidUpWest) return true;
-		if(Tile >= (int)Entities.AcidDownNortheast && Tile <= (int)Entities.AcidDownWest) return true;
+		if(Tile >= Entity.WALL_0000 && Tile <= Entity.WALL_1111) return true;
+		if(Tile >= Entity.WALL_ACID_0000 && Tile <= Entity.WALL_ACID_1111) return true;
+		if(Tile >= Entity.WALL_TITANIUM_0000 && Tile <= Entity.WALL_TITANIUM_1111) return true;
 		return false;
 	}
 
@@ -289,15 +289,15 @@ public class Level : Node {
 		var Tile = GetTile(X + SideDX, Y + SideDY);
 		// Each side neighbour must be the same acid tile or an acid wall; the three tiles in the
 		// Down direction must all be acid walls.
-		if(Tile != Center && (Tile < (int)Entities.AcidWallSolid || Tile > (int)Entities.AcidWallSpinner)) return false;
+		if(Tile != Center && (Tile < Entity.WALL_ACID_0000 || Tile > Entity.WALL_ACID_1111)) return false;
 		Tile = GetTile(X + SideDX * -1, Y + SideDY * -1);
-		if(Tile != Center && (Tile < (int)Entities.AcidWallSolid || Tile > (int)Entities.AcidWallSpinner)) return false;
+		if(Tile != Center && (Tile < Entity.WALL_ACID_0000 || Tile > Entity.WALL_ACID_1111)) return false;
 		Tile = GetTile(X + DownDX, Y + DownDY);
-		if(Tile < (int)Entities.AcidWallSolid || Tile > (int)Entities.AcidWallSpinner) return false;
+		if(Tile < Entity.WALL_ACID_0000 || Tile > Entity.WALL_ACID_1111) return false;
 		Tile = GetTile(X + DownDX + SideDX, Y + DownDY + SideDY);
-		if(Tile < (int)Entities.AcidWallSolid || Tile > (int)Entities.AcidWallSpinner) return false;
+		if(Tile < Entity.WALL_ACID_0000 || Tile > Entity.WALL_ACID_1111) return false;
 		Tile = GetTile(X + DownDX + SideDX * -1, Y + DownDY + SideDY * -1);
-		if(Tile < (int)Entities.AcidWallSolid || Tile > (int)Entities.AcidWallSpinner) return false;
+		if(Tile < Entity.WALL_ACID_0000 || Tile > Entity.WALL_ACID_1111) return false;
 
 		return true;
 
@@ -316,11 +316,11 @@ public class Level : Node {
 		for(int Y = 0; Y < Height; Y++) {
 			for(int X = 0; X < Width; X++) {
 				switch(GetTile(X, Y)) {
-					case (int)Entities.Space: break;
-					case (int)Entities.Entry: PlayerCount++; break;
-					case (int)Entities.Exit: ExitCount++; break;
-					case (int)Entities.BeaconActive: ActiveBeaconCount++; break;
-					case (int)Entities.AcidNorthwest: {
+					case Entity.SPACE: break;
+					case Entity.ENTRY: PlayerCount++; break;
+					case Entity.EXIT: ExitCount++; break;
+					case Entity.BEACON_ACTIVE: ActiveBeaconCount++; break;
+					case Entity.ACID_UP: {
 						if(IsAcidValid(X, Y, 1, 0, 0, 1) == false) {
 							// Only the first 20 acid errors are listed; the rest are counted and
 							// reported in one summary line.
@@ -333,7 +333,7 @@ public class Level : Node {
 							}
 						}
 						break;
-					} case (int)Entities.AcidNortheast: {
+					} case Entity.ACID_DOWN: {
 						if(IsAcidValid(X, Y, 1, 0, 0, -1) == false) {
 							if(ErrorCount < 20) {
 								Errors.Add(string.Format("Acid is malformed at ({0}, {1}).", X, Y));
@@ -344,7 +344,7 @@ public class Level : Node {
 							}
 						}
 						break;
-					} case (int)Entities.AcidUp: {
+					} case Entity.ACID_LEFT: {
 						if(IsAcidValid(X, Y, 0, 1, 1, 0) == false) {
 							if(ErrorCount < 20) {
 								Errors.Add(string.Format("Acid is malformed at ({0}, {1}).", X, Y));
@@ -355,7 +355,7 @@ public class Level : Node {
 							}
 						}
 						break;
-					} case (int)Entities.AcidDown: {
+					} case Entity.ACID_RIGHT: {
 						if(IsAcidValid(X, Y, 0, 1, -1, 0) == false) {
 							if(ErrorCount < 20) {
 								Errors.Add(string.Format("Acid is malformed at ({0}, {1}).", X, Y));
@@ -410,7 +410,7 @@ public class Level : Node {
 	}
 
 	public bool IsAcidWall(int X, int Y) {
-		if(GetTile(X, Y) >= (int)Entities.AcidWallSolid && GetTile(X, Y) <= (int)Entities.AcidWallSpinner) return true;
+		if(GetTile(X, Y) >= Entity.WALL_ACID_0000 && GetTile(X, Y) <= Entity.WALL_ACID_1111) return true;
 		return false;
 	}
 

@@ -114,40 +114,40 @@ public class PlayfieldView : Control
 
                     switch (Playfield.Back[X, Y])
                     {
-                        case Entity.Dirt:
+                        case Entity.DIRT:
                             DrawTexture(EntityImage.Dirt[Playfield.BackData[X, Y]], new Vector2(ScreenX, ScreenY));
                             ApplyDirtEdge(Playfield, X, Y, ScreenX, ScreenY);
                             break;
-                        case Entity.Mud:
+                        case Entity.MUD:
                             DrawTexture(EntityImage.Mud[Playfield.BackData[X, Y]], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.EmeraldInWall:
+                        case Entity.EMERALD_IN_WALL:
                             DrawTexture(EntityImage.EmeraldInWall[Playfield.BackData[X, Y]], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.SapphireInWall:
+                        case Entity.SAPPHIRE_IN_WALL:
                             // Gravity-dependent sprites are indexed first by Playfield.Gravity and
                             // then by frame or variant.
                             DrawTexture(EntityImage.SapphireInWall[Playfield.Gravity][Playfield.BackData[X, Y]], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.WallMagic:
+                        case Entity.WALL_MAGIC:
                             DrawTexture(EntityImage.WallMagic, new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.WallMagicActive:
+                        case Entity.WALL_MAGIC_ACTIVE:
                             DrawTexture(EntityImage.WallMagicActive[Playfield.Frame], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.WallMagicFading:
+                        case Entity.WALL_MAGIC_FADING:
                             DrawTexture(EntityImage.WallMagicFading[Playfield.Frame], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.WallTitaniumMagic:
+                        case Entity.WALL_TITANIUM_MAGIC:
                             DrawTexture(EntityImage.WallTitaniumMagic, new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.WallTitaniumMagicActive:
+                        case Entity.WALL_TITANIUM_MAGIC_ACTIVE:
                             DrawTexture(EntityImage.WallTitaniumMagicActive[Playfield.Frame], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.WallTitaniumMagicFading:
+                        case Entity.WALL_TITANIUM_MAGIC_FADING:
                             DrawTexture(EntityImage.WallTitaniumMagicFading[Playfield.Frame], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.Exit:
+                        case Entity.EXIT:
                             // Open exits alternate between two images, switching every 2 cycles.
                             // CyclesElapsed 0 and 1 give image 0, and 2 and 3 give image 1.
                             if (Playfield.Player.Gems >= Level.GemsNeeded)
@@ -155,7 +155,7 @@ public class PlayfieldView : Control
                             else
                                 DrawTexture(EntityImage.ExitClosed, new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.Beacon:
+                        case Entity.BEACON:
                             // Only the beacon at the stored BeaconX/BeaconY animates, and only
                             // while IsBeaconActive holds. Any other beacon tile draws as inactive.
                             if (X == Playfield.BeaconX && Y == Playfield.BeaconY && Playfield.IsBeaconActive(X, Y))
@@ -163,54 +163,54 @@ public class PlayfieldView : Control
                             else
                                 DrawTexture(EntityImage.BeaconInactive, new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.GravityFlip:
+                        case Entity.GRAVITY_FLIP:
                             DrawTexture(EntityImage.GravityFlip, new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.GravityTurnCW:
+                        case Entity.GRAVITY_TURN_CW:
                             DrawTexture(EntityImage.GravityTurnCW, new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.GravityTurnCCW:
+                        case Entity.GRAVITY_TURN_CCW:
                             DrawTexture(EntityImage.GravityTurnCCW, new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.GravityUp:
+                        case Entity.GRAVITY_UP:
                             DrawTexture(EntityImage.GravityUp, new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.GravityDown:
+                        case Entity.GRAVITY_DOWN:
                             DrawTexture(EntityImage.GravityDown, new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.GravityLeft:
+                        case Entity.GRAVITY_LEFT:
                             DrawTexture(EntityImage.GravityLeft, new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.GravityRight:
+                        case Entity.GRAVITY_RIGHT:
                             DrawTexture(EntityImage.GravityRight, new Vector2(ScreenX, ScreenY));
                             break;
                         default:
                             // Wall kinds are ranges of 16 consecutive values, and the offset from
-                            // the base value picks the variant image. A value of Entity.Wall + 5,
+                            // the base value picks the variant image. A value of Entity.WALL_0000 + 5,
                             // for example, draws Wall[5].
-                            if (Playfield.Back[X, Y] >= Entity.WallTitanium && Playfield.Back[X, Y] <= Entity.WallTitanium + 15)
+                            if (Playfield.Back[X, Y] >= Entity.WALL_TITANIUM_0000 && Playfield.Back[X, Y] <= Entity.WALL_TITANIUM_0000 + 15)
                             {
                                 // Rounded wall corners would leave gaps, so dirt quarters are
                                 // painted under the wall first. The wall must be drawn after this
                                 // so it covers them.
                                 DrawDirtBackground(Playfield, X, Y, ScreenX, ScreenY);
-                                DrawTexture(EntityImage.WallTitanium[Playfield.Back[X, Y] - Entity.WallTitanium], new Vector2(ScreenX, ScreenY));
+                                DrawTexture(EntityImage.WallTitanium[Playfield.Back[X, Y] - Entity.WALL_TITANIUM_0000], new Vector2(ScreenX, ScreenY));
                             }
-                            else if (Playfield.Back[X, Y] >= Entity.Wall && Playfield.Back[X, Y] <= Entity.Wall + 15)
+                            else if (Playfield.Back[X, Y] >= Entity.WALL_0000 && Playfield.Back[X, Y] <= Entity.WALL_0000 + 15)
                             {
                                 DrawDirtBackground(Playfield, X, Y, ScreenX, ScreenY);
-                                DrawTexture(EntityImage.Wall[Playfield.Back[X, Y] - Entity.Wall], new Vector2(ScreenX, ScreenY));
+                                DrawTexture(EntityImage.Wall[Playfield.Back[X, Y] - Entity.WALL_0000], new Vector2(ScreenX, ScreenY));
                             }
-                            else if (Playfield.Back[X, Y] >= Entity.WallAcid && Playfield.Back[X, Y] <= Entity.WallAcid + 15)
+                            else if (Playfield.Back[X, Y] >= Entity.WALL_ACID_0000 && Playfield.Back[X, Y] <= Entity.WALL_ACID_0000 + 15)
                             {
                                 // Acid walls fill their corners with acid when acid is adjacent,
                                 // and with dirt otherwise.
                                 DrawDirtOrAcidBackground(Playfield, X, Y, ScreenX, ScreenY);
-                                DrawTexture(EntityImage.WallAcid[Playfield.Back[X, Y] - Entity.WallAcid], new Vector2(ScreenX, ScreenY));
+                                DrawTexture(EntityImage.WallAcid[Playfield.Back[X, Y] - Entity.WALL_ACID_0000], new Vector2(ScreenX, ScreenY));
                             }
-                            else if (Playfield.Back[X, Y] >= Entity.Char && Playfield.Back[X, Y] <= Entity.Char + 57)
+                            else if (Playfield.Back[X, Y] >= Entity.FIRST_CHAR && Playfield.Back[X, Y] <= Entity.FIRST_CHAR + 57)
                             {
-                                DrawTexture(EntityImage.Char[Playfield.Back[X, Y] - Entity.Char], new Vector2(ScreenX, ScreenY));
+                                DrawTexture(EntityImage.Char[Playfield.Back[X, Y] - Entity.FIRST_CHAR], new Vector2(ScreenX, ScreenY));
                             }
                             break;
                     }
@@ -244,7 +244,7 @@ public class PlayfieldView : Control
 
                     switch (Playfield.Front[X, Y])
                     {
-                        case Entity.Dirt:
+                        case Entity.DIRT:
                             DrawTexture(EntityImage.Dirt[Playfield.FrontData[X, Y]], new Vector2(ScreenX, ScreenY));
                             ApplyDirtEdge(Playfield, X, Y, ScreenX, ScreenY);
                             // Dirt also draws a growing ledge toward a neighbouring tile that the
@@ -254,7 +254,7 @@ public class PlayfieldView : Control
                         // The tile being dug shows dirt plus a dig animation, facing the direction
                         // the player is moving or nudging into this tile. The first matching
                         // direction wins, checked in the order up, down, left, right.
-                        case Entity.PlayerAppearing:
+                        case Entity.DIRT_TAKEN:
                             DrawTexture(EntityImage.Dirt[Playfield.FrontData[X, Y]], new Vector2(ScreenX, ScreenY));
                             ApplyDirtEdge(Playfield, X, Y, ScreenX, ScreenY);
                             if ((Playfield.Player.MoveY == -1 && Playfield.Player.X == X && Playfield.Player.Y + Playfield.Player.MoveY == Y) || (Playfield.Player.NudgeY == -1 && Playfield.Player.X == X && Playfield.Player.Y + Playfield.Player.NudgeY == Y))
@@ -274,81 +274,81 @@ public class PlayfieldView : Control
                                 DrawTexture(EntityImage.DigRight[Playfield.Frame], new Vector2(ScreenX, ScreenY));
                             }
                             break;
-                        case Entity.Boulder:
+                        case Entity.BOULDER:
                             DrawTexture(Boulder.GetImage(X, Y), new Vector2(AdjustedScreenX, AdjustedScreenY));
                             break;
-                        case Entity.Emerald:
+                        case Entity.EMERALD:
                             DrawTexture(Emerald.GetImage(X, Y), new Vector2(AdjustedScreenX, AdjustedScreenY));
                             break;
-                        case Entity.EmeraldTaken:
+                        case Entity.EMERALD_TAKEN:
                             DrawTexture(EntityImage.EmeraldTaken[Playfield.Frame], new Vector2(AdjustedScreenX, AdjustedScreenY));
                             break;
-                        case Entity.Sapphire:
+                        case Entity.SAPPHIRE:
                             DrawTexture(Sapphire.GetImage(X, Y), new Vector2(AdjustedScreenX, AdjustedScreenY));
                             break;
-                        case Entity.SapphireTaken:
+                        case Entity.SAPPHIRE_TAKEN:
                             DrawTexture(EntityImage.SapphireTaken[Playfield.Gravity][Playfield.Frame], new Vector2(AdjustedScreenX, AdjustedScreenY));
                             break;
-                        case Entity.SapphireCrushing:
+                        case Entity.SAPPHIRE_CRUSHING:
                             DrawTexture(EntityImage.SapphireCrushing[Playfield.Gravity][Playfield.Frame], new Vector2(AdjustedScreenX, AdjustedScreenY));
                             break;
-                        case Entity.Bomb:
+                        case Entity.BOMB:
                             DrawTexture(Bomb.GetImage(X, Y), new Vector2(AdjustedScreenX, AdjustedScreenY));
                             break;
-                        case Entity.Nut:
+                        case Entity.NUT:
                             DrawTexture(Nut.GetImage(X, Y), new Vector2(AdjustedScreenX, AdjustedScreenY));
                             break;
-                        case Entity.NutCracking:
+                        case Entity.NUT_CRACKING:
                             DrawTexture(EntityImage.NutCracking[Playfield.Gravity][Playfield.Frame], new Vector2(AdjustedScreenX, AdjustedScreenY));
                             break;
-                        case Entity.Explosion:
+                        case Entity.EXPLODE_TO_SPACE:
                             // Multi-cycle animations index FrontData * 12 + Frame, with FrontData
                             // counting completed cycles. FrontData 1 at Frame 3 picks image 15.
                             DrawTexture(EntityImage.Explosion[Playfield.FrontData[X, Y] * 12 + Playfield.Frame], new Vector2(AdjustedScreenX, AdjustedScreenY));
                             break;
-                        case Entity.ExplodeToEmerald:
+                        case Entity.EXPLODE_TO_EMERALD:
                             DrawTexture(EntityImage.ExplodeToEmerald[Playfield.FrontData[X, Y] * 12 + Playfield.Frame], new Vector2(AdjustedScreenX, AdjustedScreenY));
                             break;
-                        case Entity.ExplodeToSapphire:
+                        case Entity.EXPLODE_TO_SAPPHIRE:
                             DrawTexture(EntityImage.ExplodeToSapphire[Playfield.Gravity][Playfield.FrontData[X, Y] * 12 + Playfield.Frame], new Vector2(AdjustedScreenX, AdjustedScreenY));
                             break;
-                        case Entity.WallGrowingHorizontal:
+                        case Entity.WALL_GROWING_HORIZONTAL:
                             DrawTexture(EntityImage.WallGrowingHorizontal, new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.WallGrowingHorizontalLeft:
+                        case Entity.WALL_GROWING_HORIZONTAL_LEFT:
                             DrawTexture(EntityImage.WallGrowingHorizontalLeft[Playfield.FrontData[X, Y] * 12 + Playfield.Frame], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.WallGrowingHorizontalRight:
+                        case Entity.WALL_GROWING_HORIZONTAL_RIGHT:
                             DrawTexture(EntityImage.WallGrowingHorizontalRight[Playfield.FrontData[X, Y] * 12 + Playfield.Frame], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.WallGrowingVertical:
+                        case Entity.WALL_GROWING_VERTICAL:
                             DrawTexture(EntityImage.WallGrowingVertical, new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.WallGrowingVerticalUp:
+                        case Entity.WALL_GROWING_VERTICAL_UP:
                             DrawTexture(EntityImage.WallGrowingVerticalUp[Playfield.FrontData[X, Y] * 12 + Playfield.Frame], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.WallGrowingVerticalDown:
+                        case Entity.WALL_GROWING_VERTICAL_DOWN:
                             DrawTexture(EntityImage.WallGrowingVerticalDown[Playfield.FrontData[X, Y] * 12 + Playfield.Frame], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.WallTitaniumGrowingHorizontal:
+                        case Entity.WALL_TITANIUM_GROWING_HORIZONTAL:
                             DrawTexture(EntityImage.WallTitaniumGrowingHorizontal, new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.WallTitaniumGrowingHorizontalLeft:
+                        case Entity.WALL_TITANIUM_GROWING_HORIZONTAL_LEFT:
                             DrawTexture(EntityImage.WallTitaniumGrowingHorizontalLeft[Playfield.FrontData[X, Y] * 12 + Playfield.Frame], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.WallTitaniumGrowingHorizontalRight:
+                        case Entity.WALL_TITANIUM_GROWING_HORIZONTAL_RIGHT:
                             DrawTexture(EntityImage.WallTitaniumGrowingHorizontalRight[Playfield.FrontData[X, Y] * 12 + Playfield.Frame], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.WallTitaniumGrowingVertical:
+                        case Entity.WALL_TITANIUM_GROWING_VERTICAL:
                             DrawTexture(EntityImage.WallTitaniumGrowingVertical, new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.WallTitaniumGrowingVerticalUp:
+                        case Entity.WALL_TITANIUM_GROWING_VERTICAL_UP:
                             DrawTexture(EntityImage.WallTitaniumGrowingVerticalUp[Playfield.FrontData[X, Y] * 12 + Playfield.Frame], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.WallTitaniumGrowingVerticalDown:
+                        case Entity.WALL_TITANIUM_GROWING_VERTICAL_DOWN:
                             DrawTexture(EntityImage.WallTitaniumGrowingVerticalDown[Playfield.FrontData[X, Y] * 12 + Playfield.Frame], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.Firefly:
+                        case Entity.FIREFLY:
                             // The rotating sheet holds 48 images arranged as four 12-image
                             // quarters. Rotation -1 counts down from the end of the quarter for
                             // the current heading, and rotation 1 counts up from one past its
@@ -390,7 +390,7 @@ public class PlayfieldView : Control
                                     DrawTexture(EntityImage.FireflyRight[Playfield.Frame], new Vector2(AdjustedScreenX, AdjustedScreenY));
                             }
                             break;
-                        case Entity.Butterfly:
+                        case Entity.BUTTERFLY:
                             if (Playfield.FrontRotation[X, Y] == -1)
                             {
                                 if (Playfield.FrontDX[X, Y] == 0 && Playfield.FrontDY[X, Y] == -1)
@@ -425,15 +425,15 @@ public class PlayfieldView : Control
                                     DrawTexture(EntityImage.ButterflyRight[Playfield.Frame], new Vector2(AdjustedScreenX, AdjustedScreenY));
                             }
                             break;
-                        case Entity.Key:
+                        case Entity.KEY:
                             DrawTexture(EntityImage.Key[Playfield.Gravity][Playfield.FrontData[X, Y]], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.KeyTaken:
+                        case Entity.KEY_TAKEN:
                             // KeyTaken is a 2D sheet per gravity, indexed by key variant and
                             // frame.
                             DrawTexture(EntityImage.KeyTaken[Playfield.Gravity][Playfield.FrontData[X, Y], Playfield.Frame], new Vector2(AdjustedScreenX, AdjustedScreenY));
                             break;
-                        case Entity.Amoeba:
+                        case Entity.AMOEBA:
                             // Amoeba advances one image every 6 frames, which is two per cycle.
                             // FrontData shifts each cell's phase so neighbours differ, and % 64
                             // wraps the 64-image sheet. For example, cycle 10 at Frame 3 with
@@ -441,25 +441,25 @@ public class PlayfieldView : Control
                             DrawTexture(EntityImage.Amoeba[(((Playfield.CyclesElapsed * 12 + Playfield.Frame) / 6) + Playfield.FrontData[X, Y]) % 64], new Vector2(ScreenX, ScreenY));
                             ApplyAmoebaEdge(Playfield, X, Y, ScreenX, ScreenY);
                             break;
-                        case Entity.AmoebaGrowingUp:
+                        case Entity.AMOEBA_GROWING_UP:
                             DrawTexture(EntityImage.AmoebaGrowingUp[Playfield.FrontData[X, Y] * 12 + Playfield.Frame], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.AmoebaGrowingDown:
+                        case Entity.AMOEBA_GROWING_DOWN:
                             DrawTexture(EntityImage.AmoebaGrowingDown[Playfield.FrontData[X, Y] * 12 + Playfield.Frame], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.AmoebaGrowingLeft:
+                        case Entity.AMOEBA_GROWING_LEFT:
                             DrawTexture(EntityImage.AmoebaGrowingLeft[Playfield.FrontData[X, Y] * 12 + Playfield.Frame], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.AmoebaGrowingRight:
+                        case Entity.AMOEBA_GROWING_RIGHT:
                             DrawTexture(EntityImage.AmoebaGrowingRight[Playfield.FrontData[X, Y] * 12 + Playfield.Frame], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.AmoebaMorphingToBoulder:
+                        case Entity.AMOEBA_MORPHING_TO_BOULDER:
                             DrawTexture(EntityImage.AmoebaMorphingToBoulder[Playfield.Gravity][Playfield.Frame], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.AmoebaMorphingToEmerald:
+                        case Entity.AMOEBA_MORPHING_TO_EMERALD:
                             DrawTexture(EntityImage.AmoebaMorphingToEmerald[Playfield.Frame], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.BoulderToEmerald:
+                        case Entity.BOULDER_MORPHING_TO_EMERALD:
                             // Morphs crossfade the single first-frame images of the old and new
                             // kinds in the gravity's orientation. Gravity values other than 1 to 4
                             // draw nothing.
@@ -483,7 +483,7 @@ public class PlayfieldView : Control
                                     break;
                             }
                             break;
-                        case Entity.EmeraldToSapphire:
+                        case Entity.EMERALD_MORPHING_TO_SAPPHIRE:
                             switch (Playfield.Gravity)
                             {
                                 case 1:
@@ -504,7 +504,7 @@ public class PlayfieldView : Control
                                     break;
                             }
                             break;
-                        case Entity.SapphireToBoulder:
+                        case Entity.SAPPHIRE_MORPHING_TO_BOULDER:
                             switch (Playfield.Gravity)
                             {
                                 case 1:
@@ -525,27 +525,27 @@ public class PlayfieldView : Control
                                     break;
                             }
                             break;
-                        case Entity.BoulderDissolving:
+                        case Entity.BOULDER_DISSOLVING:
                             DrawTexture(EntityImage.BoulderDissolving[Playfield.Gravity][Playfield.Frame], new Vector2(AdjustedScreenX, AdjustedScreenY));
                             break;
-                        case Entity.EmeraldDissolving:
+                        case Entity.EMERALD_DISSOLVING:
                             DrawTexture(EntityImage.EmeraldDissolving[Playfield.Frame], new Vector2(AdjustedScreenX, AdjustedScreenY));
                             break;
-                        case Entity.SapphireDissolving:
+                        case Entity.SAPPHIRE_DISSOLVING:
                             DrawTexture(EntityImage.SapphireDissolving[Playfield.Gravity][Playfield.Frame], new Vector2(AdjustedScreenX, AdjustedScreenY));
                             break;
-                        case Entity.DynamiteRightPlaced:
+                        case Entity.DYNAMITE:
                             DrawTexture(EntityImage.Dynamite[Playfield.Gravity], new Vector2(AdjustedScreenX, AdjustedScreenY));
                             break;
-                        case Entity.DynamiteRightPlacedTaken:
+                        case Entity.DYNAMITE_TAKEN:
                             DrawTexture(EntityImage.DynamiteTaken[Playfield.Gravity][Playfield.Frame], new Vector2(AdjustedScreenX, AdjustedScreenY));
                             break;
                         // Both monkey states share one image lookup.
-                        case Entity.Monkey:
-                        case Entity.MonkeyPushingBoulderRight:
+                        case Entity.MONKEY:
+                        case Entity.MONKEY_INACTIVE:
                             DrawTexture(Monkey.GetImage(X, Y), new Vector2(AdjustedScreenX, AdjustedScreenY));
                             break;
-                        case Entity.Ghost:
+                        case Entity.GHOST:
                             DrawTexture(Ghost.GetImage(X, Y), new Vector2(AdjustedScreenX, AdjustedScreenY));
                             break;
                     }
@@ -571,10 +571,10 @@ public class PlayfieldView : Control
 
                     switch (Playfield.Front[X, Y])
                     {
-                        case Entity.DynamitePlacing:
+                        case Entity.DYNAMITE_PLACING:
                             DrawTexture(EntityImage.DynamitePlacing[Playfield.Gravity][Playfield.Frame], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.DynamiteLit:
+                        case Entity.DYNAMITE_LIT:
                             // Lit dynamite shows 4 images per cycle, Frame / 3 giving 0 to 3, and
                             // FrontData counts cycles. FrontData 2 at Frame 7 picks image 10.
                             DrawTexture(EntityImage.DynamiteLit[Playfield.Gravity][Playfield.FrontData[X, Y] * 4 + Playfield.Frame / 3], new Vector2(ScreenX, ScreenY));
@@ -583,53 +583,53 @@ public class PlayfieldView : Control
 
                     switch (Playfield.Back[X, Y])
                     {
-                        case Entity.Door4Closed:
+                        case Entity.DOOR_CLOSED:
                             // Door sheets are indexed by door variant, then animation column.
                             // Column 0 is drawn while closed, opening uses Frame + 1 (1 to 12),
                             // closing down-up runs 11 - Frame, and the other closing states hold
                             // column 12.
                             DrawTexture(EntityImage.Door[Playfield.BackData[X, Y], 0], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.Door4OpeningLeftRight:
-                        case Entity.Door4OpeningUpDown:
+                        case Entity.DOOR_OPENING:
+                        case Entity.DOOR_OPENING_AUTOCLOSE:
                             DrawTexture(EntityImage.Door[Playfield.BackData[X, Y], Playfield.Frame + 1], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.Door4ClosingDownUp:
+                        case Entity.DOOR_CLOSING:
                             DrawTexture(EntityImage.Door[Playfield.BackData[X, Y], 11 - Playfield.Frame], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.Door4ClosingRightLeft:
-                        case Entity.Door4ClosingUpDown:
+                        case Entity.DOOR_OPEN:
+                        case Entity.DOOR_OPEN_AUTOCLOSE:
                             DrawTexture(EntityImage.Door[Playfield.BackData[X, Y], 12], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.DoorRemoteClosed:
+                        case Entity.DOOR_REMOTE_CLOSED:
                             DrawTexture(EntityImage.DoorRemote[Playfield.BackData[X, Y], 0], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.DoorRemoteOpeningLeftRight:
+                        case Entity.DOOR_REMOTE_OPENING:
                             DrawTexture(EntityImage.DoorRemote[Playfield.BackData[X, Y], Playfield.Frame + 1], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.DoorRemoteClosingDownUp:
+                        case Entity.DOOR_REMOTE_CLOSING:
                             DrawTexture(EntityImage.DoorRemote[Playfield.BackData[X, Y], 11 - Playfield.Frame], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.DoorRemoteClosingRightLeft:
-                        case Entity.DoorRemoteClosingUpDown:
+                        case Entity.DOOR_REMOTE_OPEN:
+                        case Entity.DOOR_REMOTE_OPEN_AUTOCLOSE:
                             DrawTexture(EntityImage.DoorRemote[Playfield.BackData[X, Y], 12], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.DoorRemoteButton:
+                        case Entity.DOOR_REMOTE_BUTTON:
                             DrawTexture(EntityImage.DoorRemoteButton[Playfield.BackData[X, Y]], new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.AcidUp:
+                        case Entity.ACID_UP:
                             DrawTexture(EntityImage.AcidUp, new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.AcidDown:
+                        case Entity.ACID_DOWN:
                             DrawTexture(EntityImage.AcidDown, new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.AcidLeft:
+                        case Entity.ACID_LEFT:
                             DrawTexture(EntityImage.AcidLeft, new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.AcidRight:
+                        case Entity.ACID_RIGHT:
                             DrawTexture(EntityImage.AcidRight, new Vector2(ScreenX, ScreenY));
                             break;
-                        case Entity.Mud:
+                        case Entity.MUD:
                             // Mud is drawn again here at 66% alpha so whatever is stuck in it
                             // looks submerged.
                             DrawTexture(EntityImage.Mud[Playfield.BackData[X, Y]], new Vector2(ScreenX, ScreenY), new Color(1.0f, 1.0f, 1.0f, 0.66f));
@@ -714,7 +714,7 @@ public class PlayfieldView : Control
         // edge tiles from indexing outside Front.
         if (Playfield.IsTopLeftRounded(X, Y))
         {
-            if ((X > 0 && Playfield.Front[X - 1, Y] == Entity.Dirt) || (Y > 0 && Playfield.Front[X, Y - 1] == Entity.Dirt))
+            if ((X > 0 && Playfield.Front[X - 1, Y] == Entity.DIRT) || (Y > 0 && Playfield.Front[X, Y - 1] == Entity.DIRT))
             {
                 int TileSize = 24;
                 // The source and destination quarters match, so the dirt texture lines up with the
@@ -728,7 +728,7 @@ public class PlayfieldView : Control
     {
         if (Playfield.IsTopRightRounded(X, Y))
         {
-            if ((X < Playfield.Width - 1 && Playfield.Front[X + 1, Y] == Entity.Dirt) || (Y > 0 && Playfield.Front[X, Y - 1] == Entity.Dirt))
+            if ((X < Playfield.Width - 1 && Playfield.Front[X + 1, Y] == Entity.DIRT) || (Y > 0 && Playfield.Front[X, Y - 1] == Entity.DIRT))
             {
                 int TileSize = 24;
                 DrawTextureRectRegion(EntityImage.Dirt[0], new Rect2(ScreenX + TileSize, ScreenY, TileSize, TileSize), new Rect2(TileSize, 0, TileSize, TileSize));
@@ -740,7 +740,7 @@ public class PlayfieldView : Control
     {
         if (Playfield.IsBottomLeftRounded(X, Y))
         {
-            if ((X > 0 && Playfield.Front[X - 1, Y] == Entity.Dirt) || (Y < Playfield.Height - 1 && Playfield.Front[X, Y + 1] == Entity.Dirt))
+            if ((X > 0 && Playfield.Front[X - 1, Y] == Entity.DIRT) || (Y < Playfield.Height - 1 && Playfield.Front[X, Y + 1] == Entity.DIRT))
             {
                 int TileSize = 24;
                 DrawTextureRectRegion(EntityImage.Dirt[0], new Rect2(ScreenX, ScreenY + TileSize, TileSize, TileSize), new Rect2(0, TileSize, TileSize, TileSize));
@@ -752,7 +752,7 @@ public class PlayfieldView : Control
     {
         if (Playfield.IsBottomRightRounded(X, Y))
         {
-            if ((X < Playfield.Width - 1 && Playfield.Front[X + 1, Y] == Entity.Dirt) || (Y < Playfield.Height - 1 && Playfield.Front[X, Y + 1] == Entity.Dirt))
+            if ((X < Playfield.Width - 1 && Playfield.Front[X + 1, Y] == Entity.DIRT) || (Y < Playfield.Height - 1 && Playfield.Front[X, Y + 1] == Entity.DIRT))
             {
                 int TileSize = 24;
                 DrawTextureRectRegion(EntityImage.Dirt[0], new Rect2(ScreenX + TileSize, ScreenY + TileSize, TileSize, TileSize), new Rect2(TileSize, TileSize, TileSize, TileSize));
@@ -767,10 +767,10 @@ public class PlayfieldView : Control
     {
         switch (Entity)
         {
-            case global::Entity.AcidUp: return EntityImage.AcidUp;
-            case global::Entity.AcidDown: return EntityImage.AcidDown;
-            case global::Entity.AcidLeft: return EntityImage.AcidLeft;
-            case global::Entity.AcidRight: return EntityImage.AcidRight;
+            case global::Entity.ACID_UP: return EntityImage.AcidUp;
+            case global::Entity.ACID_DOWN: return EntityImage.AcidDown;
+            case global::Entity.ACID_LEFT: return EntityImage.AcidLeft;
+            case global::Entity.ACID_RIGHT: return EntityImage.AcidRight;
             default: return EntityImage.Char[43];
         }
     }
@@ -849,7 +849,7 @@ public class PlayfieldView : Control
         int LedgeWidth = Playfield.Frame * 4;
         int TileSize = 48;
 
-        if (Playfield.Front[X, Y - 1] == Entity.PlayerAppearing)
+        if (Playfield.Front[X, Y - 1] == Entity.DIRT_TAKEN)
         {
             // Moving right reveals from the left edge, and moving left reveals from the right
             // edge. The source rect matches the destination so the strip is taken from the same
@@ -859,14 +859,14 @@ public class PlayfieldView : Control
             else if (Playfield.Player.MoveX == -1 || Playfield.Player.NudgeX == -1)
                 DrawTextureRectRegion(EntityImage.DirtEdgeUp, new Rect2(ScreenX + TileSize - LedgeWidth, ScreenY, LedgeWidth, TileSize), new Rect2(TileSize - LedgeWidth, 0, LedgeWidth, TileSize));
         }
-        if (Playfield.Front[X, Y + 1] == Entity.PlayerAppearing)
+        if (Playfield.Front[X, Y + 1] == Entity.DIRT_TAKEN)
         {
             if (Playfield.Player.MoveX == 1 || Playfield.Player.NudgeX == 1)
                 DrawTextureRectRegion(EntityImage.DirtEdgeDown, new Rect2(ScreenX, ScreenY, LedgeWidth, TileSize), new Rect2(0, 0, LedgeWidth, TileSize));
             else if (Playfield.Player.MoveX == -1 || Playfield.Player.NudgeX == -1)
                 DrawTextureRectRegion(EntityImage.DirtEdgeDown, new Rect2(ScreenX + TileSize - LedgeWidth, ScreenY, LedgeWidth, TileSize), new Rect2(TileSize - LedgeWidth, 0, LedgeWidth, TileSize));
         }
-        if (Playfield.Front[X - 1, Y] == Entity.PlayerAppearing)
+        if (Playfield.Front[X - 1, Y] == Entity.DIRT_TAKEN)
         {
             // For side neighbours, vertical motion decides whether the strip grows from the top or
             // the bottom.
@@ -875,7 +875,7 @@ public class PlayfieldView : Control
             else if (Playfield.Player.MoveY == -1 || Playfield.Player.NudgeY == -1)
                 DrawTextureRectRegion(EntityImage.DirtEdgeLeft, new Rect2(ScreenX, ScreenY + TileSize - LedgeWidth, TileSize, LedgeWidth), new Rect2(0, TileSize - LedgeWidth, TileSize, LedgeWidth));
         }
-        if (Playfield.Front[X + 1, Y] == Entity.PlayerAppearing)
+        if (Playfield.Front[X + 1, Y] == Entity.DIRT_TAKEN)
         {
             if (Playfield.Player.MoveY == 1 || Playfield.Player.NudgeY == 1)
                 DrawTextureRectRegion(EntityImage.DirtEdgeRight, new Rect2(ScreenX, ScreenY, TileSize, LedgeWidth), new Rect2(0, 0, TileSize, LedgeWidth));
