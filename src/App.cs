@@ -46,9 +46,9 @@ public class App : Control
 		Randomizer = Add(this, new Randomizer(), "Randomizer");
 		Music = Add(this, new Music(), "Music");
 		Add(Music, new Tween(), "Tween");
-		Editor = BuildEditor();
-		Gameplay = BuildGameplay();
 		MainMenu = BuildMainMenu();
+		Gameplay = BuildGameplay();
+		Editor = BuildEditor();
 		LogIn = BuildLogIn();
 		CreateAccount = BuildCreateAccount();
 		Wait = Add(this, new Wait(), "Wait", false);

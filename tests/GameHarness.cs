@@ -15,12 +15,11 @@ public class GameHarness : IDisposable
 	public readonly App App;
 	public readonly string UserDir;
 
-	public GameHarness(Action<string> BeforeStart = null)
+	public GameHarness(string ExistingUserDir = null)
 	{
-		UserDir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+		UserDir = ExistingUserDir ?? Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(UserDir);
 		OS.UserDataDir = UserDir;
-		BeforeStart?.Invoke(UserDir);
 		Tree = new SceneTree();
 		App = new App();
 		Tree.CurrentScene = App;
@@ -90,7 +89,12 @@ public class GameHarness : IDisposable
 
 	public void Dispose()
 	{
+		Dispose(true);
+	}
+
+	public void Dispose(bool DeleteUserDir)
+	{
 		foreach (var Action in new[] { "up", "down", "left", "right", "nudge", "dynamite", "warp" }) { Input.ActionRelease(Action); }
-		try { Directory.Delete(UserDir, true); } catch (IOException) { }
+		if (DeleteUserDir) { try { Directory.Delete(UserDir, true); } catch (IOException) { } }
 	}
 }
