@@ -1270,6 +1270,8 @@ public class Editor : Control
 		else
 		{
 			Button Button = new Button();
+			// Named by entity, so the buttons can be told apart without their icons.
+			Button.Name = "Entity" + EntityID;
 			Button.RectMinSize = new Vector2(48, 48);
 			Button.Icon = EntityImage.GetTile(EntityID);
 			Button.Theme = EntityButtonTheme;

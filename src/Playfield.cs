@@ -260,13 +260,13 @@ public class Playfield : Node
 		if (Frame < 12) { return; }
 		Frame = 0;
 		CyclesElapsed++;
-		FinishCycle();
-		DecideCycle();
+		FinishMoves();
+		DecideMoves();
 		SoundEffects.PlayPreCycleSounds();
 		SoundEffects.ClearFlags();
 	}
 
-	private void FinishCycle()
+	private void FinishMoves()
 	{
 		AcidSplashes.Clear();
 		SetGravityStep();
@@ -468,7 +468,7 @@ public class Playfield : Node
 	/// Decides the next moves: the player first, then every cell once, nearest the gravity side
 	/// first, so an object can follow one falling away below it.
 	/// </summary>
-	private void DecideCycle()
+	private void DecideMoves()
 	{
 		Reserved = new bool[Width, Height];
 		Pushed = new bool[Width, Height];
