@@ -97,6 +97,17 @@ public class OnlineTests : IClassFixture<ServerFixture>
 			.FirstOrDefault(Button => !Button.IsQueuedForDeletion() && Button.Text.Contains(Title));
 	}
 
+	/// <summary>
+	/// Picks a level from the created levels list and waits for its info menu.
+	/// </summary>
+	static void OpenListedLevel(GameHarness Game, string Title)
+	{
+		Game.Click("PlayCreatedLevelButton");
+		Game.Until(() => ListButton(Game, "PlayCreatedLevel", Title) != null);
+		ListButton(Game, "PlayCreatedLevel", Title).EmitSignal("pressed");
+		Game.Until(() => Game.Shown("Gameplay/InfoMenu"));
+	}
+
 	static void PlayToTheExit(GameHarness Game)
 	{
 		Game.Click("InfoMenu/PlayButton");
@@ -220,16 +231,17 @@ public class OnlineTests : IClassFixture<ServerFixture>
 			string Name = CreateAccount(Game);
 			string Title = "Level " + NewName();
 			PublishDefaultLevel(Game, Title);
-			Game.Click("PlayCreatedLevelButton");
-			Game.Until(() => ListButton(Game, "PlayCreatedLevel", Title) != null);
-			ListButton(Game, "PlayCreatedLevel", Title).EmitSignal("pressed");
-			Game.Until(() => Game.Shown("Gameplay/InfoMenu"));
+			OpenListedLevel(Game, Title);
 			PlayToTheExit(Game);
 			Game.Until(() => Game.Find<Label>("CompletedMenu/ScoreLabel").Text.Contains("rank 1"));
 			Assert.Equal(Name, Game.App.Level.HighScoresNormal.Single().Username);
 			Assert.StartsWith("   1", ListButton(Game, "PlayCreatedLevel", Title).Text);
-			Game.Click("CompletedMenu/QuitButton");
-			Assert.True(Game.Shown("MainMenu"));
+			Game.Click("CompletedMenu/PlayAgainButton");
+			Assert.Contains(Name, Game.Find<VBoxContainer>("HighScoreVBoxContainer").GetChildren().Cast<Label>().Single(Row => !Row.IsQueuedForDeletion()).Text);
+			Game.Click("InfoMenu/QuitButton");
+			// Logging out clears the ranks in the lists.
+			Game.Click("MainMenu/LogOutButton");
+			Assert.StartsWith("      ", ListButton(Game, "PlayCreatedLevel", Title).Text);
 		}
 	}
 
@@ -243,10 +255,7 @@ public class OnlineTests : IClassFixture<ServerFixture>
 			PublishDefaultLevel(Game, Title);
 			Game.Click("MainMenu/LogOutButton");
 			int Before = Fixture.State.LevelCompletions;
-			Game.Click("PlayCreatedLevelButton");
-			Game.Until(() => ListButton(Game, "PlayCreatedLevel", Title) != null);
-			ListButton(Game, "PlayCreatedLevel", Title).EmitSignal("pressed");
-			Game.Until(() => Game.Shown("Gameplay/InfoMenu"));
+			OpenListedLevel(Game, Title);
 			PlayToTheExit(Game);
 			Assert.Equal("Log in to register your score.", Game.Find<Label>("CompletedMenu/ScoreLabel").Text);
 			Game.Until(() => Fixture.State.LevelCompletions == Before + 1);
@@ -261,10 +270,7 @@ public class OnlineTests : IClassFixture<ServerFixture>
 			CreateAccount(Game);
 			string Title = "Level " + NewName();
 			PublishDefaultLevel(Game, Title);
-			Game.Click("PlayCreatedLevelButton");
-			Game.Until(() => ListButton(Game, "PlayCreatedLevel", Title) != null);
-			ListButton(Game, "PlayCreatedLevel", Title).EmitSignal("pressed");
-			Game.Until(() => Game.Shown("Gameplay/InfoMenu"));
+			OpenListedLevel(Game, Title);
 			// As if the creator had saved a new version while this one was played.
 			Game.App.Level.Version++;
 			PlayToTheExit(Game);
