@@ -184,4 +184,20 @@ public class GameplayTests
 			Assert.Equal("Untitled", Game.Find<Label>("Gameplay/TitleLabel").Text);
 		}
 	}
+
+	[Fact]
+	public void WarpRunsSixTicksAFrame()
+	{
+		using (var Game = new GameHarness())
+		{
+			Game.Play(new[] { "########", "#P.....#", "########" });
+			Godot.Input.ActionPress("warp");
+			Godot.Input.ActionPress("right");
+			Game.Frames(12);
+			Godot.Input.ActionRelease("right");
+			Godot.Input.ActionRelease("warp");
+			Assert.Equal(6, Game.App.Current.CyclesElapsed);
+			Assert.True(Game.App.Current.Player.X >= 5);
+		}
+	}
 }

@@ -74,30 +74,17 @@ namespace Godot
         public Vector2 RectScale { get; set; } = new Vector2(1, 1);
         public Theme Theme { get; set; }
         public int SizeFlagsHorizontal { get; set; } = 1;
-        public int SizeFlagsVertical { get; set; } = 1;
-        public bool HasFocus { get; private set; }
 
-        public void GrabFocus()
-        {
-            if (GetTree() == null) return;
-            foreach (var Node in GetTree().Root.Descendants())
-                if (Node is Control Control) Control.HasFocus = false;
-            HasFocus = true;
-        }
+        public void GrabFocus() { }
     }
 
     public class Container : Control { }
     public class BoxContainer : Container { }
     public class VBoxContainer : BoxContainer { }
     public class HBoxContainer : BoxContainer { }
-    public class GridContainer : Container
-    {
-        public int Columns { get; set; } = 1;
-    }
+    public class GridContainer : Container { }
     public class PanelContainer : Container { }
     public class CenterContainer : Container { }
-    public class MarginContainer : Container { }
-    public class Panel : Control { }
 
     public class ScrollContainer : Container
     {
@@ -165,12 +152,8 @@ namespace Godot
             if (Selected == -1) Selected = 0;
         }
 
-        public int GetItemCount() { return Items.Count; }
-        public int GetItemId(int Index) { return Items[Index].Id; }
-        public string GetItemText(int Index) { return Items[Index].Text; }
         public int GetItemIndex(int Id) { return Items.FindIndex(I => I.Id == Id); }
         public int GetSelectedId() { return Selected >= 0 && Selected < Items.Count ? Items[Selected].Id : -1; }
-        public void Select(int Index) { Selected = Index; }
     }
 
     public class LineEdit : Control
@@ -216,7 +199,6 @@ namespace Godot
         public void CreateTile(int Id) { Textures[Id] = null; }
         public void TileSetTexture(int Id, Texture Texture) { Textures[Id] = Texture; }
         public Texture TileGetTexture(int Id) { return Textures.TryGetValue(Id, out var Texture) ? Texture : null; }
-        public bool HasTile(int Id) { return Textures.ContainsKey(Id); }
     }
 
     public class TileMap : Node2D
@@ -263,7 +245,6 @@ namespace Godot
 
         public bool Start() { Active = true; return true; }
         public bool RemoveAll() { Steps.Clear(); return true; }
-        public bool IsActive() { return Active && Steps.Count > 0; }
 
         internal void Advance(float Delta)
         {
@@ -290,7 +271,6 @@ namespace Godot
         public float VolumeDb { get; set; }
         public float PitchScale { get; set; } = 1;
         public bool Playing { get; private set; }
-        public bool Autoplay { get; set; }
         public void Play(float FromPosition = 0) { Playing = true; }
         public void Stop() { Playing = false; }
     }

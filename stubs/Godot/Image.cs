@@ -38,7 +38,6 @@ namespace Godot
 
         public int GetWidth() { return Width; }
         public int GetHeight() { return Height; }
-        public Vector2 GetSize() { return new Vector2(Width, Height); }
         public Format GetFormat() { return ImageFormat; }
         public void Lock() { }
         public void Unlock() { }
@@ -121,9 +120,6 @@ namespace Godot
     public class Texture : Resource
     {
         public virtual Image GetData() { return null; }
-        public int GetWidth() { return GetData().GetWidth(); }
-        public int GetHeight() { return GetData().GetHeight(); }
-        public Vector2 GetSize() { return GetData().GetSize(); }
     }
 
     public class ImageTexture : Texture
@@ -194,7 +190,6 @@ namespace Godot
             else if (Extension == ".mp3" || Extension == ".ogg" || Extension == ".wav") Result = new AudioStream();
             else if (Extension == ".tres") Result = new Theme();
             else Result = new Resource();
-            Result.ResourcePath = Path;
             Cache[Key] = Result;
             return Result as T;
         }

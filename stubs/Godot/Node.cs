@@ -35,7 +35,6 @@ namespace Godot
         }
 
         public virtual void _Ready() { }
-        public virtual void _EnterTree() { }
         public virtual void _Process(float delta) { }
         public virtual void _PhysicsProcess(float delta) { }
         public virtual void _UnhandledKeyInput(InputEventKey @event) { }
@@ -64,7 +63,6 @@ namespace Godot
         void Enter(SceneTree NewTree)
         {
             Tree = NewTree;
-            _EnterTree();
             foreach (var Child in Children.ToList()) Child.Enter(NewTree);
         }
 
@@ -96,8 +94,6 @@ namespace Godot
         public Node GetParent() { return Parent; }
         public SceneTree GetTree() { return Tree; }
         public bool IsInsideTree() { return Tree != null; }
-        public int GetChildCount() { return Children.Count; }
-        public Node GetChild(int Index) { return Children[Index]; }
         public T GetChild<T>(int Index) where T : class { return Children[Index] as T; }
         public bool IsQueuedForDeletion() { return QueuedForDeletion; }
 
@@ -108,7 +104,7 @@ namespace Godot
             return Result;
         }
 
-        public Node GetNodeOrNull(NodePath Path)
+        Node GetNodeOrNull(NodePath Path)
         {
             string Text = Path.Path;
             Node Current = this;
@@ -141,8 +137,6 @@ namespace Godot
             return (T)(object)GetNode(Path);
         }
 
-        public bool HasNode(NodePath Path) { return GetNodeOrNull(Path) != null; }
-
         /// <summary>
         /// Finds a descendant by name, depth first (the engine's "owned" filter does not apply to
         /// nodes made in code, so it is not used here).
@@ -169,7 +163,7 @@ namespace Godot
             else Free();
         }
 
-        public void Free()
+        internal void Free()
         {
             if (Parent != null) Parent.RemoveChild(this);
             MarkFreed();
@@ -182,9 +176,6 @@ namespace Godot
         }
 
         public void SetProcessUnhandledKeyInput(bool Enable) { ProcessUnhandledKeyInput = Enable; }
-        public bool IsProcessingUnhandledKeyInput() { return ProcessUnhandledKeyInput; }
-        public void SetProcess(bool Enable) { }
-        public void SetPhysicsProcess(bool Enable) { }
 
         internal IEnumerable<Node> Descendants()
         {
@@ -216,7 +207,6 @@ namespace Godot
         readonly Queue<InputEvent> InputQueue = new Queue<InputEvent>();
         static readonly Queue<Action> Posted = new Queue<Action>();
         bool InputHandled;
-        public long FramesDrawn { get; private set; }
 
         public SceneTree()
         {
@@ -250,7 +240,6 @@ namespace Godot
             foreach (var Node in FreeQueue.ToList()) Node.Free();
             FreeQueue.Clear();
             foreach (var Item in Root.Descendants().OfType<CanvasItem>().ToList()) Item.DrawIfRequested();
-            FramesDrawn++;
             VisualServer.Singleton.EmitSignal("frame_post_draw");
             RunPosted();
         }

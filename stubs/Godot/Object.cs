@@ -11,7 +11,7 @@ namespace Godot
     [AttributeUsage(AttributeTargets.Delegate)]
     public class SignalAttribute : Attribute { }
 
-    public enum Error { Ok = 0, Failed = 1, Unavailable = 2, ParseError = 43 }
+    public enum Error { Ok = 0, Failed = 1, ParseError = 43 }
 
     public class Object
     {
@@ -43,11 +43,6 @@ namespace Godot
             if (Connections.TryGetValue(Signal, out var List)) List.RemoveAll(C => C.Target == Target && C.Method == Method);
         }
 
-        public bool IsConnected(string Signal, Object Target, string Method)
-        {
-            return Connections.TryGetValue(Signal, out var List) && List.Any(C => C.Target == Target && C.Method == Method);
-        }
-
         /// <summary>
         /// Calls each connected method by name with the emitted arguments followed by the bound
         /// ones, converted to the parameter types; then resumes whatever awaits the signal.
@@ -68,11 +63,6 @@ namespace Godot
                 OneShots[Signal] = new List<Action<object[]>>();
                 foreach (var Resume in Waiting) Resume(Args);
             }
-        }
-
-        public object Call(string Method, params object[] Args)
-        {
-            return CallWithArguments(Method, Args);
         }
 
         internal object CallWithArguments(string Method, object[] Args)
@@ -140,13 +130,6 @@ namespace Godot
             Info.SetValue(this, ConvertTo(Value, Info.PropertyType));
         }
 
-        public object Get(string Property)
-        {
-            var Info = GetType().GetProperty(PascalCase(Property.Split(':')[0]));
-            if (Info != null) return Info.GetValue(this);
-            return Meta.TryGetValue(Property, out var Value) ? Value : null;
-        }
-
         static string PascalCase(string Name)
         {
             return string.Concat(Name.Split('_').Where(P => P.Length > 0).Select(P => char.ToUpperInvariant(P[0]) + P.Substring(1)));
@@ -190,9 +173,5 @@ namespace Godot
         }
     }
 
-    public class Reference : Object { }
-    public class Resource : Reference
-    {
-        public string ResourcePath { get; set; } = "";
-    }
+    public class Resource : Object { }
 }

@@ -121,8 +121,6 @@ namespace Godot
     public class InputEventWithModifiers : InputEvent
     {
         public bool Shift { get; set; }
-        public bool Control { get; set; }
-        public bool Alt { get; set; }
     }
 
     public class InputEventKey : InputEventWithModifiers
@@ -165,7 +163,6 @@ namespace Godot
 
         public static ulong GetTicksMsec() { return (ulong)Clock.ElapsedMilliseconds; }
         public static string GetEnvironment(string Name) { return Environment.GetEnvironmentVariable(Name) ?? ""; }
-        public static bool HasEnvironment(string Name) { return Environment.GetEnvironmentVariable(Name) != null; }
         public static string GetUserDataDir() { return UserDataDir; }
 
         /// <summary>
@@ -184,13 +181,12 @@ namespace Godot
         public static string RawToBase64(byte[] Array) { return Convert.ToBase64String(Array); }
     }
 
-    public class RegExMatch : Reference
+    public class RegExMatch : Object
     {
         internal System.Text.RegularExpressions.Match Match;
-        public string GetString(int Group = 0) { return Match.Groups[Group].Value; }
     }
 
-    public class RegEx : Reference
+    public class RegEx : Object
     {
         System.Text.RegularExpressions.Regex Regex;
 
@@ -207,7 +203,7 @@ namespace Godot
         }
     }
 
-    public class JSONParseResult : Reference
+    public class JSONParseResult : Object
     {
         public Error Error { get; set; }
         public string ErrorString { get; set; } = "";
@@ -350,7 +346,6 @@ namespace Godot
             Pending = null;
         }
 
-        public bool IsPending() { return Pending != null; }
     }
 }
 
