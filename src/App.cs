@@ -27,8 +27,6 @@ public class App : Control
 	public Wait Wait;
 	public Alert Alert;
 
-	public bool GraphicsReady;
-
 	private Random Random = new Random();
 
 	public App()
@@ -70,7 +68,6 @@ public class App : Control
 	/// </summary>
 	public void GraphicsGenerated()
 	{
-		GraphicsReady = true;
 		Editor.Init();
 		if (!Music.Playing) { Music.Toggle(); }
 		GoToMainMenu();

@@ -79,7 +79,7 @@ public class Bomb : Node
 	}
 
 	/// <summary>
-	/// Maps a screen-space move onto the direction relative to gravity. Under Gravity.UP, a
+	/// Maps a screen-space move onto the direction relative to gravity. Under Playfield.GRAVITY_UP, a
 	/// screen-up move counts as "down", the direction of falling. Any gravity not listed, and the
 	/// idle case, pass through unchanged.
 	/// </summary>

@@ -66,8 +66,8 @@ public class Ghost : Node
     /// </summary>
     public static Texture GetImage(int X, int Y)
     {
+        // Ghost's move codes are one below Monkey's; idle maps to Monkey's inactive, which stays.
         int Animation = Monkey.GetGravityRelativeAnimation(DetermineAnimation(X, Y) + 1) - 1;
-        if (Animation < 0) { Animation = ANIMATION_IDLE; }
         int FrameNumber = 0;
         if (FrameOrder.ContainsKey(Animation))
         {

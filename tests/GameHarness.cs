@@ -27,8 +27,9 @@ public class GameHarness : IDisposable
 		App = new App();
 		Tree.CurrentScene = App;
 		Tree.Root.AddChild(App);
-		for (int Frame = 0; Frame < 400 && !App.GraphicsReady; Frame++) { Tree.Iteration(); }
-		Assert.True(App.GraphicsReady, "graphics were not generated");
+		for (int Frame = 0; Frame < 400 && !App.MainMenu.Visible; Frame++) { Tree.Iteration(); }
+		// The main menu opens once the graphics are generated.
+		Assert.True(App.MainMenu.Visible, "graphics were not generated");
 	}
 
 	public void Frames(int Count)
