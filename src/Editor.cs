@@ -915,9 +915,9 @@ public class Editor : Control
 		int Left = (int)FloatingSelection.RectPosition.x / 48;
 		int Top = (int)FloatingSelection.RectPosition.y / 48;
 		if (Left < 0) { Left = 0; }
-		if (Left > Level.Width - Width) { Left = Level.Width - Width; }
+		if (Left > Level.Width - Height) { Left = Level.Width - Height; }
 		if (Top < 0) { Top = 0; }
-		if (Top > Level.Height - Height) { Top = Level.Height - Height; }
+		if (Top > Level.Height - Width) { Top = Level.Height - Width; }
 		FloatingSelection.RectPosition = new Vector2(Left, Top) * 48;
 	}
 

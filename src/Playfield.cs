@@ -705,9 +705,10 @@ public class Playfield : Node
 	private void DecideObject(int X, int Y)
 	{
 		int Object = Front[X, Y];
-		bool WasFalling = FrontDX[X, Y] == GX && FrontDY[X, Y] == GY;
+		bool WasFalling = (FrontDX[X, Y] == GX && FrontDY[X, Y] == GY) || FrontData[X, Y] == 1;
 		FrontDX[X, Y] = 0;
 		FrontDY[X, Y] = 0;
+		FrontData[X, Y] = 0;
 
 		// Mud holds what lies in it.
 		if (Back[X, Y] == Entity.MUD) { return; }
@@ -730,6 +731,13 @@ public class Playfield : Node
 		if (CanFallInto(NX, NY))
 		{
 			StartMove(X, Y, GX, GY);
+			return;
+		}
+		// A falling object whose next cell another mover claimed this cycle waits, still falling
+		// (FrontData 1), for what arrives there or for the cell to come free.
+		if (WasFalling && Front[NX, NY] == Entity.SPACE && Reserved[NX, NY] && IsOpenBack(Back[NX, NY]))
+		{
+			FrontData[X, Y] = 1;
 			return;
 		}
 		if (WasFalling && Land(X, Y, NX, NY)) { return; }

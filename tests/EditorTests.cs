@@ -213,6 +213,14 @@ public class EditorTests
 			Assert.Equal(Entity.CHAR_ARROW_LEFT, Floating.TileMap.GetCell(0, 0));
 			Assert.Equal(Entity.WALL_0100, Floating.TileMap.GetCell(0, 1));
 			Assert.Equal(Entity.FIREFLY_DOWN, Floating.TileMap.GetCell(0, 2));
+			Game.Click("Editor/FloatingSelectionDiscardButton");
+			// A tall block at the right edge, turned, is moved back inside the level whole.
+			for (int Y = 0; Y < 6; Y++) { Level.Draw(Level.Width - 2, Y, Entity.EMERALD); }
+			Select(Game, Level.Width - 2, 0, Level.Width - 1, 5);
+			Game.Click("Editor/SelectionFloatButton");
+			Game.Click("Editor/FloatingSelectionRotateButton");
+			Game.Click("Editor/FloatingSelectionDefloatButton");
+			for (int X = Level.Width - 6; X < Level.Width; X++) { Assert.Equal(Entity.EMERALD, Level.GetTile(X, 0)); }
 		}
 	}
 

@@ -109,6 +109,25 @@ public class ExplosionAndCreatureRuleTests
 	}
 
 	[Fact]
+	public void FallingBombWaitsOverACellAnotherMoverClaimed()
+	{
+		using (var Game = new GameHarness())
+		{
+			Game.Play(new[] { "##########", "#####B####", "##### ####", "##### o###", "####P.o###", "##########", "##########" });
+			Godot.Input.ActionPress("nudge");
+			Game.Hold("right", 2);
+			Godot.Input.ActionRelease("nudge");
+			// The boulder rolls into the cell under the bomb; the bomb does not land on nothing.
+			Assert.Equal((Entity.BOMB, -1), (Game.Front(5, 2), Game.App.Current.FrontDX[7, 4]));
+			Assert.False(Game.Played(SoundEffects.EXPLOSION_BOMB));
+			// It falls on behind the boulder and lands on it.
+			Game.Cycles(2);
+			Assert.Equal(Entity.EXPLODE_TO_SPACE, Game.Front(5, 3));
+			Assert.True(Game.Played(SoundEffects.EXPLOSION_BOMB));
+		}
+	}
+
+	[Fact]
 	public void DynamiteIsTakenPlacedLitAndExplodes()
 	{
 		using (var Game = new GameHarness())
