@@ -59,7 +59,8 @@ public static class Program
         Node Node = App;
         foreach (var Name in Path.Split('/', StringSplitOptions.RemoveEmptyEntries))
         {
-            Node = Node.FindNode(Name);
+            // A direct child of that name first, then the first one deeper.
+            Node = Node.FindNode(Name, false) ?? Node.FindNode(Name);
             if (Node == null) break;
         }
         if (Node == null) Console.WriteLine("No node at " + Path);

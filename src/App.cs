@@ -165,6 +165,8 @@ public class App : Control
 	public void LogOut()
 	{
 		API.LogOut();
+		// The cached list of the user's levels goes with him.
+		API.UpdateMyLevels(new Godot.Collections.Array());
 		AppData.SessionID = "";
 		AppData.Username = "";
 		AppData.SaveData();

@@ -193,6 +193,7 @@ public class OnlineTests : IClassFixture<ServerFixture>
 			Game.Until(() => Game.Shown("Gameplay/InfoMenu"));
 			Assert.Equal("First Steps", Game.Find<Label>("InfoMenu/TitleLabel").Text);
 			Assert.Equal("by Tutor", Game.Find<Label>("InfoMenu/CreatorLabel").Text);
+			Assert.Equal(Playfield.GRAVITY_DOWN, Game.App.Level.Gravity);
 			Assert.True(Game.Shown("InfoMenu/HighScorePanelContainer"));
 		}
 	}
@@ -210,6 +211,7 @@ public class OnlineTests : IClassFixture<ServerFixture>
 			Game.Click("PlayCreatedLevel/FeaturedCheckBox");
 			Game.Frames(1);
 			Assert.Null(ListButton(Game, "PlayCreatedLevel", Title));
+			Assert.NotNull(ListButton(Game, "PlayCreatedLevel", "Tutor's Pick"));
 			Assert.True(Game.App.AppData.FilterFeatured);
 			Game.Click("PlayCreatedLevel/FeaturedCheckBox");
 			Game.Type("PlayCreatedLevel/SearchLineEdit", "no such title");
@@ -350,6 +352,14 @@ public class OnlineTests : IClassFixture<ServerFixture>
 			Game.Until(() => !Game.Shown("Editor/EditorLoadLevel"));
 			Assert.Equal(Title, Game.App.Level.Title);
 			Assert.Equal(Entity.EMERALD, Game.App.Level.GetTile(3, 3));
+			// Another user does not see them.
+			Game.Click("Editor/ExitButton");
+			Game.Click("MainMenu/LogOutButton");
+			CreateAccount(Game);
+			Game.Click("MainMenu/LevelEditorButton");
+			Game.Click("Editor/LoadButton");
+			Assert.True(Game.Shown("Editor/EditorLoadLevel"));
+			Assert.Null(ListButton(Game, "EditorLoadLevel", Title));
 		}
 	}
 

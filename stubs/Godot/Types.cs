@@ -159,7 +159,7 @@ namespace Godot
         /// <summary>
         /// Where user:// points; tests set it to a temporary folder.
         /// </summary>
-        public static string UserDataDir = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "godot", "app_userdata", "Game");
+        public static string UserDataDir = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "godot", "app_userdata", "Game");
 
         public static ulong GetTicksMsec() { return (ulong)Clock.ElapsedMilliseconds; }
         public static string GetEnvironment(string Name) { return Environment.GetEnvironmentVariable(Name) ?? ""; }

@@ -115,7 +115,7 @@ namespace Server
             }
         }
 
-        /// <summary>Loads the tutorial levels, owned by a user (default "Tutor") that cannot log in.</summary>
+        /// <summary>Loads the tutorial levels, and public created ones marked "Tutorial": false, owned by a user (default "Tutor") that cannot log in.</summary>
         public void LoadTutorials(string path)
         {
             using var doc = JsonDocument.Parse(File.ReadAllText(path));
@@ -127,7 +127,7 @@ namespace Server
                 foreach (JsonElement item in doc.RootElement.GetProperty("Levels").EnumerateArray())
                 {
                     var r = new Req(item);
-                    var level = new Level { LevelID = r.Has("LevelID") ? r.Int("LevelID") : NextLevelID, UserID = tutor.UserID, Tutorial = true, Public = true };
+                    var level = new Level { LevelID = r.Has("LevelID") ? r.Int("LevelID") : NextLevelID, UserID = tutor.UserID, Tutorial = !(item.TryGetProperty("Tutorial", out JsonElement tutorial) && tutorial.ValueKind == JsonValueKind.False), Public = true };
                     SetFields(level, r);
                     level.AddedOn = level.UpdatedOn = r.Has("UpdatedOn") ? r.Str("UpdatedOn") : Now();
                     if (item.TryGetProperty("Tags", out JsonElement tags))
