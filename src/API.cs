@@ -33,7 +33,7 @@ public class API : Node
     [Signal] delegate void LogInSucceeded(string SessionID, string Username);
     [Signal] delegate void MyLevelsUpdated();
     [Signal] delegate void PasswordChangeFailed(string Error);
-    [Signal] delegate void PasswordChangeSucceeded();
+    [Signal] delegate void PasswordChangeSucceeded(string SessionID, string Username);
     [Signal] delegate void RanksReceived(Godot.Collections.Dictionary Ranks);
     [Signal] delegate void SendOneTimeCodeFailed(string Error);
     [Signal] delegate void SendOneTimeCodeSucceeded();
@@ -688,8 +688,6 @@ public class API : Node
             EmitSignal("PasswordChangeFailed", "Something went wrong. Please try again later.");
             return;
         }
-        // Emits SessionID and Username although the PasswordChangeSucceeded signal is declared
-        // with no parameters.
         EmitSignal("PasswordChangeSucceeded", Data["SessionID"].ToString(), Data["Username"].ToString());
         EmitSignal("RanksReceived", Data["Ranks"] as Godot.Collections.Dictionary);
     }

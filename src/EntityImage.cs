@@ -1097,6 +1097,7 @@ public class EntityImage : Node
 		{
 			Result[i] = ImageTools.GetFrameFromScreenshot( i, Spritesheet );
 		}
+		ImageTools.FreeViewport( Viewport );
 
 		return Result;
 	}
@@ -1156,6 +1157,7 @@ public class EntityImage : Node
 		Key[3] = ImageTools.RotateClockwise( Key[2] );
 		Key[1] = ImageTools.RotateClockwise( Key[3] );
 		Key[4] = ImageTools.RotateClockwise( Key[1] );
+		ImageTools.FreeViewport( Viewport );
 	}
 
 	public async Task MakeDoor()
@@ -1196,6 +1198,7 @@ public class EntityImage : Node
 				Door[color, i] = ImageTools.GetFrameFromScreenshot( i, Spritesheet );
 			}
 		}
+		ImageTools.FreeViewport( Viewport );
 	}
 
 	public async Task MakeDoorRemote()
@@ -1233,6 +1236,7 @@ public class EntityImage : Node
 				DoorRemote[color, i] = ImageTools.GetFrameFromScreenshot( i, Spritesheet );
 			}
 		}
+		ImageTools.FreeViewport( Viewport );
 	}
 
 	public async Task MakeDoorRemoteButton()
@@ -1261,6 +1265,7 @@ public class EntityImage : Node
 		{
 			DoorRemoteButton[i] = ImageTools.GetFrameFromScreenshot( i, Spritesheet );
 		}
+		ImageTools.FreeViewport( Viewport );
 	}
 
 	public async Task MakeWallMagicFading()
@@ -1320,6 +1325,7 @@ public class EntityImage : Node
 		Texture Spritesheet = ImageTools.GetViewportScreenshot( Viewport );
 		BoulderInMud = ImageTools.GetFrameFromScreenshot( 0, Spritesheet );
 		BombInMud = ImageTools.GetFrameFromScreenshot( 1, Spritesheet );
+		ImageTools.FreeViewport( Viewport );
 	}
 
 	/// <summary>

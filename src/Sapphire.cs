@@ -39,8 +39,8 @@ public class Sapphire : Node
 		// unanimated.
 		UpFrames[ANIMATION_MOVE_UP] = UpFrames[ANIMATION_IDLE];
 		UpFrames[ANIMATION_MOVE_DOWN] = UpFrames[ANIMATION_IDLE];
-		// The frame counts 16 and 32 match no 12-entry order table, so the left move plays the
-		// first 12 frames of its transition and the right move every twelfth or so of its 32.
+		// 16 and 32 are the rotate-left and rotate-right effects, so a sideways move rolls the
+		// sapphire through the transition's 12 frames.
 		UpFrames[ANIMATION_MOVE_LEFT] = await ImageTools.MakeTransition(UpFrames[ANIMATION_IDLE][0], null, 16);
 		UpFrames[ANIMATION_MOVE_RIGHT] = await ImageTools.MakeTransition(UpFrames[ANIMATION_IDLE][0], null, 32);
 

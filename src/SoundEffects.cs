@@ -315,14 +315,13 @@ public class SoundEffects : Node
         foreach (int[] CoordinatePair in Coords[Sound])
         {
             Pan += CoordinatePair[0] - Current.Player.X;
-            // The distance term is the square root of |dx * dy|, so any source on the player's row
-            // or column adds 0 and counts as full volume. Sources at dx 4, dy 9 add 6.
-            Volume += Mathf.Sqrt(Mathf.Abs((CoordinatePair[0] - Current.Player.X) * (CoordinatePair[1] - Current.Player.Y)));
+            // The distance term is the straight-line distance. Sources at dx 6, dy 8 add 10.
+            Volume += Mathf.Sqrt((CoordinatePair[0] - Current.Player.X) * (CoordinatePair[0] - Current.Player.X) + (CoordinatePair[1] - Current.Player.Y) * (CoordinatePair[1] - Current.Player.Y));
         }
 
         // Every call point appended by SetFlag counts equally, so several sources of one sound
         // play once from their averaged position.
-        float AvgPan = Pan / Coords[Sound].Count;
+        float AvgPan = (float)Pan / Coords[Sound].Count;
         float AvgVolume = Volume / Coords[Sound].Count;
 
         AvgPan = Mathf.Clamp(AvgPan, -32, 32);

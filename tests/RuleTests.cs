@@ -65,6 +65,9 @@ public class PlayerAndFallingRuleTests
 			Assert.Equal((1, 1, 1), (Current.FrontDY[4, 2], Current.FrontDX[6, 2], Current.FrontDX[9, 2]));
 			Game.Cycles(1);
 			Assert.Equal(Entity.EMERALD, Game.Front(3, 2));
+			// It lands 2 across and 1 down from the player, sqrt(5) tiles away: sqrt(5) / 32 * -10 dB.
+			var Sounds = Game.App.SoundEffects;
+			Assert.Equal(-0.70, System.Array.Find(Sounds.Channels, C => C.Playing && C.Stream == Sounds.Sounds[SoundEffects.GEM_LANDING]).VolumeDb, 2);
 			Assert.True(Game.Played(SoundEffects.GEM_LANDING));
 			Game.Cycles(2);
 			Assert.Equal((Entity.BOULDER, Entity.BOULDER), (Game.Front(6, 3), Game.Front(9, 3)));
