@@ -93,8 +93,8 @@ public class PlayfieldView : Control
 
         // Crossfade weights for the morphing entities. The new image goes from alpha 0 to 11/12
         // over the step and the old one from 1 down to 1/12, so at Frame 6 both are at 0.5.
-        Color NewBorderFade = new Color(1.0f, 1.0f, 1.0f, Playfield.Frame / 12.0f);
-        Color OldBorderFade = new Color(1.0f, 1.0f, 1.0f, 1.0f - Playfield.Frame / 12.0f);
+        Color NewImageFade = new Color(1.0f, 1.0f, 1.0f, Playfield.Frame / 12.0f);
+        Color OldImageFade = new Color(1.0f, 1.0f, 1.0f, 1.0f - Playfield.Frame / 12.0f);
 
         // Pass 1, background layer. The window is padded by 2 rows above and 3 columns left, plus
         // 1 past the far edge, so that tiles slid by OffsetX and OffsetY or partly cut off are
@@ -188,7 +188,7 @@ public class PlayfieldView : Control
                             // Wall kinds are ranges of 16 consecutive values, and the offset from
                             // the base value picks the variant image. A value of Entity.WALL_0000 + 5,
                             // for example, draws Wall[5].
-                            if (Playfield.Back[X, Y] >= Entity.WALL_TITANIUM_0000 && Playfield.Back[X, Y] <= Entity.WALL_TITANIUM_0000 + 15)
+                            if (Playfield.Back[X, Y] >= Entity.WALL_TITANIUM_0000 && Playfield.Back[X, Y] <= Entity.WALL_TITANIUM_1111)
                             {
                                 // Rounded wall corners would leave gaps, so dirt quarters are
                                 // painted under the wall first. The wall must be drawn after this
@@ -196,19 +196,19 @@ public class PlayfieldView : Control
                                 DrawDirtBackground(Playfield, X, Y, ScreenX, ScreenY);
                                 DrawTexture(EntityImage.WallTitanium[Playfield.Back[X, Y] - Entity.WALL_TITANIUM_0000], new Vector2(ScreenX, ScreenY));
                             }
-                            else if (Playfield.Back[X, Y] >= Entity.WALL_0000 && Playfield.Back[X, Y] <= Entity.WALL_0000 + 15)
+                            else if (Playfield.Back[X, Y] >= Entity.WALL_0000 && Playfield.Back[X, Y] <= Entity.WALL_1111)
                             {
                                 DrawDirtBackground(Playfield, X, Y, ScreenX, ScreenY);
                                 DrawTexture(EntityImage.Wall[Playfield.Back[X, Y] - Entity.WALL_0000], new Vector2(ScreenX, ScreenY));
                             }
-                            else if (Playfield.Back[X, Y] >= Entity.WALL_ACID_0000 && Playfield.Back[X, Y] <= Entity.WALL_ACID_0000 + 15)
+                            else if (Playfield.Back[X, Y] >= Entity.WALL_ACID_0000 && Playfield.Back[X, Y] <= Entity.WALL_ACID_1111)
                             {
                                 // Acid walls fill their corners with acid when acid is adjacent,
                                 // and with dirt otherwise.
                                 DrawDirtOrAcidBackground(Playfield, X, Y, ScreenX, ScreenY);
                                 DrawTexture(EntityImage.WallAcid[Playfield.Back[X, Y] - Entity.WALL_ACID_0000], new Vector2(ScreenX, ScreenY));
                             }
-                            else if (Playfield.Back[X, Y] >= Entity.FIRST_CHAR && Playfield.Back[X, Y] <= Entity.FIRST_CHAR + 57)
+                            else if (Playfield.Back[X, Y] >= Entity.FIRST_CHAR && Playfield.Back[X, Y] <= Entity.LAST_CHAR)
                             {
                                 DrawTexture(EntityImage.Char[Playfield.Back[X, Y] - Entity.FIRST_CHAR], new Vector2(ScreenX, ScreenY));
                             }
@@ -238,8 +238,8 @@ public class PlayfieldView : Control
                     // offset.
                     if (Playfield.FrontRotation[X, Y] == 0)
                     {
-                        AdjustedScreenX += (int)(Playfield.FrontTDX[X, Y] * 48 + Playfield.FrontDX[X, Y] * Playfield.Frame * 4);
-                        AdjustedScreenY += (int)(Playfield.FrontTDY[X, Y] * 48 + Playfield.FrontDY[X, Y] * Playfield.Frame * 4);
+                        AdjustedScreenX += Playfield.FrontTDX[X, Y] * 48 + Playfield.FrontDX[X, Y] * Playfield.Frame * 4;
+                        AdjustedScreenY += Playfield.FrontTDY[X, Y] * 48 + Playfield.FrontDY[X, Y] * Playfield.Frame * 4;
                     }
 
                     switch (Playfield.Front[X, Y])
@@ -465,63 +465,63 @@ public class PlayfieldView : Control
                             // draw nothing.
                             switch (Playfield.Gravity)
                             {
-                                case 1:
-                                    DrawTexture(Boulder.UpFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), OldBorderFade);
-                                    DrawTexture(Emerald.UpFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), NewBorderFade);
+                                case Playfield.GRAVITY_UP:
+                                    DrawTexture(Boulder.UpFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), OldImageFade);
+                                    DrawTexture(Emerald.UpFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), NewImageFade);
                                     break;
-                                case 2:
-                                    DrawTexture(Boulder.DownFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), OldBorderFade);
-                                    DrawTexture(Emerald.DownFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), NewBorderFade);
+                                case Playfield.GRAVITY_DOWN:
+                                    DrawTexture(Boulder.DownFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), OldImageFade);
+                                    DrawTexture(Emerald.DownFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), NewImageFade);
                                     break;
-                                case 3:
-                                    DrawTexture(Boulder.LeftFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), OldBorderFade);
-                                    DrawTexture(Emerald.LeftFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), NewBorderFade);
+                                case Playfield.GRAVITY_LEFT:
+                                    DrawTexture(Boulder.LeftFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), OldImageFade);
+                                    DrawTexture(Emerald.LeftFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), NewImageFade);
                                     break;
-                                case 4:
-                                    DrawTexture(Boulder.RightFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), OldBorderFade);
-                                    DrawTexture(Emerald.RightFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), NewBorderFade);
+                                case Playfield.GRAVITY_RIGHT:
+                                    DrawTexture(Boulder.RightFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), OldImageFade);
+                                    DrawTexture(Emerald.RightFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), NewImageFade);
                                     break;
                             }
                             break;
                         case Entity.EMERALD_MORPHING_TO_SAPPHIRE:
                             switch (Playfield.Gravity)
                             {
-                                case 1:
-                                    DrawTexture(Emerald.UpFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), OldBorderFade);
-                                    DrawTexture(Sapphire.UpFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), NewBorderFade);
+                                case Playfield.GRAVITY_UP:
+                                    DrawTexture(Emerald.UpFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), OldImageFade);
+                                    DrawTexture(Sapphire.UpFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), NewImageFade);
                                     break;
-                                case 2:
-                                    DrawTexture(Emerald.DownFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), OldBorderFade);
-                                    DrawTexture(Sapphire.DownFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), NewBorderFade);
+                                case Playfield.GRAVITY_DOWN:
+                                    DrawTexture(Emerald.DownFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), OldImageFade);
+                                    DrawTexture(Sapphire.DownFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), NewImageFade);
                                     break;
-                                case 3:
-                                    DrawTexture(Emerald.LeftFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), OldBorderFade);
-                                    DrawTexture(Sapphire.LeftFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), NewBorderFade);
+                                case Playfield.GRAVITY_LEFT:
+                                    DrawTexture(Emerald.LeftFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), OldImageFade);
+                                    DrawTexture(Sapphire.LeftFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), NewImageFade);
                                     break;
-                                case 4:
-                                    DrawTexture(Emerald.RightFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), OldBorderFade);
-                                    DrawTexture(Sapphire.RightFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), NewBorderFade);
+                                case Playfield.GRAVITY_RIGHT:
+                                    DrawTexture(Emerald.RightFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), OldImageFade);
+                                    DrawTexture(Sapphire.RightFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), NewImageFade);
                                     break;
                             }
                             break;
                         case Entity.SAPPHIRE_MORPHING_TO_BOULDER:
                             switch (Playfield.Gravity)
                             {
-                                case 1:
-                                    DrawTexture(Sapphire.UpFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), OldBorderFade);
-                                    DrawTexture(Boulder.UpFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), NewBorderFade);
+                                case Playfield.GRAVITY_UP:
+                                    DrawTexture(Sapphire.UpFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), OldImageFade);
+                                    DrawTexture(Boulder.UpFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), NewImageFade);
                                     break;
-                                case 2:
-                                    DrawTexture(Sapphire.DownFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), OldBorderFade);
-                                    DrawTexture(Boulder.DownFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), NewBorderFade);
+                                case Playfield.GRAVITY_DOWN:
+                                    DrawTexture(Sapphire.DownFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), OldImageFade);
+                                    DrawTexture(Boulder.DownFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), NewImageFade);
                                     break;
-                                case 3:
-                                    DrawTexture(Sapphire.LeftFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), OldBorderFade);
-                                    DrawTexture(Boulder.LeftFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), NewBorderFade);
+                                case Playfield.GRAVITY_LEFT:
+                                    DrawTexture(Sapphire.LeftFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), OldImageFade);
+                                    DrawTexture(Boulder.LeftFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), NewImageFade);
                                     break;
-                                case 4:
-                                    DrawTexture(Sapphire.RightFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), OldBorderFade);
-                                    DrawTexture(Boulder.RightFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), NewBorderFade);
+                                case Playfield.GRAVITY_RIGHT:
+                                    DrawTexture(Sapphire.RightFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), OldImageFade);
+                                    DrawTexture(Boulder.RightFrames[0][0], new Vector2(AdjustedScreenX, AdjustedScreenY), NewImageFade);
                                     break;
                             }
                             break;
@@ -652,9 +652,9 @@ public class PlayfieldView : Control
 
                 // The splash direction comes from the entering object's motion, or from the
                 // player's when the player is on that cell. Vertical motion is checked before
-                // horizontal. ScreenY + 48 - 48 + 5 is ScreenY + 5.
+                // horizontal.
                 if (Playfield.FrontDY[SplashX, SplashY] > 0 || (Playfield.Player.X == SplashX && Playfield.Player.Y == SplashY && Playfield.Player.MoveY > 0))
-                    DrawTexture(EntityImage.AcidSplashUp[Playfield.Frame], new Vector2(ScreenX - 48, ScreenY + 48 - 48 + 5));
+                    DrawTexture(EntityImage.AcidSplashUp[Playfield.Frame], new Vector2(ScreenX - 48, ScreenY + 5));
                 else if (Playfield.FrontDY[SplashX, SplashY] < 0 || (Playfield.Player.X == SplashX && Playfield.Player.Y == SplashY && Playfield.Player.MoveY < 0))
                     DrawTexture(EntityImage.AcidSplashDown[Playfield.Frame], new Vector2(ScreenX - 48, ScreenY - 5));
                 else if (Playfield.FrontDX[SplashX, SplashY] > 0 || (Playfield.Player.X == SplashX && Playfield.Player.Y == SplashY && Playfield.Player.MoveX > 0))
@@ -716,10 +716,10 @@ public class PlayfieldView : Control
         {
             if ((X > 0 && Playfield.Front[X - 1, Y] == Entity.DIRT) || (Y > 0 && Playfield.Front[X, Y - 1] == Entity.DIRT))
             {
-                int TileSize = 24;
+                int QuarterSize = 24;
                 // The source and destination quarters match, so the dirt texture lines up with the
                 // adjoining dirt tile.
-                DrawTextureRectRegion(EntityImage.Dirt[0], new Rect2(ScreenX, ScreenY, TileSize, TileSize), new Rect2(0, 0, TileSize, TileSize));
+                DrawTextureRectRegion(EntityImage.Dirt[0], new Rect2(ScreenX, ScreenY, QuarterSize, QuarterSize), new Rect2(0, 0, QuarterSize, QuarterSize));
             }
         }
     }
@@ -730,8 +730,8 @@ public class PlayfieldView : Control
         {
             if ((X < Playfield.Width - 1 && Playfield.Front[X + 1, Y] == Entity.DIRT) || (Y > 0 && Playfield.Front[X, Y - 1] == Entity.DIRT))
             {
-                int TileSize = 24;
-                DrawTextureRectRegion(EntityImage.Dirt[0], new Rect2(ScreenX + TileSize, ScreenY, TileSize, TileSize), new Rect2(TileSize, 0, TileSize, TileSize));
+                int QuarterSize = 24;
+                DrawTextureRectRegion(EntityImage.Dirt[0], new Rect2(ScreenX + QuarterSize, ScreenY, QuarterSize, QuarterSize), new Rect2(QuarterSize, 0, QuarterSize, QuarterSize));
             }
         }
     }
@@ -742,8 +742,8 @@ public class PlayfieldView : Control
         {
             if ((X > 0 && Playfield.Front[X - 1, Y] == Entity.DIRT) || (Y < Playfield.Height - 1 && Playfield.Front[X, Y + 1] == Entity.DIRT))
             {
-                int TileSize = 24;
-                DrawTextureRectRegion(EntityImage.Dirt[0], new Rect2(ScreenX, ScreenY + TileSize, TileSize, TileSize), new Rect2(0, TileSize, TileSize, TileSize));
+                int QuarterSize = 24;
+                DrawTextureRectRegion(EntityImage.Dirt[0], new Rect2(ScreenX, ScreenY + QuarterSize, QuarterSize, QuarterSize), new Rect2(0, QuarterSize, QuarterSize, QuarterSize));
             }
         }
     }
@@ -754,8 +754,8 @@ public class PlayfieldView : Control
         {
             if ((X < Playfield.Width - 1 && Playfield.Front[X + 1, Y] == Entity.DIRT) || (Y < Playfield.Height - 1 && Playfield.Front[X, Y + 1] == Entity.DIRT))
             {
-                int TileSize = 24;
-                DrawTextureRectRegion(EntityImage.Dirt[0], new Rect2(ScreenX + TileSize, ScreenY + TileSize, TileSize, TileSize), new Rect2(TileSize, TileSize, TileSize, TileSize));
+                int QuarterSize = 24;
+                DrawTextureRectRegion(EntityImage.Dirt[0], new Rect2(ScreenX + QuarterSize, ScreenY + QuarterSize, QuarterSize, QuarterSize), new Rect2(QuarterSize, QuarterSize, QuarterSize, QuarterSize));
             }
         }
     }
@@ -763,14 +763,14 @@ public class PlayfieldView : Control
     /// <summary>
     /// Maps an acid entity to its image. Any other value returns a character glyph.
     /// </summary>
-    public Texture GetAcidImage(int Entity)
+    public Texture GetAcidImage(int Acid)
     {
-        switch (Entity)
+        switch (Acid)
         {
-            case global::Entity.ACID_UP: return EntityImage.AcidUp;
-            case global::Entity.ACID_DOWN: return EntityImage.AcidDown;
-            case global::Entity.ACID_LEFT: return EntityImage.AcidLeft;
-            case global::Entity.ACID_RIGHT: return EntityImage.AcidRight;
+            case Entity.ACID_UP: return EntityImage.AcidUp;
+            case Entity.ACID_DOWN: return EntityImage.AcidDown;
+            case Entity.ACID_LEFT: return EntityImage.AcidLeft;
+            case Entity.ACID_RIGHT: return EntityImage.AcidRight;
             default: return EntityImage.Char[43];
         }
     }
@@ -786,8 +786,8 @@ public class PlayfieldView : Control
             int AdjacentAcidEntity = Playfield.GetAdjacentAcidTopLeft(X, Y);
             if (AdjacentAcidEntity > 0)
             {
-                int TileSize = 24;
-                DrawTextureRectRegion(GetAcidImage(AdjacentAcidEntity), new Rect2(ScreenX, ScreenY, TileSize, TileSize), new Rect2(0, 0, TileSize, TileSize));
+                int QuarterSize = 24;
+                DrawTextureRectRegion(GetAcidImage(AdjacentAcidEntity), new Rect2(ScreenX, ScreenY, QuarterSize, QuarterSize), new Rect2(0, 0, QuarterSize, QuarterSize));
             }
             else
             {
@@ -800,8 +800,8 @@ public class PlayfieldView : Control
             int AdjacentAcidEntity = Playfield.GetAdjacentAcidTopRight(X, Y);
             if (AdjacentAcidEntity > 0)
             {
-                int TileSize = 24;
-                DrawTextureRectRegion(GetAcidImage(AdjacentAcidEntity), new Rect2(ScreenX + TileSize, ScreenY, TileSize, TileSize), new Rect2(TileSize, 0, TileSize, TileSize));
+                int QuarterSize = 24;
+                DrawTextureRectRegion(GetAcidImage(AdjacentAcidEntity), new Rect2(ScreenX + QuarterSize, ScreenY, QuarterSize, QuarterSize), new Rect2(QuarterSize, 0, QuarterSize, QuarterSize));
             }
             else
             {
@@ -814,8 +814,8 @@ public class PlayfieldView : Control
             int AdjacentAcidEntity = Playfield.GetAdjacentAcidBottomLeft(X, Y);
             if (AdjacentAcidEntity > 0)
             {
-                int TileSize = 24;
-                DrawTextureRectRegion(GetAcidImage(AdjacentAcidEntity), new Rect2(ScreenX, ScreenY + TileSize, TileSize, TileSize), new Rect2(0, TileSize, TileSize, TileSize));
+                int QuarterSize = 24;
+                DrawTextureRectRegion(GetAcidImage(AdjacentAcidEntity), new Rect2(ScreenX, ScreenY + QuarterSize, QuarterSize, QuarterSize), new Rect2(0, QuarterSize, QuarterSize, QuarterSize));
             }
             else
             {
@@ -828,8 +828,8 @@ public class PlayfieldView : Control
             int AdjacentAcidEntity = Playfield.GetAdjacentAcidBottomRight(X, Y);
             if (AdjacentAcidEntity > 0)
             {
-                int TileSize = 24;
-                DrawTextureRectRegion(GetAcidImage(AdjacentAcidEntity), new Rect2(ScreenX + TileSize, ScreenY + TileSize, TileSize, TileSize), new Rect2(TileSize, TileSize, TileSize, TileSize));
+                int QuarterSize = 24;
+                DrawTextureRectRegion(GetAcidImage(AdjacentAcidEntity), new Rect2(ScreenX + QuarterSize, ScreenY + QuarterSize, QuarterSize, QuarterSize), new Rect2(QuarterSize, QuarterSize, QuarterSize, QuarterSize));
             }
             else
             {
