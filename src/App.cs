@@ -321,7 +321,7 @@ public class App : Control
 		}
 		Add(HUD, new TextureRect(), "Dynamite");
 		var KeyContainer = Add(HUD, new HBoxContainer(), "KeyContainer");
-		for (int KeyIndex = 0; KeyIndex < 6; KeyIndex++) { Add(KeyContainer, new TextureRect(), "Key" + KeyIndex); }
+		for (int KeyIndex = 0; KeyIndex < Entity.KEY_COLORS; KeyIndex++) { Add(KeyContainer, new TextureRect(), "Key" + KeyIndex); }
 
 		var Info = Add(Screen, new InfoMenu(), "InfoMenu", false);
 		Add(Info, new Label(), "TitleLabel");

@@ -136,7 +136,7 @@ public class Gameplay : Control
   {
     InfoMenu.Hide();
     Playing = true;
-    if (Level.Context == 2) { API.GeneratedLevelPlay(); }
+    if (Level.Context == Level.CONTEXT_GENERATED) { API.GeneratedLevelPlay(); }
   }
 
   public void InfoMenuGenerateNewLevelButtonPressed()
@@ -184,7 +184,7 @@ public class Gameplay : Control
   public void PauseMenuGenerateNewLevelButtonPressed()
   {
     // Only context 2 levels can be regenerated; other contexts ignore the request.
-    if (Level.Context != 2) { return; }
+    if (Level.Context != Level.CONTEXT_GENERATED) { return; }
 
     Randomizer.GenerateLevel();
     Start();
@@ -269,7 +269,7 @@ public class Gameplay : Control
   public void UpdateInventory()
   {
     // Six key slots match the six child icons of KeyControl.
-    for (int KeyIndex = 0; KeyIndex < 6; KeyIndex++)
+    for (int KeyIndex = 0; KeyIndex < Entity.KEY_COLORS; KeyIndex++)
     {
       if (Current.Player.Keys[KeyIndex]) { KeyControl.GetChild<TextureRect>(KeyIndex).Texture = EntityImage.KeySmall[KeyIndex]; }
       else { KeyControl.GetChild<TextureRect>(KeyIndex).Texture = EntityImage.KeySmallNone; }
@@ -295,20 +295,20 @@ public class Gameplay : Control
     string Text = "Esc: Menu   Arrows: Move   Shift+Arrows: Nudge   Enter: Dynamite   Space: Warp   Home: Quicksave";
     if (Quicksave.CyclesElapsed > 0) { Text += "   R: Quickload   Shift+R: Restart"; }
     else { Text += "   R: Restart"; }
-    if (Level.Context == 2) { Text += "   G: Generate New Level"; }
+    if (Level.Context == Level.CONTEXT_GENERATED) { Text += "   G: Generate New Level"; }
     ControlsLabel.Text = Text;
   }
 
   public void UpdateTitleLabel()
   {
     string Text;
-    if (Level.Context == 2) { Text = "Generated Level"; }
+    if (Level.Context == Level.CONTEXT_GENERATED) { Text = "Generated Level"; }
     else
     {
       if (Level.Title != "") { Text = Level.Title; }
       else { Text = "Untitled"; }
       if (Level.Username != "") { Text += " (by " + Level.Username + ")"; }
-      else if (Level.Context == 3 && AppData.Username != "") { Text += " (by " + AppData.Username + ")"; }
+      else if (Level.Context == Level.CONTEXT_EDITOR && AppData.Username != "") { Text += " (by " + AppData.Username + ")"; }
     }
     // Keeps title plus controls within 190 characters, leaving 3 for spacing.
     int MaxLength = 190 - ControlsLabel.Text.Length - 3;
@@ -335,7 +335,7 @@ public class Gameplay : Control
 
   public void EndGameplay()
   {
-    if (Level.Context == 3) { App.GoToEditor(); }
+    if (Level.Context == Level.CONTEXT_EDITOR) { App.GoToEditor(); }
     else { App.GoToMainMenu(); }
   }
 
@@ -362,10 +362,10 @@ public class Gameplay : Control
     // Logged-in players report completion only for context 2; others report for contexts 1 and 2.
     if (App.IsLoggedIn())
     {
-      if (Level.Context == 2) { API.LevelCompleted(); }
+      if (Level.Context == Level.CONTEXT_GENERATED) { API.LevelCompleted(); }
     }
     else
-    if (Level.Context == 1 || Level.Context == 2) { API.LevelCompleted(); }
+    if (Level.Context == Level.CONTEXT_CREATED || Level.Context == Level.CONTEXT_GENERATED) { API.LevelCompleted(); }
   }
 
   /// <summary>
@@ -398,7 +398,7 @@ public class Gameplay : Control
     Quicksave.UpdateSize();
 
     // Remote lists are rebuilt from the tiles below, so old entries must go first.
-    for (int DoorIndex = 0; DoorIndex < 6; DoorIndex++) { Level.DoorRemotes[DoorIndex].Clear(); }
+    for (int DoorIndex = 0; DoorIndex < Entity.KEY_COLORS; DoorIndex++) { Level.DoorRemotes[DoorIndex].Clear(); }
 
     // Playfield coordinates are one higher than level coordinates on each axis, so level tile
     // (0,0) lands at (1,1).
@@ -586,8 +586,8 @@ public class Gameplay : Control
     CompletedMenu.UpdateCompletedMenu();
     CompletedMenu.Hide();
 
-    // Context 3 starts playing at once; other contexts show the info menu first.
-    if (Level.Context == 3)
+    // The editor context starts playing at once; other contexts show the info menu first.
+    if (Level.Context == Level.CONTEXT_EDITOR)
     {
       InfoMenu.Hide();
       Playing = true;

@@ -40,7 +40,7 @@ public class InfoMenu : CenterContainer {
 		// Column widths here must match the row format in UpdateHighScores so headers line up with
 		// scores.
 		HighScoreHeaderLabel.Text = string.Format(
-			"{0,4}  {1,-" + PLAYER_WIDTH + "}  {2,6}  {3,12}  {4,-" + ADDED_WIDTH + "}", "Rank", "Player", "Gems", "Time Elapsed", "Added"
+			"{0," + RANK_WIDTH + "}  {1,-" + PLAYER_WIDTH + "}  {2," + GEMS_WIDTH + "}  {3," + TIME_ELAPSED_WIDTH + "}  {4,-" + ADDED_WIDTH + "}", "Rank", "Player", "Gems", "Time Elapsed", "Added"
 		);
 
 		Level.Connect("HighScoresUpdated", this, "UpdateHighScores");
@@ -77,7 +77,7 @@ public class InfoMenu : CenterContainer {
 		foreach(HighScoreInfo HighScore in Level.HighScoresNormal) {
 			var NewLabel = new Label();
 			NewLabel.Text = string.Format(
-				"{0,4}  {1,-" + PLAYER_WIDTH + "}  {2,6}  {3,12}  {4," + ADDED_WIDTH + "}",
+				"{0," + RANK_WIDTH + "}  {1,-" + PLAYER_WIDTH + "}  {2," + GEMS_WIDTH + "}  {3," + TIME_ELAPSED_WIDTH + "}  {4," + ADDED_WIDTH + "}",
 				HighScore.Rank, HighScore.Username.Left(PLAYER_WIDTH), HighScore.Gems, HighScore.TimeElapsed, HighScore.AddedOn
 			);
 			// The logged-in player's own rows are coloured yellow.

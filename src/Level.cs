@@ -75,8 +75,8 @@ public class Level : Node {
 	public override void _Ready() {
 		App = GetNode<App>("/root/App");
 		TileMap = GetNode<Editor>("/root/App/Editor").FindNode("LevelTileMap", true, true) as TileMap;
-		DoorRemotes = new List<int>[6];
-		for(int Index = 0; Index < 6; Index++) {
+		DoorRemotes = new List<int>[Entity.KEY_COLORS];
+		for(int Index = 0; Index < Entity.KEY_COLORS; Index++) {
 			DoorRemotes[Index] = new List<int>();
 		}
 		HighScoresEasy = new List<HighScoreInfo>();
@@ -106,8 +106,8 @@ public class Level : Node {
 
 		// Cells outside the new size are removed across the full 400 by 400 maximum so that a
 		// shrink leaves nothing behind.
-		for(int Y = 0; Y < 400; Y++) {
-			for(int X = 0; X < 400; X++) {
+		for(int Y = 0; Y < MAX_HEIGHT; Y++) {
+			for(int X = 0; X < MAX_WIDTH; X++) {
 				if(X >= Width || Y >= Height) RemoveTile(X, Y);
 			}
 		}

@@ -71,7 +71,7 @@ public class MainMenu : Godot.Control
   /// </summary>
   public void PlayCreatedLevelButtonPressed()
   {
-    Level.Context = 1;
+    Level.Context = Level.CONTEXT_CREATED;
     TopMenu.Hide();
     PlayCreatedLevel.Show();
     // The list is fetched only the first time it is empty; later visits keep the loaded levels
@@ -84,7 +84,7 @@ public class MainMenu : Godot.Control
 
   public void PlayGeneratedLevelButtonPressed()
   {
-    Level.Context = 2;
+    Level.Context = Level.CONTEXT_GENERATED;
     // The level is generated before switching to gameplay, so gameplay starts on the new level.
     Randomizer.GenerateLevel();
     App.GoToGameplay();
@@ -92,7 +92,7 @@ public class MainMenu : Godot.Control
 
   public void PlayTutorialButtonPressed()
   {
-    Level.Context = 1;
+    Level.Context = Level.CONTEXT_CREATED;
     TopMenu.Hide();
     PlayTutorial.Show();
     if (PlayTutorial.TutorialLevels.Count == 0)

@@ -166,7 +166,7 @@ public class PauseMenu : Godot.CenterContainer
       QuickloadButton.Disabled = true;
       RestartButton.Text = "Restart [R]";
     }
-    GenerateNewLevelButton.Disabled = !(Level.Context == 2);
+    GenerateNewLevelButton.Disabled = Level.Context != Level.CONTEXT_GENERATED;
   }
 
   public void ContinueButtonPressed()

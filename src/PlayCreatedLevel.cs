@@ -50,7 +50,7 @@ public class PlayCreatedLevel : PanelContainer
 
 		// Column widths here match the *_WIDTH constants and the row format in UpdateLevelButtons,
 		// so header and rows line up.
-		HeaderLabel.Text = string.Format("{0,4}  {1,-55}  {2,-15}  {3,-15}  Updated", "Rank", "Title", "Tags", "Creator");
+		HeaderLabel.Text = string.Format("{0," + RANK_WIDTH + "}  {1,-" + TITLE_WIDTH + "}  {2,-" + TAGS_WIDTH + "}  {3,-" + CREATOR_WIDTH + "}  Updated", "Rank", "Title", "Tags", "Creator");
 
 		// Setting Pressed may raise the toggled signal, which saves AppData and rebuilds the list.
 		FeaturedCheckBox.Pressed = AppData.FilterFeatured;
@@ -197,7 +197,7 @@ public class PlayCreatedLevel : PanelContainer
 			// characters.
 			var LevelTags = string.Join(", ", level.Tags).Left(TAGS_WIDTH);
 			var LevelCreator = level.Creator.Left(CREATOR_WIDTH);
-			var ButtonText = string.Format("{0,4}  {1,-55}  {2,-15}  {3,-15}  {4}", LevelRank, LevelTitle, LevelTags, LevelCreator, level.Updated);
+			var ButtonText = string.Format("{0," + RANK_WIDTH + "}  {1,-" + TITLE_WIDTH + "}  {2,-" + TAGS_WIDTH + "}  {3,-" + CREATOR_WIDTH + "}  {4}", LevelRank, LevelTitle, LevelTags, LevelCreator, level.Updated);
 
 			var Button = new Button
 			{

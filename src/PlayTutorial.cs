@@ -53,7 +53,7 @@ public class PlayTutorial : PanelContainer
 		//Set initial values
 		TutorialLevels = new List<LevelInfo>();
 		// Rank column is right-aligned to 4 characters, matching the widest rank text "999+".
-		HeaderLabel.Text = string.Format("{0,4}  {1,-" + TITLE_WIDTH + "}  {2,-" + TAGS_WIDTH + "}  {3,-" + CREATOR_WIDTH + "}  Updated",
+		HeaderLabel.Text = string.Format("{0," + RANK_WIDTH + "}  {1,-" + TITLE_WIDTH + "}  {2,-" + TAGS_WIDTH + "}  {3,-" + CREATOR_WIDTH + "}  Updated",
 				"Rank", "Title", "Tags", "Creator");
 		ButtonTheme = GD.Load<Theme>("res://Style/LevelButton.tres");
 		
@@ -185,7 +185,7 @@ public class PlayTutorial : PanelContainer
 			string TitleText = Level.Title.Left(TITLE_WIDTH);
 			string TagsText = string.Join(", ", Level.Tags).Left(TAGS_WIDTH);
 			string CreatorText = Level.Creator.Left(CREATOR_WIDTH);
-			string ButtonText = string.Format("{0,4}  {1,-" + TITLE_WIDTH + "}  {2,-" + TAGS_WIDTH + "}  {3,-" + CREATOR_WIDTH + "}  {4}",
+			string ButtonText = string.Format("{0," + RANK_WIDTH + "}  {1,-" + TITLE_WIDTH + "}  {2,-" + TAGS_WIDTH + "}  {3,-" + CREATOR_WIDTH + "}  {4}",
 				RankText, TitleText, TagsText, CreatorText, Level.Updated);
 			// SizeFlagsHorizontal 0 keeps the button at its minimum width instead of filling the
 			// container.
