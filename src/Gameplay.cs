@@ -106,7 +106,7 @@ public class Gameplay : Control
       if (Input.IsActionPressed("warp")) { Repeat = 6; }
 
       ulong BeforeTicks = OS.GetTicksMsec();
-      for (int LoopI = 0; LoopI < Repeat; LoopI++)
+      for (int i = 0; i < Repeat; i++)
       {
         Current.Tick();
         // Logic time is sampled only when the tick ends on frame 0.
@@ -262,8 +262,7 @@ public class Gameplay : Control
 
   public void UpdatePerformanceLabel()
   {
-    string Text = string.Format("{0} ms logic   {1} ms render   {2} fps", LogicMS, RenderMS, Engine.GetFramesPerSecond());
-    PerformanceLabel.Text = Text;
+    PerformanceLabel.Text = string.Format("{0} ms logic   {1} ms render   {2} fps", LogicMS, RenderMS, Engine.GetFramesPerSecond());
   }
 
   public void UpdateInventory()

@@ -321,7 +321,7 @@ public class Level : Node {
 					case Entity.EXIT: ExitCount++; break;
 					case Entity.BEACON_ACTIVE: ActiveBeaconCount++; break;
 					case Entity.ACID_UP: {
-						if(IsAcidValid(X, Y, 1, 0, 0, 1) == false) {
+						if(!IsAcidValid(X, Y, 1, 0, 0, 1)) {
 							// Only the first 20 acid errors are listed; the rest are counted and
 							// reported in one summary line.
 							if(ErrorCount < 20) {
@@ -334,7 +334,7 @@ public class Level : Node {
 						}
 						break;
 					} case Entity.ACID_DOWN: {
-						if(IsAcidValid(X, Y, 1, 0, 0, -1) == false) {
+						if(!IsAcidValid(X, Y, 1, 0, 0, -1)) {
 							if(ErrorCount < 20) {
 								Errors.Add(string.Format("Acid is malformed at ({0}, {1}).", X, Y));
 								ErrorCount++;
@@ -345,7 +345,7 @@ public class Level : Node {
 						}
 						break;
 					} case Entity.ACID_LEFT: {
-						if(IsAcidValid(X, Y, 0, 1, 1, 0) == false) {
+						if(!IsAcidValid(X, Y, 0, 1, 1, 0)) {
 							if(ErrorCount < 20) {
 								Errors.Add(string.Format("Acid is malformed at ({0}, {1}).", X, Y));
 								ErrorCount++;
@@ -356,7 +356,7 @@ public class Level : Node {
 						}
 						break;
 					} case Entity.ACID_RIGHT: {
-						if(IsAcidValid(X, Y, 0, 1, -1, 0) == false) {
+						if(!IsAcidValid(X, Y, 0, 1, -1, 0)) {
 							if(ErrorCount < 20) {
 								Errors.Add(string.Format("Acid is malformed at ({0}, {1}).", X, Y));
 								ErrorCount++;

@@ -13,7 +13,7 @@ using Godot;
 // - RestartButton
 // - GenerateNewLevelButton
 // - MusicButton
-public class PauseMenu : Godot.CenterContainer
+public class PauseMenu : CenterContainer
 {
   [Signal]
   delegate void ContinueSignal();
@@ -70,8 +70,8 @@ public class PauseMenu : Godot.CenterContainer
     // Shortcuts apply only while gameplay is visible and no completed, death or info menu is open;
     // releases and key repeats are ignored.
     if (!Gameplay.Visible) { return; }
-    if ((CompletedMenu.Visible) || (DeathMenu.Visible) || (InfoMenu.Visible)) { return; }
-    if ((!Event.Pressed) || (Event.Echo)) { return; }
+    if (CompletedMenu.Visible || DeathMenu.Visible || InfoMenu.Visible) { return; }
+    if (!Event.Pressed || Event.Echo) { return; }
 
     // While the confirm dialog is open only Q (confirm quit) and Escape (cancel) are accepted.
     if (Confirm.Visible)
@@ -109,7 +109,7 @@ public class PauseMenu : Godot.CenterContainer
           GetTree().SetInputAsHandled();
           // R reloads the quicksave when there is one; Shift-R, or R with no quicksave, restarts.
           // UpdatePauseMenu shows the same rule on the buttons.
-          if ((Quicksave.CyclesElapsed > 0) && (!Event.Shift))
+          if (Quicksave.CyclesElapsed > 0 && !Event.Shift)
           {
             QuickloadButtonPressed();
           }

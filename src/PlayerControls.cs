@@ -119,44 +119,37 @@ public class PlayerControls : Node
 	/// </summary>
 	public void Analyze()
 	{
-		int ButtonUpCount;
-		int ButtonDownCount;
-		int ButtonLeftCount;
-		int ButtonRightCount;
-		int ButtonNudgeCount;
-		int ButtonDynamiteCount;
-
-		ButtonUpCount = 0;
-		ButtonDownCount = 0;
-		ButtonLeftCount = 0;
-		ButtonRightCount = 0;
-		ButtonNudgeCount = 0;
-		ButtonDynamiteCount = 0;
+		int ButtonUpCount = 0;
+		int ButtonDownCount = 0;
+		int ButtonLeftCount = 0;
+		int ButtonRightCount = 0;
+		int ButtonNudgeCount = 0;
+		int ButtonDynamiteCount = 0;
 
 		for (int frame = 0; frame < 12; frame++)
 		{
-			if (UpBuffer[frame] == true) { ButtonUpCount++; }
-			if (DownBuffer[frame] == true) { ButtonDownCount++; }
-			if (LeftBuffer[frame] == true) { ButtonLeftCount++; }
-			if (RightBuffer[frame] == true) { ButtonRightCount++; }
-			if (NudgeBuffer[frame] == true) { ButtonNudgeCount++; }
-			if (DynamiteBuffer[frame] == true) { ButtonDynamiteCount++; }
+			if (UpBuffer[frame]) { ButtonUpCount++; }
+			if (DownBuffer[frame]) { ButtonDownCount++; }
+			if (LeftBuffer[frame]) { ButtonLeftCount++; }
+			if (RightBuffer[frame]) { ButtonRightCount++; }
+			if (NudgeBuffer[frame]) { ButtonNudgeCount++; }
+			if (DynamiteBuffer[frame]) { ButtonDynamiteCount++; }
 		}
 
-		// These locals hide the fields; the result is written to either Move or Nudge below.
-		var MoveX = 0;
-		var MoveY = 0;
+		// The result is written to either Move or Nudge below.
+		var DirectionX = 0;
+		var DirectionY = 0;
 
-		if ((ButtonUpCount > 0 && ButtonUpCount < 12 && UpContinued == false) || ButtonUpCount == 12)
-		{ MoveX = 0; MoveY = -1; }
-		else if ((ButtonDownCount > 0 && ButtonDownCount < 12 && DownContinued == false) || ButtonDownCount == 12)
-		{ MoveX = 0; MoveY = 1; }
-		else if ((ButtonLeftCount > 0 && ButtonLeftCount < 12 && LeftContinued == false) || ButtonLeftCount == 12)
-		{ MoveX = -1; MoveY = 0; }
-		else if ((ButtonRightCount > 0 && ButtonRightCount < 12 && RightContinued == false) || ButtonRightCount == 12)
-		{ MoveX = 1; MoveY = 0; }
+		if ((ButtonUpCount > 0 && ButtonUpCount < 12 && !UpContinued) || ButtonUpCount == 12)
+		{ DirectionX = 0; DirectionY = -1; }
+		else if ((ButtonDownCount > 0 && ButtonDownCount < 12 && !DownContinued) || ButtonDownCount == 12)
+		{ DirectionX = 0; DirectionY = 1; }
+		else if ((ButtonLeftCount > 0 && ButtonLeftCount < 12 && !LeftContinued) || ButtonLeftCount == 12)
+		{ DirectionX = -1; DirectionY = 0; }
+		else if ((ButtonRightCount > 0 && ButtonRightCount < 12 && !RightContinued) || ButtonRightCount == 12)
+		{ DirectionX = 1; DirectionY = 0; }
 
-		if ((ButtonDynamiteCount > 0 && ButtonDynamiteCount < 12 && DynamiteContinued == false) || ButtonDynamiteCount == 12)
+		if ((ButtonDynamiteCount > 0 && ButtonDynamiteCount < 12 && !DynamiteContinued) || ButtonDynamiteCount == 12)
 		{
 			Dynamite = true;
 		}
@@ -167,19 +160,19 @@ public class PlayerControls : Node
 
 		// Nudge turns the chosen direction into a nudge. A carried-over nudge needs at least 6 of
 		// the 12 frames, e.g. 5 held frames after a held cycle gives a normal move.
-		if ((ButtonNudgeCount > 0 && NudgeContinued == false) || (ButtonNudgeCount >= 6 && NudgeContinued == true))
+		if ((ButtonNudgeCount > 0 && !NudgeContinued) || (ButtonNudgeCount >= 6 && NudgeContinued))
 		{
-			this.NudgeX = MoveX;
-			this.NudgeY = MoveY;
-			this.MoveX = 0;
-			this.MoveY = 0;
+			NudgeX = DirectionX;
+			NudgeY = DirectionY;
+			MoveX = 0;
+			MoveY = 0;
 		}
 		else
 		{
-			this.MoveX = MoveX;
-			this.MoveY = MoveY;
-			this.NudgeX = 0;
-			this.NudgeY = 0;
+			MoveX = DirectionX;
+			MoveY = DirectionY;
+			NudgeX = 0;
+			NudgeY = 0;
 		}
 	}
 }

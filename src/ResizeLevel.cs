@@ -85,7 +85,7 @@ public class ResizeLevel : Control
 		WidthValid = (RegularExpressionMatch != null && Text.ToInt() >= 1 && Text.ToInt() <= 400);
 		
 		//Enable or disable the OK button
-		OKButton.Disabled = (WidthValid == false || HeightValid == false);
+		OKButton.Disabled = !WidthValid || !HeightValid;
 	}
 
 	//Called when the contents of the height line edit change
@@ -99,6 +99,6 @@ public class ResizeLevel : Control
 		HeightValid = (RegularExpressionMatch != null && Text.ToInt() >= 1 && Text.ToInt() <= 400);
 		
 		//Enable or disable the OK button
-		OKButton.Disabled = (WidthValid == false || HeightValid == false);
+		OKButton.Disabled = !WidthValid || !HeightValid;
 	}
 }

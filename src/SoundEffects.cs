@@ -195,23 +195,23 @@ public class SoundEffects : Node
         {
             PlaySoundWithVariance(SAPPHIRE_CRUSHING, -20, 20);
         }
-        if (Flags[3])
+        if (Flags[EXPLOSION_BOMB])
         {
             PlaySoundWithVariance(EXPLOSION_BOMB, -25, 15);
         }
-        if (Flags[4])
+        if (Flags[EXPLOSION_BUTTERFLY])
         {
             PlaySoundWithVariance(EXPLOSION_BUTTERFLY, -25, 15);
         }
-        if (Flags[5])
+        if (Flags[EXPLOSION_DYNAMITE])
         {
             PlaySoundWithVariance(EXPLOSION_DYNAMITE, -25, 15);
         }
-        if (Flags[6])
+        if (Flags[EXPLOSION_FIREFLY])
         {
             PlaySoundWithVariance(EXPLOSION_FIREFLY, -25, 15);
         }
-        if (Flags[7])
+        if (Flags[EXPLOSION_GHOST])
         {
             PlaySoundWithVariance(EXPLOSION_GHOST, -25, 15);
         }
@@ -233,13 +233,13 @@ public class SoundEffects : Node
         }
         if (Flags[KEY_TAKEN])
         {
-            PlaySoundWithVariance(8, -15);
+            PlaySoundWithVariance(KEY_TAKEN, -15);
         }
-        if (Flags[9])
+        if (Flags[DYNAMITE_TAKEN])
         {
-            PlaySoundWithVariance(9, -15);
+            PlaySoundWithVariance(DYNAMITE_TAKEN, -15);
         }
-        if (Flags[10])
+        if (Flags[DYNAMITE_PLACE])
         {            
             PlaySoundWithVariance(DYNAMITE_PLACE);
         }
@@ -251,7 +251,7 @@ public class SoundEffects : Node
         {
             PlaySoundWithVariance(PLAYER_DIG);
         }
-        if (Flags[14])
+        if (Flags[EMERALD_TAKEN])
         {
             PlaySoundWithVariance(EMERALD_TAKEN);
         }
@@ -280,13 +280,13 @@ public class SoundEffects : Node
         // truncate the oldest.
         Channels[CurrentChannel].Stop();
 
-        float[] Positions = GetAvgSoundInfo(SoundNum);
+        float[] SoundInfo = GetAvgSoundInfo(SoundNum);
         // Pan in -1..1 maps to an x position of 0..1536. A sound averaging 16 tiles right gives
         // pan 0.5 and x = 768 + 384 = 1152.
-        Channels[CurrentChannel].Position = new Vector2(768 + (768 * Positions[0]), 0);
+        Channels[CurrentChannel].Position = new Vector2(768 + (768 * SoundInfo[0]), 0);
         // Closeness 1 with multiplier 1 gives 0 dB and closeness 0 gives -10 dB. The monkey sounds
         // use a 0.6 multiplier, so even at the player's tile they play at (1 - 0.6) * -10 = -4 dB.
-        Channels[CurrentChannel].VolumeDb = (1 - (Positions[1] * VolumeMultiplier)) * -10;
+        Channels[CurrentChannel].VolumeDb = (1 - (SoundInfo[1] * VolumeMultiplier)) * -10;
 
         // If a 0 is provided for both variance parameters, variance defaults to 0.
         float Pitch = 1;
@@ -310,26 +310,26 @@ public class SoundEffects : Node
     public float[] GetAvgSoundInfo(int Sound)
     {
         int Pan = 0;
-        float Volume = 0;
+        float Distance = 0;
 
         foreach (int[] CoordinatePair in Coords[Sound])
         {
             Pan += CoordinatePair[0] - Current.Player.X;
             // The distance term is the straight-line distance. Sources at dx 6, dy 8 add 10.
-            Volume += Mathf.Sqrt((CoordinatePair[0] - Current.Player.X) * (CoordinatePair[0] - Current.Player.X) + (CoordinatePair[1] - Current.Player.Y) * (CoordinatePair[1] - Current.Player.Y));
+            Distance += Mathf.Sqrt((CoordinatePair[0] - Current.Player.X) * (CoordinatePair[0] - Current.Player.X) + (CoordinatePair[1] - Current.Player.Y) * (CoordinatePair[1] - Current.Player.Y));
         }
 
         // Every call point appended by SetFlag counts equally, so several sources of one sound
         // play once from their averaged position.
         float AvgPan = (float)Pan / Coords[Sound].Count;
-        float AvgVolume = Volume / Coords[Sound].Count;
+        float AvgDistance = Distance / Coords[Sound].Count;
 
         AvgPan = Mathf.Clamp(AvgPan, -32, 32);
-        AvgVolume = Mathf.Clamp(AvgVolume, 0, 32);
+        AvgDistance = Mathf.Clamp(AvgDistance, 0, 32);
 
         // Returns { pan in -1..1, closeness in 0..1 }, where closeness 1 means at the player and 0
         // means 32 or more away.
-        return new float[2] { AvgPan / 32, (32 - AvgVolume) / 32 };
+        return new float[2] { AvgPan / 32, (32 - AvgDistance) / 32 };
     }
 
     public void NextChannel()
