@@ -38,17 +38,17 @@ public class Bomb : Node
 		FrameOrder = new Dictionary<int,int[]>();
 
 		// Load anims
-		DownFrames[0] = ImageTools.LoadFrames( "Bomb/Bomb", 1 );
-		DownFrames[1] = ImageTools.LoadFrames( "Bomb/Bomb", 1 );
-		DownFrames[2] = ImageTools.LoadFrames( "Bomb/Bomb", 1 );
+		DownFrames[ANIMATION_IDLE] = ImageTools.LoadFrames( "Bomb/Bomb", 1 );
+		DownFrames[ANIMATION_MOVE_UP] = ImageTools.LoadFrames( "Bomb/Bomb", 1 );
+		DownFrames[ANIMATION_MOVE_DOWN] = ImageTools.LoadFrames( "Bomb/Bomb", 1 );
 		// Only the left and right moves are animated, with 12 frames each; idle and vertical moves
 		// use a single frame.
-		DownFrames[3] = ImageTools.LoadFrames( "Bomb/Bomb Left", 12 );
-		DownFrames[4] = ImageTools.LoadFrames( "Bomb/Bomb Right", 12 );
+		DownFrames[ANIMATION_MOVE_LEFT] = ImageTools.LoadFrames( "Bomb/Bomb Left", 12 );
+		DownFrames[ANIMATION_MOVE_RIGHT] = ImageTools.LoadFrames( "Bomb/Bomb Right", 12 );
 		// The frame order length must be a multiple of 12. For example, a length of 24 would
 		// alternate between two 12-frame sets across cycles.
-		FrameOrder[3] = new int[] { 0,1,2,3,4,5,6,7,8,9,10,11 };
-		FrameOrder[4] = new int[] { 0,1,2,3,4,5,6,7,8,9,10,11 };
+		FrameOrder[ANIMATION_MOVE_LEFT] = new int[] { 0,1,2,3,4,5,6,7,8,9,10,11 };
+		FrameOrder[ANIMATION_MOVE_RIGHT] = new int[] { 0,1,2,3,4,5,6,7,8,9,10,11 };
 
 		// Use the same frames for every gravity direction
 		for( int I=0; I<ANIM_COUNT; I++ )

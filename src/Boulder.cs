@@ -40,41 +40,41 @@ public class Boulder : Node
 		FrameOrder = new Dictionary<int,int[]>();
 
 		// Load anims
-		UpFrames[0] = ImageTools.LoadFrames( "Boulder/Boulder Upside Down", 1 );
+		UpFrames[ANIMATION_IDLE] = ImageTools.LoadFrames( "Boulder/Boulder Upside Down", 1 );
 
 		// Vertical moves reuse the idle frame; only horizontal moves get generated transition
 		// frames.
-		UpFrames[1] = UpFrames[0];
-		UpFrames[2] = UpFrames[0];
-		// The last argument is 16 for left and 32 for right; GetImage then indexes each result
+		UpFrames[ANIMATION_MOVE_UP] = UpFrames[ANIMATION_IDLE];
+		UpFrames[ANIMATION_MOVE_DOWN] = UpFrames[ANIMATION_IDLE];
+		// The rotate effects give 12 frames each; GetImage then indexes each result
 		// with frame numbers 0 to 11.
-		UpFrames[3] = await ImageTools.MakeTransition( UpFrames[0][0], null, 16 );
-		UpFrames[4] = await ImageTools.MakeTransition( UpFrames[0][0], null, 32 );
+		UpFrames[ANIMATION_MOVE_LEFT] = await ImageTools.MakeTransition( UpFrames[ANIMATION_IDLE][0], null, ImageTools.TRANSITION_ROTATE_LEFT );
+		UpFrames[ANIMATION_MOVE_RIGHT] = await ImageTools.MakeTransition( UpFrames[ANIMATION_IDLE][0], null, ImageTools.TRANSITION_ROTATE_RIGHT );
 
-		DownFrames[0] = ImageTools.LoadFrames( "Boulder/Boulder", 1 );
-		DownFrames[1] = DownFrames[0];
-		DownFrames[2] = DownFrames[0];
-		DownFrames[3] = await ImageTools.MakeTransition( DownFrames[0][0], null, 16 );
-		DownFrames[4] = await ImageTools.MakeTransition( DownFrames[0][0], null, 32 );
+		DownFrames[ANIMATION_IDLE] = ImageTools.LoadFrames( "Boulder/Boulder", 1 );
+		DownFrames[ANIMATION_MOVE_UP] = DownFrames[ANIMATION_IDLE];
+		DownFrames[ANIMATION_MOVE_DOWN] = DownFrames[ANIMATION_IDLE];
+		DownFrames[ANIMATION_MOVE_LEFT] = await ImageTools.MakeTransition( DownFrames[ANIMATION_IDLE][0], null, ImageTools.TRANSITION_ROTATE_LEFT );
+		DownFrames[ANIMATION_MOVE_RIGHT] = await ImageTools.MakeTransition( DownFrames[ANIMATION_IDLE][0], null, ImageTools.TRANSITION_ROTATE_RIGHT );
 
 		// Builds the left-gravity sprite from the upside-down image and the right-gravity sprite
 		// from the normal one, each by a counter-clockwise rotation followed by a vertical flip.
-		LeftFrames[0] = ImageTools.FlipVertically( ImageTools.RotateCounterClockwise( UpFrames[0] ) );
-		LeftFrames[1] = LeftFrames[0];
-		LeftFrames[2] = LeftFrames[0];
-		LeftFrames[3] = await ImageTools.MakeTransition( LeftFrames[0][0], null, 16 );
-		LeftFrames[4] = await ImageTools.MakeTransition( LeftFrames[0][0], null, 32 );
+		LeftFrames[ANIMATION_IDLE] = ImageTools.FlipVertically( ImageTools.RotateCounterClockwise( UpFrames[ANIMATION_IDLE] ) );
+		LeftFrames[ANIMATION_MOVE_UP] = LeftFrames[ANIMATION_IDLE];
+		LeftFrames[ANIMATION_MOVE_DOWN] = LeftFrames[ANIMATION_IDLE];
+		LeftFrames[ANIMATION_MOVE_LEFT] = await ImageTools.MakeTransition( LeftFrames[ANIMATION_IDLE][0], null, ImageTools.TRANSITION_ROTATE_LEFT );
+		LeftFrames[ANIMATION_MOVE_RIGHT] = await ImageTools.MakeTransition( LeftFrames[ANIMATION_IDLE][0], null, ImageTools.TRANSITION_ROTATE_RIGHT );
 
-		RightFrames[0] = ImageTools.FlipVertically( ImageTools.RotateCounterClockwise( DownFrames[0] ) );
-		RightFrames[1] = RightFrames[0];
-		RightFrames[2] = RightFrames[0];
-		RightFrames[3] = await ImageTools.MakeTransition( RightFrames[0][0], null, 16 );
-		RightFrames[4] = await ImageTools.MakeTransition( RightFrames[0][0], null, 32 );
+		RightFrames[ANIMATION_IDLE] = ImageTools.FlipVertically( ImageTools.RotateCounterClockwise( DownFrames[ANIMATION_IDLE] ) );
+		RightFrames[ANIMATION_MOVE_UP] = RightFrames[ANIMATION_IDLE];
+		RightFrames[ANIMATION_MOVE_DOWN] = RightFrames[ANIMATION_IDLE];
+		RightFrames[ANIMATION_MOVE_LEFT] = await ImageTools.MakeTransition( RightFrames[ANIMATION_IDLE][0], null, ImageTools.TRANSITION_ROTATE_LEFT );
+		RightFrames[ANIMATION_MOVE_RIGHT] = await ImageTools.MakeTransition( RightFrames[ANIMATION_IDLE][0], null, ImageTools.TRANSITION_ROTATE_RIGHT );
 
 		// These are assigned after all the awaits, so until Init finishes, GetImage shows frame 0
 		// for every move.
-		FrameOrder[3] = new int[] { 0,1,2,3,4,5,6,7,8,9,10,11 };
-		FrameOrder[4] = new int[] { 0,1,2,3,4,5,6,7,8,9,10,11 };
+		FrameOrder[ANIMATION_MOVE_LEFT] = new int[] { 0,1,2,3,4,5,6,7,8,9,10,11 };
+		FrameOrder[ANIMATION_MOVE_RIGHT] = new int[] { 0,1,2,3,4,5,6,7,8,9,10,11 };
 	}
 
 	// Determines which animation should be displayed at this position

@@ -17,9 +17,6 @@ public class Emerald : Node
     public const int ANIMATION_MOVE_DOWN = 2;
     public const int ANIMATION_MOVE_LEFT = 3;
     public const int ANIMATION_MOVE_RIGHT = 4;
-    const int CONTROL_GRAVITY_UP = 1;
-    const int CONTROL_GRAVITY_LEFT = 3;
-    const int CONTROL_GRAVITY_RIGHT = 4;
     public static Dictionary<int, Texture[]> UpFrames;
     public static Dictionary<int, Texture[]> DownFrames;
     public static Dictionary<int, Texture[]> LeftFrames;
@@ -33,10 +30,10 @@ public class Emerald : Node
         Current = (Engine.GetMainLoop() as SceneTree)
             .CurrentScene.GetNode<Playfield>("/root/App/Current");
 
-        UpFrames = new Dictionary<int, Texture[]> { };
-        DownFrames = new Dictionary<int, Texture[]> { };
-        LeftFrames = new Dictionary<int, Texture[]> { };
-        RightFrames = new Dictionary<int, Texture[]> { };
+        UpFrames = new Dictionary<int, Texture[]>();
+        DownFrames = new Dictionary<int, Texture[]>();
+        LeftFrames = new Dictionary<int, Texture[]>();
+        RightFrames = new Dictionary<int, Texture[]>();
         FrameOrder = new Dictionary<int, int[]>();
 
         DownFrames[ANIMATION_IDLE] = ImageTools.LoadFrames("Emerald/Emerald", 1);
@@ -44,8 +41,8 @@ public class Emerald : Node
         DownFrames[ANIMATION_MOVE_DOWN] = ImageTools.LoadFrames("Emerald/Emerald", 1);
         // Horizontal moves use a generated transition sequence; FrameOrder below indexes up to 11,
         // so MakeTransition must return at least 12 frames here.
-        DownFrames[ANIMATION_MOVE_LEFT] = await ImageTools.MakeTransition(DownFrames[ANIMATION_IDLE][0], null, 16, 0);
-        DownFrames[ANIMATION_MOVE_RIGHT] = await ImageTools.MakeTransition(DownFrames[ANIMATION_IDLE][0], null, 32, 0);
+        DownFrames[ANIMATION_MOVE_LEFT] = await ImageTools.MakeTransition(DownFrames[ANIMATION_IDLE][0], null, ImageTools.TRANSITION_ROTATE_LEFT, 0);
+        DownFrames[ANIMATION_MOVE_RIGHT] = await ImageTools.MakeTransition(DownFrames[ANIMATION_IDLE][0], null, ImageTools.TRANSITION_ROTATE_RIGHT, 0);
         FrameOrder[ANIMATION_MOVE_LEFT] = new[]
         {
             0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11
@@ -93,7 +90,7 @@ public class Emerald : Node
     {
         switch (Current.Gravity)
         {
-            case CONTROL_GRAVITY_UP:
+            case Playfield.GRAVITY_UP:
                 switch (Animation)
                 {
                     case ANIMATION_MOVE_UP:
@@ -106,7 +103,7 @@ public class Emerald : Node
                         return ANIMATION_MOVE_LEFT;
                 }
                 break;
-            case CONTROL_GRAVITY_LEFT:
+            case Playfield.GRAVITY_LEFT:
                 switch (Animation)
                 {
                     case ANIMATION_MOVE_UP:
@@ -119,7 +116,7 @@ public class Emerald : Node
                         return ANIMATION_MOVE_UP;
                 }
                 break;
-            case CONTROL_GRAVITY_RIGHT:
+            case Playfield.GRAVITY_RIGHT:
                 switch (Animation)
                 {
                     case ANIMATION_MOVE_UP:
@@ -139,25 +136,25 @@ public class Emerald : Node
     {
         // Animations without a FrameOrder entry (idle, up, down) always use frame 0, so their
         // arrays need only one frame.
-        var NewImageNumber = GetGravityRelativeAnimation(DetermineAnimation(X, Y));
+        var Animation = GetGravityRelativeAnimation(DetermineAnimation(X, Y));
         int FrameNumber = 0;
-        if (FrameOrder.ContainsKey(NewImageNumber))
+        if (FrameOrder.ContainsKey(Animation))
         {
             // FrameOrder lists hold 12 entries per cycle, so Length / 12 gives the number of
             // cycles; CyclesElapsed picks one and Current.Frame indexes within it. With 12 entries
             // there is one cycle and the index is just Current.Frame, which must stay in 0..11.
-            FrameNumber = FrameOrder[NewImageNumber][Current.CyclesElapsed % (FrameOrder[NewImageNumber].Length / 12) * 12 + Current.Frame];
+            FrameNumber = FrameOrder[Animation][Current.CyclesElapsed % (FrameOrder[Animation].Length / 12) * 12 + Current.Frame];
         }
         switch (Current.Gravity)
         {
-            case CONTROL_GRAVITY_UP:
-                return UpFrames[NewImageNumber][FrameNumber];
-            case CONTROL_GRAVITY_LEFT:
-                return LeftFrames[NewImageNumber][FrameNumber];
-            case CONTROL_GRAVITY_RIGHT:
-                return RightFrames[NewImageNumber][FrameNumber];
+            case Playfield.GRAVITY_UP:
+                return UpFrames[Animation][FrameNumber];
+            case Playfield.GRAVITY_LEFT:
+                return LeftFrames[Animation][FrameNumber];
+            case Playfield.GRAVITY_RIGHT:
+                return RightFrames[Animation][FrameNumber];
             default:
-                return DownFrames[NewImageNumber][FrameNumber];
+                return DownFrames[Animation][FrameNumber];
         }
     }
 }

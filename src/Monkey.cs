@@ -16,10 +16,6 @@ public class Monkey : Node
     public const int ANIMATION_MOVE_DOWN = 3;
     public const int ANIMATION_MOVE_LEFT = 4;
     public const int ANIMATION_MOVE_RIGHT = 5;
-    const int CONTROL_GRAVITY_UP = 1;
-    const int CONTROL_GRAVITY_LEFT = 3;
-    const int CONTROL_GRAVITY_RIGHT = 4;
-    const int TILE_RUBBER_BIRD = 114;
     public static Dictionary<int, Texture[]> UpFrames;
     public static Dictionary<int, Texture[]> DownFrames;
     public static Dictionary<int, Texture[]> LeftFrames;
@@ -34,10 +30,10 @@ public class Monkey : Node
         Current = (Engine.GetMainLoop() as SceneTree)
             .CurrentScene.GetNode<Playfield>("/root/App/Current");
 
-        UpFrames = new Dictionary<int, Texture[]> { };
-        DownFrames = new Dictionary<int, Texture[]> { };
-        LeftFrames = new Dictionary<int, Texture[]> { };
-        RightFrames = new Dictionary<int, Texture[]> { };
+        UpFrames = new Dictionary<int, Texture[]>();
+        DownFrames = new Dictionary<int, Texture[]>();
+        LeftFrames = new Dictionary<int, Texture[]>();
+        RightFrames = new Dictionary<int, Texture[]>();
         FrameOrder = new Dictionary<int, int[]>();
         FrameWarpOrder = new Dictionary<int, int[]>();
 
@@ -95,7 +91,7 @@ public class Monkey : Node
     {
         // The inactive look takes priority over any movement, so a tile with this value never
         // shows a walk animation.
-        if (Current.Front[X, Y] == TILE_RUBBER_BIRD)
+        if (Current.Front[X, Y] == Entity.MONKEY_INACTIVE)
         {
             return ANIMATION_INACTIVE;
         }
@@ -121,7 +117,7 @@ public class Monkey : Node
     {
         switch (Current.Gravity)
         {
-            case CONTROL_GRAVITY_UP:
+            case Playfield.GRAVITY_UP:
                 switch (Animation)
                 {
                     case ANIMATION_MOVE_UP:
@@ -134,7 +130,7 @@ public class Monkey : Node
                         return ANIMATION_MOVE_LEFT;
                 }
                 break;
-            case CONTROL_GRAVITY_LEFT:
+            case Playfield.GRAVITY_LEFT:
                 switch (Animation)
                 {
                     case ANIMATION_MOVE_UP:
@@ -147,7 +143,7 @@ public class Monkey : Node
                         return ANIMATION_MOVE_UP;
                 }
                 break;
-            case CONTROL_GRAVITY_RIGHT:
+            case Playfield.GRAVITY_RIGHT:
                 switch (Animation)
                 {
                     case ANIMATION_MOVE_UP:
@@ -165,37 +161,37 @@ public class Monkey : Node
     }
     public static Texture GetImage(int X, int Y)
     {
-        var NewImageNumber = GetGravityRelativeAnimation(DetermineAnimation(X, Y));
+        var Animation = GetGravityRelativeAnimation(DetermineAnimation(X, Y));
         int FrameNumber = 0;
 
         // When warp is held, FrameWarpOrder wins for moving animations; idle and inactive have no
         // entry in either table and stay at frame 0.
-        if (Input.IsActionPressed("warp") && FrameWarpOrder.ContainsKey(NewImageNumber))
+        if (Input.IsActionPressed("warp") && FrameWarpOrder.ContainsKey(Animation))
         {
             // Warp sequences have 12 entries, one cycle, so they repeat every cycle and only show
             // frames 0 and 2 (or 0 and 1 sideways), giving a quicker two-step look than the normal
             // four-step walk.
-            FrameNumber = FrameWarpOrder[NewImageNumber][Current.CyclesElapsed % (FrameWarpOrder[NewImageNumber].Length / 12) * 12 + Current.Frame];
+            FrameNumber = FrameWarpOrder[Animation][Current.CyclesElapsed % (FrameWarpOrder[Animation].Length / 12) * 12 + Current.Frame];
         }
-        else if (FrameOrder.ContainsKey(NewImageNumber))
+        else if (FrameOrder.ContainsKey(Animation))
         {
             // Horizontal orders have 24 entries, so Length / 12 is 2 and odd and even cycles
             // alternate halves: for CyclesElapsed 3 and Frame 5 the index is 1 * 12 + 5 = 17,
             // giving frame 2. Vertical orders have 12 entries and run all four frames within one
             // cycle.
-            FrameNumber = FrameOrder[NewImageNumber][Current.CyclesElapsed % (FrameOrder[NewImageNumber].Length / 12) * 12 + Current.Frame];
+            FrameNumber = FrameOrder[Animation][Current.CyclesElapsed % (FrameOrder[Animation].Length / 12) * 12 + Current.Frame];
         }
 
         switch (Current.Gravity)
         {
-            case CONTROL_GRAVITY_UP:
-                return UpFrames[NewImageNumber][FrameNumber];
-            case CONTROL_GRAVITY_LEFT:
-                return LeftFrames[NewImageNumber][FrameNumber];
-            case CONTROL_GRAVITY_RIGHT:
-                return RightFrames[NewImageNumber][FrameNumber];
+            case Playfield.GRAVITY_UP:
+                return UpFrames[Animation][FrameNumber];
+            case Playfield.GRAVITY_LEFT:
+                return LeftFrames[Animation][FrameNumber];
+            case Playfield.GRAVITY_RIGHT:
+                return RightFrames[Animation][FrameNumber];
             default:
-                return DownFrames[NewImageNumber][FrameNumber];
+                return DownFrames[Animation][FrameNumber];
         }
     }
 }

@@ -17,9 +17,6 @@ public class Nut : Node
     public const int ANIMATION_MOVE_DOWN = 2;
     public const int ANIMATION_MOVE_LEFT = 3;
     public const int ANIMATION_MOVE_RIGHT = 4;
-    const int CONTROL_GRAVITY_UP = 1;
-    const int CONTROL_GRAVITY_LEFT = 3;
-    const int CONTROL_GRAVITY_RIGHT = 4;
     public static Dictionary<int, Texture[]> UpFrames;
     public static Dictionary<int, Texture[]> DownFrames;
     public static Dictionary<int, Texture[]> LeftFrames;
@@ -33,10 +30,10 @@ public class Nut : Node
         Current = (Engine.GetMainLoop() as SceneTree)
             .CurrentScene.GetNode<Playfield>("/root/App/Current");
 
-        UpFrames = new Dictionary<int, Texture[]> { };
-        DownFrames = new Dictionary<int, Texture[]> { };
-        LeftFrames = new Dictionary<int, Texture[]> { };
-        RightFrames = new Dictionary<int, Texture[]> { };
+        UpFrames = new Dictionary<int, Texture[]>();
+        DownFrames = new Dictionary<int, Texture[]>();
+        LeftFrames = new Dictionary<int, Texture[]>();
+        RightFrames = new Dictionary<int, Texture[]>();
         FrameOrder = new Dictionary<int, int[]>();
 
         {
@@ -48,15 +45,15 @@ public class Nut : Node
             UpFrames[ANIMATION_MOVE_DOWN] = frames;
             // Horizontal moves use a transition built from the idle frame; FrameOrder reads
             // indices 0..11, so each transition must give at least 12 frames.
-            UpFrames[ANIMATION_MOVE_LEFT] = await ImageTools.MakeTransition(frames[0], null, 16, 0);
-            UpFrames[ANIMATION_MOVE_RIGHT] = await ImageTools.MakeTransition(frames[0], null, 32, 0);
+            UpFrames[ANIMATION_MOVE_LEFT] = await ImageTools.MakeTransition(frames[0], null, ImageTools.TRANSITION_ROTATE_LEFT, 0);
+            UpFrames[ANIMATION_MOVE_RIGHT] = await ImageTools.MakeTransition(frames[0], null, ImageTools.TRANSITION_ROTATE_RIGHT, 0);
 
             frames = ImageTools.AddAlphaChannel(ImageTools.LoadFrames("Nut/Nut", 1));
             DownFrames[ANIMATION_IDLE] = frames;
             DownFrames[ANIMATION_MOVE_UP] = frames;
             DownFrames[ANIMATION_MOVE_DOWN] = frames;
-            DownFrames[ANIMATION_MOVE_LEFT] = await ImageTools.MakeTransition(frames[0], null, 16, 0);
-            DownFrames[ANIMATION_MOVE_RIGHT] = await ImageTools.MakeTransition(frames[0], null, 32, 0);
+            DownFrames[ANIMATION_MOVE_LEFT] = await ImageTools.MakeTransition(frames[0], null, ImageTools.TRANSITION_ROTATE_LEFT, 0);
+            DownFrames[ANIMATION_MOVE_RIGHT] = await ImageTools.MakeTransition(frames[0], null, ImageTools.TRANSITION_ROTATE_RIGHT, 0);
 
             // Left gravity art comes from the upside-down image turned counter-clockwise and then
             // flipped vertically. That is why the up table is filled first: this line reads it.
@@ -66,8 +63,8 @@ public class Nut : Node
             LeftFrames[ANIMATION_MOVE_DOWN] = frames;
             // Transitions come from the rotated idle frame, not the source image, so sideways
             // motion matches the turned art.
-            LeftFrames[ANIMATION_MOVE_LEFT] = await ImageTools.MakeTransition(LeftFrames[ANIMATION_IDLE][0], null, 16, 0);
-            LeftFrames[ANIMATION_MOVE_RIGHT] = await ImageTools.MakeTransition(LeftFrames[ANIMATION_IDLE][0], null, 32, 0);
+            LeftFrames[ANIMATION_MOVE_LEFT] = await ImageTools.MakeTransition(LeftFrames[ANIMATION_IDLE][0], null, ImageTools.TRANSITION_ROTATE_LEFT, 0);
+            LeftFrames[ANIMATION_MOVE_RIGHT] = await ImageTools.MakeTransition(LeftFrames[ANIMATION_IDLE][0], null, ImageTools.TRANSITION_ROTATE_RIGHT, 0);
 
             // Right gravity is built the same way from the normal image, so DownFrames must
             // already be filled.
@@ -75,8 +72,8 @@ public class Nut : Node
             RightFrames[ANIMATION_IDLE] = frames;
             RightFrames[ANIMATION_MOVE_UP] = frames;
             RightFrames[ANIMATION_MOVE_DOWN] = frames;
-            RightFrames[ANIMATION_MOVE_LEFT] = await ImageTools.MakeTransition(RightFrames[ANIMATION_IDLE][0], null, 16, 0);
-            RightFrames[ANIMATION_MOVE_RIGHT] = await ImageTools.MakeTransition(RightFrames[ANIMATION_IDLE][0], null, 32, 0);
+            RightFrames[ANIMATION_MOVE_LEFT] = await ImageTools.MakeTransition(RightFrames[ANIMATION_IDLE][0], null, ImageTools.TRANSITION_ROTATE_LEFT, 0);
+            RightFrames[ANIMATION_MOVE_RIGHT] = await ImageTools.MakeTransition(RightFrames[ANIMATION_IDLE][0], null, ImageTools.TRANSITION_ROTATE_RIGHT, 0);
             // The order tables are only filled after every await has finished, so a GetImage call
             // made while Init is still running would hit an empty FrameOrder and use frame 0.
             FrameOrder[ANIMATION_MOVE_LEFT] = new[]
@@ -113,7 +110,7 @@ public class Nut : Node
     {
         switch (Current.Gravity)
         {
-            case CONTROL_GRAVITY_UP:
+            case Playfield.GRAVITY_UP:
                 switch (Animation)
                 {
                     case ANIMATION_MOVE_UP:
@@ -126,7 +123,7 @@ public class Nut : Node
                         return ANIMATION_MOVE_LEFT;
                 }
                 break;
-            case CONTROL_GRAVITY_LEFT:
+            case Playfield.GRAVITY_LEFT:
                 switch (Animation)
                 {
                     case ANIMATION_MOVE_UP:
@@ -139,7 +136,7 @@ public class Nut : Node
                         return ANIMATION_MOVE_UP;
                 }
                 break;
-            case CONTROL_GRAVITY_RIGHT:
+            case Playfield.GRAVITY_RIGHT:
                 switch (Animation)
                 {
                     case ANIMATION_MOVE_UP:
@@ -157,24 +154,24 @@ public class Nut : Node
     }
     public static Texture GetImage(int X, int Y)
     {
-        var NewImageNumber = GetGravityRelativeAnimation(DetermineAnimation(X, Y));
+        var Animation = GetGravityRelativeAnimation(DetermineAnimation(X, Y));
         int FrameNumber = 0;
-        if (FrameOrder.ContainsKey(NewImageNumber))
+        if (FrameOrder.ContainsKey(Animation))
         {
             // With 12 entries there is one cycle, so the index equals Current.Frame. Idle, up and
             // down have no entry and use frame 0 of a one-frame array.
-            FrameNumber = FrameOrder[NewImageNumber][Current.CyclesElapsed % (FrameOrder[NewImageNumber].Length / 12) * 12 + Current.Frame];
+            FrameNumber = FrameOrder[Animation][Current.CyclesElapsed % (FrameOrder[Animation].Length / 12) * 12 + Current.Frame];
         }
         switch (Current.Gravity)
         {
-            case CONTROL_GRAVITY_UP:
-                return UpFrames[NewImageNumber][FrameNumber];
-            case CONTROL_GRAVITY_LEFT:
-                return LeftFrames[NewImageNumber][FrameNumber];
-            case CONTROL_GRAVITY_RIGHT:
-                return RightFrames[NewImageNumber][FrameNumber];
+            case Playfield.GRAVITY_UP:
+                return UpFrames[Animation][FrameNumber];
+            case Playfield.GRAVITY_LEFT:
+                return LeftFrames[Animation][FrameNumber];
+            case Playfield.GRAVITY_RIGHT:
+                return RightFrames[Animation][FrameNumber];
             default:
-                return DownFrames[NewImageNumber][FrameNumber];
+                return DownFrames[Animation][FrameNumber];
         }
     }
 }

@@ -39,30 +39,30 @@ public class Sapphire : Node
 		// unanimated.
 		UpFrames[ANIMATION_MOVE_UP] = UpFrames[ANIMATION_IDLE];
 		UpFrames[ANIMATION_MOVE_DOWN] = UpFrames[ANIMATION_IDLE];
-		// 16 and 32 are the rotate-left and rotate-right effects, so a sideways move rolls the
+		// The rotate-left and rotate-right effects make a sideways move roll the
 		// sapphire through the transition's 12 frames.
-		UpFrames[ANIMATION_MOVE_LEFT] = await ImageTools.MakeTransition(UpFrames[ANIMATION_IDLE][0], null, 16);
-		UpFrames[ANIMATION_MOVE_RIGHT] = await ImageTools.MakeTransition(UpFrames[ANIMATION_IDLE][0], null, 32);
+		UpFrames[ANIMATION_MOVE_LEFT] = await ImageTools.MakeTransition(UpFrames[ANIMATION_IDLE][0], null, ImageTools.TRANSITION_ROTATE_LEFT);
+		UpFrames[ANIMATION_MOVE_RIGHT] = await ImageTools.MakeTransition(UpFrames[ANIMATION_IDLE][0], null, ImageTools.TRANSITION_ROTATE_RIGHT);
 
 		DownFrames[ANIMATION_IDLE] = ImageTools.LoadFrames("Sapphire/Sapphire", 1);
 		DownFrames[ANIMATION_MOVE_UP] = DownFrames[ANIMATION_IDLE];
 		DownFrames[ANIMATION_MOVE_DOWN] = DownFrames[ANIMATION_IDLE];
-		DownFrames[ANIMATION_MOVE_LEFT] = await ImageTools.MakeTransition(DownFrames[ANIMATION_IDLE][0], null, 16);
-		DownFrames[ANIMATION_MOVE_RIGHT] = await ImageTools.MakeTransition(DownFrames[ANIMATION_IDLE][0], null, 32);
+		DownFrames[ANIMATION_MOVE_LEFT] = await ImageTools.MakeTransition(DownFrames[ANIMATION_IDLE][0], null, ImageTools.TRANSITION_ROTATE_LEFT);
+		DownFrames[ANIMATION_MOVE_RIGHT] = await ImageTools.MakeTransition(DownFrames[ANIMATION_IDLE][0], null, ImageTools.TRANSITION_ROTATE_RIGHT);
 
 		// The Left and Right sets are built from the Up and Down sets rather than by rotating the
 		// Down set through every quarter turn.
 		LeftFrames[ANIMATION_IDLE] = ImageTools.FlipVertically(ImageTools.RotateCounterClockwise(UpFrames[ANIMATION_IDLE]));
 		LeftFrames[ANIMATION_MOVE_UP] = LeftFrames[ANIMATION_IDLE];
 		LeftFrames[ANIMATION_MOVE_DOWN] = LeftFrames[ANIMATION_IDLE];
-		LeftFrames[ANIMATION_MOVE_LEFT] = await ImageTools.MakeTransition(LeftFrames[ANIMATION_IDLE][0], null, 16);
-		LeftFrames[ANIMATION_MOVE_RIGHT] = await ImageTools.MakeTransition(LeftFrames[ANIMATION_IDLE][0], null, 32);
+		LeftFrames[ANIMATION_MOVE_LEFT] = await ImageTools.MakeTransition(LeftFrames[ANIMATION_IDLE][0], null, ImageTools.TRANSITION_ROTATE_LEFT);
+		LeftFrames[ANIMATION_MOVE_RIGHT] = await ImageTools.MakeTransition(LeftFrames[ANIMATION_IDLE][0], null, ImageTools.TRANSITION_ROTATE_RIGHT);
 
 		RightFrames[ANIMATION_IDLE] = ImageTools.FlipVertically(ImageTools.RotateCounterClockwise(DownFrames[ANIMATION_IDLE]));
 		RightFrames[ANIMATION_MOVE_UP] = RightFrames[ANIMATION_IDLE];
 		RightFrames[ANIMATION_MOVE_DOWN] = RightFrames[ANIMATION_IDLE];
-		RightFrames[ANIMATION_MOVE_LEFT] = await ImageTools.MakeTransition(RightFrames[ANIMATION_IDLE][0], null, 16);
-		RightFrames[ANIMATION_MOVE_RIGHT] = await ImageTools.MakeTransition(RightFrames[ANIMATION_IDLE][0], null, 32);
+		RightFrames[ANIMATION_MOVE_LEFT] = await ImageTools.MakeTransition(RightFrames[ANIMATION_IDLE][0], null, ImageTools.TRANSITION_ROTATE_LEFT);
+		RightFrames[ANIMATION_MOVE_RIGHT] = await ImageTools.MakeTransition(RightFrames[ANIMATION_IDLE][0], null, ImageTools.TRANSITION_ROTATE_RIGHT);
 
 		FrameOrder[ANIMATION_MOVE_LEFT] = new int[]
 		{
