@@ -159,8 +159,8 @@ public class Editor : Control
 		LevelTileMap.TileSet = AppData.EditorGrid ? EntityImage.TilesWithGrid : EntityImage.Tiles;
 		FloatingSelection.TileMap.TileSet = LevelTileMap.TileSet;
 		CreateEntityButtons();
-		SetPrimaryEntity(11);
-		SetSecondaryEntity(5);
+		SetPrimaryEntity(Entity.BOULDER);
+		SetSecondaryEntity(Entity.DIRT);
 		Mode = MODE_DRAW;
 		(FindNode($"ScaleButton{AppData.EditorScale}", true, true) as Button).Pressed = true;
 		SetViewScale(AppData.EditorScale, true);
@@ -173,10 +173,10 @@ public class Editor : Control
 	{
 		Level.Clear();
 		Level.SetSize(64, 32);
-		Level.DrawBox(0, 0, Level.Width, Level.Height, 240);
-		Level.DrawFilledBox(1, 1, Level.Width - 2, Level.Height - 2, 5);
-		Level.Draw(1, 1, 3);
-		Level.Draw(0, 1, 4);
+		Level.DrawBox(0, 0, Level.Width, Level.Height, Entity.WALL_TITANIUM_0000);
+		Level.DrawFilledBox(1, 1, Level.Width - 2, Level.Height - 2, Entity.DIRT);
+		Level.Draw(1, 1, Entity.ENTRY);
+		Level.Draw(0, 1, Entity.EXIT);
 		// Building the default level marks it modified, so the flag is cleared afterwards.
 		Level.Modified = false;
 		LevelScrollContainer.ScrollHorizontal = 0;
@@ -207,13 +207,13 @@ public class Editor : Control
 		Vector2 TilePosition = Position % new Vector2(48, 48);
 		if (TilePosition.y < 24)
 		{
-			if (TilePosition.x < 24) { return 1; }
-			else { return 2; }
+			if (TilePosition.x < 24) { return Entity.CORNER_BIT_TOP_LEFT; }
+			else { return Entity.CORNER_BIT_TOP_RIGHT; }
 		}
 		else
 		{
-			if (TilePosition.x < 24) { return 4; }
-			else {return 8; }
+			if (TilePosition.x < 24) { return Entity.CORNER_BIT_BOTTOM_LEFT; }
+			else {return Entity.CORNER_BIT_BOTTOM_RIGHT; }
 		}
 	}
 
@@ -275,15 +275,15 @@ public class Editor : Control
 		if ((Event.ButtonMask & 1) != 0)
 		{
 			int EntityID = PrimaryEntity;
-			// The entity with ID 34 is replaced by whichever variant AutoCorrectAcid picks from
+			// The upward acid entity is replaced by whichever variant AutoCorrectAcid picks from
 			// the neighbouring tiles.
-			if (EntityID == 34) { EntityID = AutoCorrectAcid((int)TilePosition.x, (int)TilePosition.y); }
+			if (EntityID == Entity.ACID_UP) { EntityID = AutoCorrectAcid((int)TilePosition.x, (int)TilePosition.y); }
 			Level.Draw((int)TilePosition.x, (int)TilePosition.y, EntityID);
 		}
 		else if ((Event.ButtonMask & 2) != 0)
 		{
 			int EntityID = SecondaryEntity;
-			if (EntityID == 34) { EntityID = AutoCorrectAcid((int)TilePosition.x, (int)TilePosition.y); }
+			if (EntityID == Entity.ACID_UP) { EntityID = AutoCorrectAcid((int)TilePosition.x, (int)TilePosition.y); }
 			Level.Draw((int)TilePosition.x, (int)TilePosition.y, EntityID);
 		}
 	}
@@ -405,7 +405,7 @@ public class Editor : Control
 		{
 			DeselectSelection();
 		}
-		Vector2 TilePosition2 = (Event.Position / 48).Floor();
+		Vector2 CursorTile = (Event.Position / 48).Floor();
 		if ((Event.ButtonMask & 1) == 0)
 		{
 			Selection.UpdateHotspot(Event.Position);
@@ -414,21 +414,20 @@ public class Editor : Control
 		{
 			if (!SelectMouseLeftPressedLastFrame)
 			{
-				// Hotspot 0 means the press was not on the existing selection's border or body, so
-				// a new one-tile selection starts here. Hotspot 6 grabs the whole selection for
-				// moving.
-				if (Selection.Hotspot == 0)
+				// A press outside the existing selection's border or body starts a new one-tile
+				// selection here. The centre hotspot grabs the whole selection for moving.
+				if (Selection.Hotspot == Selection.HOTSPOT_OUTSIDE)
 				{
-					Selection.OriginTile = TilePosition2;
-					Selection.RectPosition = TilePosition2 * 48;
+					Selection.OriginTile = CursorTile;
+					Selection.RectPosition = CursorTile * 48;
 					Selection.RectSize = new Vector2(48, 48);
-					Selection.Hotspot = 1;
+					Selection.Hotspot = Selection.HOTSPOT_NEW;
 					Selection.UpdateBorder();
 					Selection.Show();
 				}
-				else if (Selection.Hotspot == 6)
+				else if (Selection.Hotspot == Selection.HOTSPOT_CENTER)
 				{
-					Selection.OriginTile = TilePosition2 - Selection.RectPosition / 48;
+					Selection.OriginTile = CursorTile - Selection.RectPosition / 48;
 				}
 			}
 			else
@@ -442,17 +441,17 @@ public class Editor : Control
 					// Spans between the anchor tile and the cursor, with the cursor clamped into
 					// the level. Min and Max keep Left at or before Right whichever way the user
 					// drags.
-					case 1:
-						Left = (int)Mathf.Min(Selection.OriginTile.x, Mathf.Clamp(TilePosition2.x, 0f, Level.Width - 1));
-						Top = (int)Mathf.Min(Selection.OriginTile.y, Mathf.Clamp(TilePosition2.y, 0f, Level.Height - 1));
-						Right = (int)Mathf.Max(Selection.OriginTile.x, Mathf.Clamp(TilePosition2.x, 0f, Level.Width - 1));
-						Bottom = (int)Mathf.Max(Selection.OriginTile.y, Mathf.Clamp(TilePosition2.y, 0f, Level.Height - 1));
+					case Selection.HOTSPOT_NEW:
+						Left = (int)Mathf.Min(Selection.OriginTile.x, Mathf.Clamp(CursorTile.x, 0f, Level.Width - 1));
+						Top = (int)Mathf.Min(Selection.OriginTile.y, Mathf.Clamp(CursorTile.y, 0f, Level.Height - 1));
+						Right = (int)Mathf.Max(Selection.OriginTile.x, Mathf.Clamp(CursorTile.x, 0f, Level.Width - 1));
+						Bottom = (int)Mathf.Max(Selection.OriginTile.y, Mathf.Clamp(CursorTile.y, 0f, Level.Height - 1));
 						break;
-					case 6:
+					case Selection.HOTSPOT_CENTER:
 						int Width = Right - Left + 1;
 						int Height = Bottom - Top + 1;
-						Left = (int)(TilePosition2.x - Selection.OriginTile.x);
-						Top = (int)(TilePosition2.y - Selection.OriginTile.y);
+						Left = (int)(CursorTile.x - Selection.OriginTile.x);
+						Top = (int)(CursorTile.y - Selection.OriginTile.y);
 						Right = Left + Width - 1;
 						Bottom = Top + Height - 1;
 						if (Left < 0)
@@ -478,33 +477,33 @@ public class Editor : Control
 						break;
 					// Each edge handle is clamped to the opposite edge, so the rectangle can
 					// shrink to one tile but never turn inside out.
-					case 2:
-						Top = (int)Mathf.Clamp(TilePosition2.y, 0f, Bottom);
-						Left = (int)Mathf.Clamp(TilePosition2.x, 0f, Right);
+					case Selection.HOTSPOT_TOP_LEFT:
+						Top = (int)Mathf.Clamp(CursorTile.y, 0f, Bottom);
+						Left = (int)Mathf.Clamp(CursorTile.x, 0f, Right);
 						break;
-					case 3:
-						Top = (int)Mathf.Clamp(TilePosition2.y, 0f, Bottom);
+					case Selection.HOTSPOT_TOP:
+						Top = (int)Mathf.Clamp(CursorTile.y, 0f, Bottom);
 						break;
-					case 4:
-						Top = (int)Mathf.Clamp(TilePosition2.y, 0f, Bottom);
-						Right = (int)Mathf.Clamp(TilePosition2.x, Left, Level.Width - 1);
+					case Selection.HOTSPOT_TOP_RIGHT:
+						Top = (int)Mathf.Clamp(CursorTile.y, 0f, Bottom);
+						Right = (int)Mathf.Clamp(CursorTile.x, Left, Level.Width - 1);
 						break;
-					case 5:
-						Left = (int)Mathf.Clamp(TilePosition2.x, 0f, Right);
+					case Selection.HOTSPOT_LEFT:
+						Left = (int)Mathf.Clamp(CursorTile.x, 0f, Right);
 						break;
-					case 7:
-						Right = (int)Mathf.Clamp(TilePosition2.x, Left, Level.Width - 1);
+					case Selection.HOTSPOT_RIGHT:
+						Right = (int)Mathf.Clamp(CursorTile.x, Left, Level.Width - 1);
 						break;
-					case 8:
-						Bottom = (int)Mathf.Clamp(TilePosition2.y, Top, Level.Height - 1);
-						Left = (int)Mathf.Clamp(TilePosition2.x, 0f, Right);
+					case Selection.HOTSPOT_BOTTOM_LEFT:
+						Bottom = (int)Mathf.Clamp(CursorTile.y, Top, Level.Height - 1);
+						Left = (int)Mathf.Clamp(CursorTile.x, 0f, Right);
 						break;
-					case 9:
-						Bottom = (int)Mathf.Clamp(TilePosition2.y, Top, Level.Height - 1);
+					case Selection.HOTSPOT_BOTTOM:
+						Bottom = (int)Mathf.Clamp(CursorTile.y, Top, Level.Height - 1);
 						break;
-					case 10:
-						Bottom = (int)Mathf.Clamp(TilePosition2.y, Top, Level.Height - 1);
-						Right = (int)Mathf.Clamp(TilePosition2.x, Left, Level.Width - 1);
+					case Selection.HOTSPOT_BOTTOM_RIGHT:
+						Bottom = (int)Mathf.Clamp(CursorTile.y, Top, Level.Height - 1);
+						Right = (int)Mathf.Clamp(CursorTile.x, Left, Level.Width - 1);
 						break;
 				}
 				Selection.RectPosition = new Vector2(Left, Top) * 48;
@@ -841,15 +840,15 @@ public class Editor : Control
 		int Height = Bottom - Top + 1;
 		FloatingSelection.SetSize(Width, Height);
 		FloatingSelection.TileMap.Clear();
-		FloatingSelection.TileMap.SetCell(0, 0, 226);
-		FloatingSelection.TileMap.SetCell(0, 1, 228);
+		FloatingSelection.TileMap.SetCell(0, 0, Entity.WALL_ACID_0010);
+		FloatingSelection.TileMap.SetCell(0, 1, Entity.WALL_ACID_0100);
 		for (int i = 1; i < Width - 1; i++)
 		{
-			FloatingSelection.TileMap.SetCell(i, 0, 34);
-			FloatingSelection.TileMap.SetCell(i, 1, 224);
+			FloatingSelection.TileMap.SetCell(i, 0, Entity.ACID_UP);
+			FloatingSelection.TileMap.SetCell(i, 1, Entity.WALL_ACID_0000);
 		}
-		FloatingSelection.TileMap.SetCell(Width - 1, 0, 225);
-		FloatingSelection.TileMap.SetCell(Width - 1, 1, 232);
+		FloatingSelection.TileMap.SetCell(Width - 1, 0, Entity.WALL_ACID_0001);
+		FloatingSelection.TileMap.SetCell(Width - 1, 1, Entity.WALL_ACID_1000);
 		FloatingSelection.RectPosition = new Vector2(Left, Top) * 48;
 		FloatingSelection.Show();
 	}
@@ -939,12 +938,12 @@ public class Editor : Control
 
 	public void DoorKeyColorButtonPressed(int DoorKeyColor)
 	{
-		EntityKeyButton.Icon = EntityImage.GetTile(65 + DoorKeyColor);
-		EntityDoorClosedButton.Icon = EntityImage.GetTile(84 + DoorKeyColor);
-		EntityDoorOpenButton.Icon = EntityImage.GetTile(75 + DoorKeyColor);
-		EntityDoorRemoteButtonButton.Icon = EntityImage.GetTile(46 + DoorKeyColor);
-		EntityDoorRemoteClosedButton.Icon = EntityImage.GetTile(58 + DoorKeyColor);
-		EntityDoorRemoteOpenButton.Icon = EntityImage.GetTile(52 + DoorKeyColor);
+		EntityKeyButton.Icon = EntityImage.GetTile(Entity.KEY_COLOR_0 + DoorKeyColor);
+		EntityDoorClosedButton.Icon = EntityImage.GetTile(Entity.DOOR_CLOSED_COLOR_0 + DoorKeyColor);
+		EntityDoorOpenButton.Icon = EntityImage.GetTile(Entity.DOOR_OPEN_COLOR_0 + DoorKeyColor);
+		EntityDoorRemoteButtonButton.Icon = EntityImage.GetTile(Entity.DOOR_REMOTE_BUTTON_COLOR_0 + DoorKeyColor);
+		EntityDoorRemoteClosedButton.Icon = EntityImage.GetTile(Entity.DOOR_REMOTE_CLOSED_COLOR_0 + DoorKeyColor);
+		EntityDoorRemoteOpenButton.Icon = EntityImage.GetTile(Entity.DOOR_REMOTE_OPEN_COLOR_0 + DoorKeyColor);
 		// The buttons are connected with the old colour's ID bound as an argument. Each must be
 		// disconnected before it is reconnected with the new ID, because Godot rejects connecting
 		// the same signal, target and method twice.
@@ -954,61 +953,61 @@ public class Editor : Control
 		EntityDoorRemoteButtonButton.Disconnect("gui_input", this, nameof(EntityButtonGUIInput));
 		EntityDoorRemoteClosedButton.Disconnect("gui_input", this, nameof(EntityButtonGUIInput));
 		EntityDoorRemoteOpenButton.Disconnect("gui_input", this, nameof(EntityButtonGUIInput));
-		EntityKeyButton.Connect("gui_input", this, nameof(EntityButtonGUIInput), new Godot.Collections.Array { 65 + DoorKeyColor });
-		EntityDoorClosedButton.Connect("gui_input", this, nameof(EntityButtonGUIInput), new Godot.Collections.Array { 84 + DoorKeyColor });
-		EntityDoorOpenButton.Connect("gui_input", this, nameof(EntityButtonGUIInput), new Godot.Collections.Array { 75 + DoorKeyColor });
-		EntityDoorRemoteButtonButton.Connect("gui_input", this, nameof(EntityButtonGUIInput), new Godot.Collections.Array { 46 + DoorKeyColor });
-		EntityDoorRemoteClosedButton.Connect("gui_input", this, nameof(EntityButtonGUIInput), new Godot.Collections.Array { 58 + DoorKeyColor });
-		EntityDoorRemoteOpenButton.Connect("gui_input", this, nameof(EntityButtonGUIInput), new Godot.Collections.Array { 52 + DoorKeyColor });
+		EntityKeyButton.Connect("gui_input", this, nameof(EntityButtonGUIInput), new Godot.Collections.Array { Entity.KEY_COLOR_0 + DoorKeyColor });
+		EntityDoorClosedButton.Connect("gui_input", this, nameof(EntityButtonGUIInput), new Godot.Collections.Array { Entity.DOOR_CLOSED_COLOR_0 + DoorKeyColor });
+		EntityDoorOpenButton.Connect("gui_input", this, nameof(EntityButtonGUIInput), new Godot.Collections.Array { Entity.DOOR_OPEN_COLOR_0 + DoorKeyColor });
+		EntityDoorRemoteButtonButton.Connect("gui_input", this, nameof(EntityButtonGUIInput), new Godot.Collections.Array { Entity.DOOR_REMOTE_BUTTON_COLOR_0 + DoorKeyColor });
+		EntityDoorRemoteClosedButton.Connect("gui_input", this, nameof(EntityButtonGUIInput), new Godot.Collections.Array { Entity.DOOR_REMOTE_CLOSED_COLOR_0 + DoorKeyColor });
+		EntityDoorRemoteOpenButton.Connect("gui_input", this, nameof(EntityButtonGUIInput), new Godot.Collections.Array { Entity.DOOR_REMOTE_OPEN_COLOR_0 + DoorKeyColor });
 		// Each key or door kind takes six consecutive IDs, one per colour, so DoorKeyColor is
 		// expected to be 0 to 5. A selected entity of that kind is switched to the new colour.
-		if (PrimaryEntity >= 65 && PrimaryEntity <= 70)
+		if (PrimaryEntity >= Entity.KEY_COLOR_0 && PrimaryEntity <= Entity.KEY_COLOR_5)
 		{
-			SetPrimaryEntity(65 + DoorKeyColor);
+			SetPrimaryEntity(Entity.KEY_COLOR_0 + DoorKeyColor);
 		}
-		else if (PrimaryEntity >= 84 && PrimaryEntity <= 89)
+		else if (PrimaryEntity >= Entity.DOOR_CLOSED_COLOR_0 && PrimaryEntity <= Entity.DOOR_CLOSED_COLOR_5)
 		{
-			SetPrimaryEntity(84 + DoorKeyColor);
+			SetPrimaryEntity(Entity.DOOR_CLOSED_COLOR_0 + DoorKeyColor);
 		}
-		else if (PrimaryEntity >= 75 && PrimaryEntity <= 80)
+		else if (PrimaryEntity >= Entity.DOOR_OPEN_COLOR_0 && PrimaryEntity <= Entity.DOOR_OPEN_COLOR_5)
 		{
-			SetPrimaryEntity(75 + DoorKeyColor);
+			SetPrimaryEntity(Entity.DOOR_OPEN_COLOR_0 + DoorKeyColor);
 		}
-		else if (PrimaryEntity >= 46 && PrimaryEntity <= 51)
+		else if (PrimaryEntity >= Entity.DOOR_REMOTE_BUTTON_COLOR_0 && PrimaryEntity <= Entity.DOOR_REMOTE_BUTTON_COLOR_5)
 		{
-			SetPrimaryEntity(46 + DoorKeyColor);
+			SetPrimaryEntity(Entity.DOOR_REMOTE_BUTTON_COLOR_0 + DoorKeyColor);
 		}
-		else if (PrimaryEntity >= 58 && PrimaryEntity <= 63)
+		else if (PrimaryEntity >= Entity.DOOR_REMOTE_CLOSED_COLOR_0 && PrimaryEntity <= Entity.DOOR_REMOTE_CLOSED_COLOR_5)
 		{
-			SetPrimaryEntity(58 + DoorKeyColor);
+			SetPrimaryEntity(Entity.DOOR_REMOTE_CLOSED_COLOR_0 + DoorKeyColor);
 		}
-		else if (PrimaryEntity >= 52 && PrimaryEntity <= 57)
+		else if (PrimaryEntity >= Entity.DOOR_REMOTE_OPEN_COLOR_0 && PrimaryEntity <= Entity.DOOR_REMOTE_OPEN_COLOR_5)
 		{
-			SetPrimaryEntity(52 + DoorKeyColor);
+			SetPrimaryEntity(Entity.DOOR_REMOTE_OPEN_COLOR_0 + DoorKeyColor);
 		}
-		if (SecondaryEntity >= 65 && SecondaryEntity <= 70)
+		if (SecondaryEntity >= Entity.KEY_COLOR_0 && SecondaryEntity <= Entity.KEY_COLOR_5)
 		{
-			SetSecondaryEntity(65 + DoorKeyColor);
+			SetSecondaryEntity(Entity.KEY_COLOR_0 + DoorKeyColor);
 		}
-		else if (SecondaryEntity >= 84 && SecondaryEntity <= 89)
+		else if (SecondaryEntity >= Entity.DOOR_CLOSED_COLOR_0 && SecondaryEntity <= Entity.DOOR_CLOSED_COLOR_5)
 		{
-			SetSecondaryEntity(84 + DoorKeyColor);
+			SetSecondaryEntity(Entity.DOOR_CLOSED_COLOR_0 + DoorKeyColor);
 		}
-		else if (SecondaryEntity >= 75 && SecondaryEntity <= 80)
+		else if (SecondaryEntity >= Entity.DOOR_OPEN_COLOR_0 && SecondaryEntity <= Entity.DOOR_OPEN_COLOR_5)
 		{
-			SetSecondaryEntity(75 + DoorKeyColor);
+			SetSecondaryEntity(Entity.DOOR_OPEN_COLOR_0 + DoorKeyColor);
 		}
-		else if (SecondaryEntity >= 46 && SecondaryEntity <= 51)
+		else if (SecondaryEntity >= Entity.DOOR_REMOTE_BUTTON_COLOR_0 && SecondaryEntity <= Entity.DOOR_REMOTE_BUTTON_COLOR_5)
 		{
-			SetSecondaryEntity(46 + DoorKeyColor);
+			SetSecondaryEntity(Entity.DOOR_REMOTE_BUTTON_COLOR_0 + DoorKeyColor);
 		}
-		else if (SecondaryEntity >= 58 && SecondaryEntity <= 63)
+		else if (SecondaryEntity >= Entity.DOOR_REMOTE_CLOSED_COLOR_0 && SecondaryEntity <= Entity.DOOR_REMOTE_CLOSED_COLOR_5)
 		{
-			SetSecondaryEntity(58 + DoorKeyColor);
+			SetSecondaryEntity(Entity.DOOR_REMOTE_CLOSED_COLOR_0 + DoorKeyColor);
 		}
-		else if (SecondaryEntity >= 52 && SecondaryEntity <= 57)
+		else if (SecondaryEntity >= Entity.DOOR_REMOTE_OPEN_COLOR_0 && SecondaryEntity <= Entity.DOOR_REMOTE_OPEN_COLOR_5)
 		{
-			SetSecondaryEntity(52 + DoorKeyColor);
+			SetSecondaryEntity(Entity.DOOR_REMOTE_OPEN_COLOR_0 + DoorKeyColor);
 		}
 		// Choosing a colour always returns to draw mode.
 		DrawButton.Pressed = true;
@@ -1244,17 +1243,17 @@ public class Editor : Control
 
 		for (int i = 0; i < 26; i++)
 		{
-			AddEntityButton(LettersGridContainer, 128 + i);
+			AddEntityButton(LettersGridContainer, Entity.CHAR_A + i);
 		}
 
 		for (int i = 0; i < 10; i++)
 		{
-			AddEntityButton(DigitsGridContainer, 154 + i);
+			AddEntityButton(DigitsGridContainer, Entity.CHAR_0 + i);
 		}
 
 		for (int i = 0; i < 22; i++)
 		{
-			AddEntityButton(SymbolsGridContainer, 164 + i);
+			AddEntityButton(SymbolsGridContainer, Entity.CHAR_ARROW_UP + i);
 		}
 	}
 
@@ -1281,12 +1280,12 @@ public class Editor : Control
 			// DoorKeyColorButtonPressed can swap their icons and bound IDs later.
 			switch (EntityID) //ugly, but it works
 			{
-				case 65: EntityKeyButton = Button; break;
-				case 75: EntityDoorOpenButton = Button; break;
-				case 84: EntityDoorClosedButton = Button; break;
-				case 46: EntityDoorRemoteButtonButton = Button; break;
-				case 52: EntityDoorRemoteOpenButton = Button; break;
-				case 58: EntityDoorRemoteClosedButton = Button; break;
+				case Entity.KEY_COLOR_0: EntityKeyButton = Button; break;
+				case Entity.DOOR_OPEN_COLOR_0: EntityDoorOpenButton = Button; break;
+				case Entity.DOOR_CLOSED_COLOR_0: EntityDoorClosedButton = Button; break;
+				case Entity.DOOR_REMOTE_BUTTON_COLOR_0: EntityDoorRemoteButtonButton = Button; break;
+				case Entity.DOOR_REMOTE_OPEN_COLOR_0: EntityDoorRemoteOpenButton = Button; break;
+				case Entity.DOOR_REMOTE_CLOSED_COLOR_0: EntityDoorRemoteClosedButton = Button; break;
 			}
 		}
 	}
@@ -1300,10 +1299,10 @@ public class Editor : Control
 	{
 		Level.Clear();
 		Level.SetSize(64, 32);
-		Level.DrawBox(0, 0, Level.Width, Level.Height, 240);
-		Level.DrawFilledBox(1, 1, Level.Width - 2, Level.Height - 2, 5);
-		Level.Draw(0, 1, 4);
-		Level.Draw(1, 1, 3);
+		Level.DrawBox(0, 0, Level.Width, Level.Height, Entity.WALL_TITANIUM_0000);
+		Level.DrawFilledBox(1, 1, Level.Width - 2, Level.Height - 2, Entity.DIRT);
+		Level.Draw(0, 1, Entity.EXIT);
+		Level.Draw(1, 1, Entity.ENTRY);
 		// Clears the modified flag that building the default level sets.
 		Level.Modified = false;
 	}
@@ -1363,12 +1362,12 @@ public class Editor : Control
 		// The size is in unscaled-view pixels. For example, a 64-tile-wide level at Scale 2 is
 		// 64*48/2 = 1536px.
 		Vector2 NewMinSize = new Vector2(Level.Width * 48 / Scale, Level.Height * 48 / Scale);
-		Vector2 NewMaxSize = new Vector2(1.0f / Scale, 1.0f / Scale);
+		Vector2 NewRectScale = new Vector2(1.0f / Scale, 1.0f / Scale);
 		// The immediate path is used from Init and does not write the scale back to AppData.
 		if (Immediate)
 		{
 			LevelSizeControl.RectMinSize = NewMinSize;
-			LevelScaleControl.RectScale = NewMaxSize;
+			LevelScaleControl.RectScale = NewRectScale;
 		}
 		else
 		{
@@ -1377,34 +1376,34 @@ public class Editor : Control
 			// Clears any unfinished scale animation so the new one starts from the current values.
 			Tween.RemoveAll();
 			Tween.InterpolateProperty(LevelSizeControl, "rect_min_size", null, NewMinSize, SCALE_SPEED, Tween.TransitionType.Sine, Tween.EaseType.Out, 0);
-			Tween.InterpolateProperty(LevelScaleControl, "rect_scale", null, NewMaxSize, SCALE_SPEED, Tween.TransitionType.Sine, Tween.EaseType.Out, 0);
+			Tween.InterpolateProperty(LevelScaleControl, "rect_scale", null, NewRectScale, SCALE_SPEED, Tween.TransitionType.Sine, Tween.EaseType.Out, 0);
 			Tween.Start();
 		}
 	}
 
 	/// <summary>
 	/// The tests run in a fixed order: three walls in the row above, then below, then the column to
-	/// the left, then right. The first match wins, and 34 is the fallback.
+	/// the left, then right. The first match wins, and ACID_UP is the fallback.
 	/// </summary>
 	public int AutoCorrectAcid(int X, int Y)
 	{
 		if (Level.IsAcidWall(X - 1, Y - 1) && Level.IsAcidWall(X, Y - 1) && Level.IsAcidWall(X + 1, Y - 1))
 		{
-			return 35;
+			return Entity.ACID_DOWN;
 		}
 		if (Level.IsAcidWall(X - 1, Y + 1) && Level.IsAcidWall(X, Y + 1) && Level.IsAcidWall(X + 1, Y + 1))
 		{
-			return 34;
+			return Entity.ACID_UP;
 		}
 		if (Level.IsAcidWall(X - 1, Y - 1) && Level.IsAcidWall(X - 1, Y) && Level.IsAcidWall(X - 1, Y + 1))
 		{
-			return 37;
+			return Entity.ACID_RIGHT;
 		}
 		if (Level.IsAcidWall(X + 1, Y - 1) && Level.IsAcidWall(X + 1, Y) && Level.IsAcidWall(X + 1, Y + 1))
 		{
-			return 36;
+			return Entity.ACID_LEFT;
 		}
-		return 34;
+		return Entity.ACID_UP;
 	}
 
 	public void EditorLoadLevelLevelLoaded()

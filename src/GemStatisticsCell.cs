@@ -23,12 +23,12 @@ public class GemStatisticsCell : HBoxContainer
   public void SetEntity(int NewEntity)
   {
     EntityTextureRect.Texture = EntityImage.GetTile(NewEntity);
-    // Entities 20 and 23 are worth 3, 102 is worth 11 and all others 1.
+    // Sapphires, in walls or not, are worth 3, the butterfly 11 and all others 1.
     switch (NewEntity)
     {
-      case 20:
-      case 23: Value = 3; break;
-      case 102: Value = 11; break;
+      case Entity.SAPPHIRE:
+      case Entity.SAPPHIRE_IN_WALL: Value = 3; break;
+      case Entity.BUTTERFLY_UP: Value = 11; break;
       default: Value = 1; break;
     }
     ValueLabel.Text = string.Format("x {0}", Value);

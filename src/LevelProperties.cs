@@ -86,12 +86,12 @@ EmeraldInWallGemStatisticsCell = FindNode("EmeraldInWallGemStatisticsCell") as G
 SapphireInWallGemStatisticsCell = FindNode("SapphireInWallGemStatisticsCell") as GemStatisticsCell;
 ButterflyGemStatisticsCell = FindNode("ButterflyGemStatisticsCell") as GemStatisticsCell;
 TotalLabel = FindNode("TotalLabel") as Label;
-// Items are added with ids 1 to 4, so ids, not indexes, must match the values stored in
+// Items are added with the gravity ids, so ids, not indexes, must match the values stored in
 // Level.Gravity.
-GravityOptionButton.AddItem("Up", 1);
-GravityOptionButton.AddItem("Down", 2);
-GravityOptionButton.AddItem("Left", 3);
-GravityOptionButton.AddItem("Right", 4);
+GravityOptionButton.AddItem("Up", Playfield.GRAVITY_UP);
+GravityOptionButton.AddItem("Down", Playfield.GRAVITY_DOWN);
+GravityOptionButton.AddItem("Left", Playfield.GRAVITY_LEFT);
+GravityOptionButton.AddItem("Right", Playfield.GRAVITY_RIGHT);
 }
 
 
@@ -101,12 +101,12 @@ GravityOptionButton.AddItem("Right", 4);
 /// </summary>
 public void Init()
 {
-EmeraldGemStatisticsCell.SetEntity(15);
-SapphireGemStatisticsCell.SetEntity(20);
-NutGemStatisticsCell.SetEntity(28);
-EmeraldInWallGemStatisticsCell.SetEntity(17);
-SapphireInWallGemStatisticsCell.SetEntity(23);
-ButterflyGemStatisticsCell.SetEntity(102);
+EmeraldGemStatisticsCell.SetEntity(Entity.EMERALD);
+SapphireGemStatisticsCell.SetEntity(Entity.SAPPHIRE);
+NutGemStatisticsCell.SetEntity(Entity.NUT);
+EmeraldInWallGemStatisticsCell.SetEntity(Entity.EMERALD_IN_WALL);
+SapphireInWallGemStatisticsCell.SetEntity(Entity.SAPPHIRE_IN_WALL);
+ButterflyGemStatisticsCell.SetEntity(Entity.BUTTERFLY_UP);
 InitDone = true;
 }
 
@@ -156,46 +156,46 @@ for (int y = 0; y < Level.Height; y++)
 {
   for (int x = 0; x < Level.Width; x++)
   {
-    int self = Level.GetTile(x, y);
+    int Tile = Level.GetTile(x, y);
 
-    switch (self)
+    switch (Tile)
     {
-      case 15:
+      case Entity.EMERALD:
       {
         numEmeralds += 1;
         break;
       }
 
-      case 20:
+      case Entity.SAPPHIRE:
       {
         numSapphires += 1;
         break;
       }
 
-      case 28:
+      case Entity.NUT:
       {
         numNuts += 1;
         break;
       }
 
-      case 17:
+      case Entity.EMERALD_IN_WALL:
       {
         numEmeraldsInWalls += 1;
         break;
       }
 
-      case 23:
+      case Entity.SAPPHIRE_IN_WALL:
       {
         numSapphiresInWalls += 1;
         break;
       }
 
-      // Four tile values all count as butterflies; only 102 is given to the statistics cell in
-      // Init.
-      case 102:
-      case 103:
-      case 104:
-      case 105:
+      // Four tile values all count as butterflies; only BUTTERFLY_UP is given to the statistics
+      // cell in Init.
+      case Entity.BUTTERFLY_UP:
+      case Entity.BUTTERFLY_DOWN:
+      case Entity.BUTTERFLY_LEFT:
+      case Entity.BUTTERFLY_RIGHT:
       {
         numButterflies += 1;
         break;
@@ -226,7 +226,7 @@ regEx.Compile(@"^\d*$");
 RegExMatch match = regEx.Search(text);
 TimeLimitValid = (match != null);
 // OK depends on all four flags, so one bad field disables it even when this field is fine.
-OKButton.Disabled = !((TimeLimitValid) && (MagicWallTimeLimitValid) && (BeaconTimeLimitValid) && (GemsNeededValid));
+OKButton.Disabled = !(TimeLimitValid && MagicWallTimeLimitValid && BeaconTimeLimitValid && GemsNeededValid);
 }
 
 
@@ -237,7 +237,7 @@ RegEx regEx = new RegEx();
 regEx.Compile(@"^\d*$");
 RegExMatch match = regEx.Search(text);
 MagicWallTimeLimitValid = (match != null);
-OKButton.Disabled = !((TimeLimitValid) && (MagicWallTimeLimitValid) && (BeaconTimeLimitValid) && (GemsNeededValid));
+OKButton.Disabled = !(TimeLimitValid && MagicWallTimeLimitValid && BeaconTimeLimitValid && GemsNeededValid);
 }
 
 
@@ -248,7 +248,7 @@ RegEx regEx = new RegEx();
 regEx.Compile(@"^\d*$");
 RegExMatch match = regEx.Search(text);
 BeaconTimeLimitValid = (match != null);
-OKButton.Disabled = !((TimeLimitValid) && (MagicWallTimeLimitValid) && (BeaconTimeLimitValid) && (GemsNeededValid));
+OKButton.Disabled = !(TimeLimitValid && MagicWallTimeLimitValid && BeaconTimeLimitValid && GemsNeededValid);
 }
 
 
@@ -259,7 +259,7 @@ RegEx regEx = new RegEx();
 regEx.Compile(@"^\d*$");
 RegExMatch match = regEx.Search(text);
 GemsNeededValid = (match != null);
-OKButton.Disabled = !((TimeLimitValid) && (MagicWallTimeLimitValid) && (BeaconTimeLimitValid) && (GemsNeededValid));
+OKButton.Disabled = !(TimeLimitValid && MagicWallTimeLimitValid && BeaconTimeLimitValid && GemsNeededValid);
 }
 
 

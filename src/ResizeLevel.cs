@@ -82,7 +82,7 @@ public class ResizeLevel : Control
 		RegExMatch RegularExpressionMatch = RegularExpression.Search(Text);
 		// The flags for both fields are combined so that fixing one field cannot enable OK while
 		// the other is still invalid.
-		WidthValid = (RegularExpressionMatch != null && Text.ToInt() >= 1 && Text.ToInt() <= 400);
+		WidthValid = (RegularExpressionMatch != null && Text.ToInt() >= 1 && Text.ToInt() <= Level.MAX_WIDTH);
 		
 		//Enable or disable the OK button
 		OKButton.Disabled = !WidthValid || !HeightValid;
@@ -96,7 +96,7 @@ public class ResizeLevel : Control
 		RegEx RegularExpression = new RegEx();
 		RegularExpression.Compile(@"^\d+$");
 		RegExMatch RegularExpressionMatch = RegularExpression.Search(Text);
-		HeightValid = (RegularExpressionMatch != null && Text.ToInt() >= 1 && Text.ToInt() <= 400);
+		HeightValid = (RegularExpressionMatch != null && Text.ToInt() >= 1 && Text.ToInt() <= Level.MAX_HEIGHT);
 		
 		//Enable or disable the OK button
 		OKButton.Disabled = !WidthValid || !HeightValid;
