@@ -26,8 +26,8 @@ public class FloatingSelection : ColorRect
     RectSize = new Vector2(Width, Height) * new Vector2(48, 48);
     // The shadow starts SHADOW_SIZE pixels above and left of the selection and is 32 pixels wider
     // and taller, so it shows a 16-pixel border on every side.
-    ShadowColorRect.RectPosition = new Vector2(-(SHADOW_SIZE), -(SHADOW_SIZE));
-    ShadowColorRect.RectSize = RectSize + 2 * new Vector2(16, 16);
+    ShadowColorRect.RectPosition = new Vector2(-SHADOW_SIZE, -SHADOW_SIZE);
+    ShadowColorRect.RectSize = RectSize + 2 * new Vector2(SHADOW_SIZE, SHADOW_SIZE);
   }
 
   /// <summary>
@@ -59,24 +59,24 @@ public class FloatingSelection : ColorRect
         int TileIndex = Tiles[Width - 1 - x, y];
         switch (TileIndex)
         {
-          case  99: TileIndex = 100; break;
-          case 100: TileIndex =  99; break;
+          case Entity.FIREFLY_LEFT: TileIndex = Entity.FIREFLY_RIGHT; break;
+          case Entity.FIREFLY_RIGHT: TileIndex = Entity.FIREFLY_LEFT; break;
 
-          case 104: TileIndex = 105; break;
-          case 105: TileIndex = 104; break;
+          case Entity.BUTTERFLY_LEFT: TileIndex = Entity.BUTTERFLY_RIGHT; break;
+          case Entity.BUTTERFLY_RIGHT: TileIndex = Entity.BUTTERFLY_LEFT; break;
 
-          case  36: TileIndex =  37; break;
-          case  37: TileIndex =  36; break;
+          case Entity.ACID_LEFT: TileIndex = Entity.ACID_RIGHT; break;
+          case Entity.ACID_RIGHT: TileIndex = Entity.ACID_LEFT; break;
 
-          case 166: TileIndex = 167; break;
-          case 167: TileIndex = 166; break;
+          case Entity.CHAR_ARROW_LEFT: TileIndex = Entity.CHAR_ARROW_RIGHT; break;
+          case Entity.CHAR_ARROW_RIGHT: TileIndex = Entity.CHAR_ARROW_LEFT; break;
 
           default:
-            // Each 16-tile block from 208 to 255 is flipped relative to its own base, so the
+            // Each 16-tile wall block is flipped relative to its own base, so the
             // result stays inside the block.
-            if (TileIndex >= 208 && TileIndex <= 223) { TileIndex = Entity.FlipHorizontal(TileIndex, 208); }
-            else if (TileIndex >= 224 && TileIndex <= 239) { TileIndex = Entity.FlipHorizontal(TileIndex, 224); }
-            else if (TileIndex >= 240 && TileIndex <= 255) { TileIndex = Entity.FlipHorizontal(TileIndex, 240); }
+            if (TileIndex >= Entity.WALL_0000 && TileIndex <= Entity.WALL_1111) { TileIndex = Entity.FlipHorizontal(TileIndex, Entity.WALL_0000); }
+            else if (TileIndex >= Entity.WALL_ACID_0000 && TileIndex <= Entity.WALL_ACID_1111) { TileIndex = Entity.FlipHorizontal(TileIndex, Entity.WALL_ACID_0000); }
+            else if (TileIndex >= Entity.WALL_TITANIUM_0000 && TileIndex <= Entity.WALL_TITANIUM_1111) { TileIndex = Entity.FlipHorizontal(TileIndex, Entity.WALL_TITANIUM_0000); }
             break;
         }
         TileMap.SetCell(x, y, TileIndex);
@@ -108,22 +108,22 @@ public class FloatingSelection : ColorRect
         int TileIndex = Tiles[x, Height - 1 - y];
         switch (TileIndex)
         {
-          case  97: TileIndex =  98; break;
-          case  98: TileIndex =  97; break;
+          case Entity.FIREFLY_UP: TileIndex = Entity.FIREFLY_DOWN; break;
+          case Entity.FIREFLY_DOWN: TileIndex = Entity.FIREFLY_UP; break;
 
-          case 102: TileIndex = 103; break;
-          case 103: TileIndex = 102; break;
+          case Entity.BUTTERFLY_UP: TileIndex = Entity.BUTTERFLY_DOWN; break;
+          case Entity.BUTTERFLY_DOWN: TileIndex = Entity.BUTTERFLY_UP; break;
 
-          case  34: TileIndex =  35; break;
-          case  35: TileIndex =  34; break;
+          case Entity.ACID_UP: TileIndex = Entity.ACID_DOWN; break;
+          case Entity.ACID_DOWN: TileIndex = Entity.ACID_UP; break;
 
-          case 164: TileIndex = 165; break;
-          case 165: TileIndex = 164; break;
+          case Entity.CHAR_ARROW_UP: TileIndex = Entity.CHAR_ARROW_DOWN; break;
+          case Entity.CHAR_ARROW_DOWN: TileIndex = Entity.CHAR_ARROW_UP; break;
 
           default:
-            if (TileIndex >= 208 && TileIndex <= 223) { TileIndex = Entity.FlipVertical(TileIndex, 208); }
-            else if (TileIndex >= 224 && TileIndex <= 239) { TileIndex = Entity.FlipVertical(TileIndex, 224); }
-            else if (TileIndex >= 240 && TileIndex <= 255) { TileIndex = Entity.FlipVertical(TileIndex, 240); }
+            if (TileIndex >= Entity.WALL_0000 && TileIndex <= Entity.WALL_1111) { TileIndex = Entity.FlipVertical(TileIndex, Entity.WALL_0000); }
+            else if (TileIndex >= Entity.WALL_ACID_0000 && TileIndex <= Entity.WALL_ACID_1111) { TileIndex = Entity.FlipVertical(TileIndex, Entity.WALL_ACID_0000); }
+            else if (TileIndex >= Entity.WALL_TITANIUM_0000 && TileIndex <= Entity.WALL_TITANIUM_1111) { TileIndex = Entity.FlipVertical(TileIndex, Entity.WALL_TITANIUM_0000); }
             break;
         }
         TileMap.SetCell(x, y, TileIndex);
@@ -166,35 +166,35 @@ public class FloatingSelection : ColorRect
         switch (TileIndex)
         {
           // This pair has two orientations, so a quarter turn just swaps them.
-          case 199: TileIndex = 202; break;
-          case 202: TileIndex = 199; break;
+          case Entity.WALL_GROWING_HORIZONTAL: TileIndex = Entity.WALL_GROWING_VERTICAL; break;
+          case Entity.WALL_GROWING_VERTICAL: TileIndex = Entity.WALL_GROWING_HORIZONTAL; break;
 
           // Each group of four cycles one step per rotation, so four rotations return the original
           // tile.
-          case  98: TileIndex =  99; break;
-          case  99: TileIndex =  97; break;
-          case  97: TileIndex = 100; break;
-          case 100: TileIndex =  98; break;
+          case Entity.FIREFLY_DOWN: TileIndex = Entity.FIREFLY_LEFT; break;
+          case Entity.FIREFLY_LEFT: TileIndex = Entity.FIREFLY_UP; break;
+          case Entity.FIREFLY_UP: TileIndex = Entity.FIREFLY_RIGHT; break;
+          case Entity.FIREFLY_RIGHT: TileIndex = Entity.FIREFLY_DOWN; break;
 
-          case 103: TileIndex = 104; break;
-          case 104: TileIndex = 102; break;
-          case 102: TileIndex = 105; break;
-          case 105: TileIndex = 103; break;
+          case Entity.BUTTERFLY_DOWN: TileIndex = Entity.BUTTERFLY_LEFT; break;
+          case Entity.BUTTERFLY_LEFT: TileIndex = Entity.BUTTERFLY_UP; break;
+          case Entity.BUTTERFLY_UP: TileIndex = Entity.BUTTERFLY_RIGHT; break;
+          case Entity.BUTTERFLY_RIGHT: TileIndex = Entity.BUTTERFLY_DOWN; break;
 
-          case  35: TileIndex =  36; break;
-          case  36: TileIndex =  34; break;
-          case  34: TileIndex =  37; break;
-          case  37: TileIndex =  35; break;
+          case Entity.ACID_DOWN: TileIndex = Entity.ACID_LEFT; break;
+          case Entity.ACID_LEFT: TileIndex = Entity.ACID_UP; break;
+          case Entity.ACID_UP: TileIndex = Entity.ACID_RIGHT; break;
+          case Entity.ACID_RIGHT: TileIndex = Entity.ACID_DOWN; break;
 
-          case 165: TileIndex = 166; break;
-          case 166: TileIndex = 164; break;
-          case 164: TileIndex = 167; break;
-          case 167: TileIndex = 165; break;
+          case Entity.CHAR_ARROW_DOWN: TileIndex = Entity.CHAR_ARROW_LEFT; break;
+          case Entity.CHAR_ARROW_LEFT: TileIndex = Entity.CHAR_ARROW_UP; break;
+          case Entity.CHAR_ARROW_UP: TileIndex = Entity.CHAR_ARROW_RIGHT; break;
+          case Entity.CHAR_ARROW_RIGHT: TileIndex = Entity.CHAR_ARROW_DOWN; break;
 
           default:
-            if (TileIndex >= 208 && TileIndex <= 223) { TileIndex = Entity.RotateClockwise(TileIndex, 208); }
-            else if (TileIndex >= 224 && TileIndex <= 239) { TileIndex = Entity.RotateClockwise(TileIndex, 224); }
-            else if (TileIndex >= 240 && TileIndex <= 255) { TileIndex = Entity.RotateClockwise(TileIndex, 240); }
+            if (TileIndex >= Entity.WALL_0000 && TileIndex <= Entity.WALL_1111) { TileIndex = Entity.RotateClockwise(TileIndex, Entity.WALL_0000); }
+            else if (TileIndex >= Entity.WALL_ACID_0000 && TileIndex <= Entity.WALL_ACID_1111) { TileIndex = Entity.RotateClockwise(TileIndex, Entity.WALL_ACID_0000); }
+            else if (TileIndex >= Entity.WALL_TITANIUM_0000 && TileIndex <= Entity.WALL_TITANIUM_1111) { TileIndex = Entity.RotateClockwise(TileIndex, Entity.WALL_TITANIUM_0000); }
             break;
         }
         TileMap.SetCell(x, y, TileIndex);
