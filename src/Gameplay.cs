@@ -375,13 +375,13 @@ public class Gameplay : Control
   {
     Init();
 
-    // A level needs a player tile (3); without one nothing is reset and play does not start.
+    // A level needs an entry tile for the player; without one nothing is reset and play does not start.
     bool PlayerFound = false;
     for (int y = 0; y < Level.Height; y++)
     {
       for (int x = 0; x < Level.Width; x++)
       {
-        if (Level.GetTile(x, y) == 3) { PlayerFound = true; break; }
+        if (Level.GetTile(x, y) == Entity.ENTRY) { PlayerFound = true; break; }
       }
     }
     if (!PlayerFound)
@@ -408,10 +408,10 @@ public class Gameplay : Control
         int TileIndex = Level.GetTile(x - 1, y - 1);
 
         // These ranges go straight to the back layer with no data.
-        if (TileIndex >= 208 && TileIndex <= 223
-          || TileIndex >= 224 && TileIndex <= 239
-          || TileIndex >= 240 && TileIndex <= 255
-          || TileIndex >= 128 && TileIndex <= 185
+        if (TileIndex >= Entity.WALL_0000 && TileIndex <= Entity.WALL_1111
+          || TileIndex >= Entity.WALL_ACID_0000 && TileIndex <= Entity.WALL_ACID_1111
+          || TileIndex >= Entity.WALL_TITANIUM_0000 && TileIndex <= Entity.WALL_TITANIUM_1111
+          || TileIndex >= Entity.FIRST_CHAR && TileIndex <= Entity.LAST_CHAR
         )
         {
           Current.Back[x, y] = TileIndex;
@@ -420,157 +420,157 @@ public class Gameplay : Control
         {
           switch (TileIndex)
           {
-            case 3: { Current.Player.X = x; Current.Player.Y = y; Current.Player.Alive = true; break; }
+            case Entity.ENTRY: { Current.Player.X = x; Current.Player.Y = y; Current.Player.Alive = true; break; }
 
             // A random 0 to 63 value is stored alongside this tile.
-            case 5: { Current.Front[x, y] = TileIndex; Current.FrontData[x, y] = App.RandomIntRange(0, 63); break; }
-            case 106: { Current.Front[x, y] = TileIndex; Current.FrontData[x, y] = App.RandomIntRange(0, 63); break; }
+            case Entity.DIRT: { Current.Front[x, y] = TileIndex; Current.FrontData[x, y] = App.RandomIntRange(0, 63); break; }
+            case Entity.AMOEBA: { Current.Front[x, y] = TileIndex; Current.FrontData[x, y] = App.RandomIntRange(0, 63); break; }
 
-            case 0:
-            case 11:
-            case 15:
-            case 20:
-            case 26:
-            case 28:
-            case 30:
-            case 113:
-            case 114:
-            case 115:
-            case 190:
-            case 193:
-            case 199:
-            case 202:
+            case Entity.SPACE:
+            case Entity.BOULDER:
+            case Entity.EMERALD:
+            case Entity.SAPPHIRE:
+            case Entity.BOMB:
+            case Entity.NUT:
+            case Entity.DYNAMITE:
+            case Entity.MONKEY:
+            case Entity.MONKEY_INACTIVE:
+            case Entity.GHOST:
+            case Entity.WALL_TITANIUM_GROWING_HORIZONTAL:
+            case Entity.WALL_TITANIUM_GROWING_VERTICAL:
+            case Entity.WALL_GROWING_HORIZONTAL:
+            case Entity.WALL_GROWING_VERTICAL:
               Current.Front[x, y] = TileIndex; break;
 
-            case 4:
-            case 34:
-            case 35:
-            case 36:
-            case 37:
-            case 38:
-            case 40:
-            case 122:
-            case 123:
-            case 124:
-            case 125:
-            case 126:
-            case 127:
-            case 196:
-            case 205:
+            case Entity.EXIT:
+            case Entity.ACID_UP:
+            case Entity.ACID_DOWN:
+            case Entity.ACID_LEFT:
+            case Entity.ACID_RIGHT:
+            case Entity.BEACON:
+            case Entity.GRAVITY_FLIP:
+            case Entity.GRAVITY_TURN_CW:
+            case Entity.GRAVITY_TURN_CCW:
+            case Entity.GRAVITY_UP:
+            case Entity.GRAVITY_DOWN:
+            case Entity.GRAVITY_LEFT:
+            case Entity.GRAVITY_RIGHT:
+            case Entity.WALL_TITANIUM_MAGIC:
+            case Entity.WALL_MAGIC:
               Current.Back[x, y] = TileIndex; break;
 
-            case 17:
-            case 23:
+            case Entity.EMERALD_IN_WALL:
+            case Entity.SAPPHIRE_IN_WALL:
               Current.Back[x, y] = TileIndex;
               Current.BackData[x, y] = App.RandomIntRange(0, 3);
               break;
 
-            case 7:
-              Current.Back[x, y] = 7;
+            case Entity.MUD:
+              Current.Back[x, y] = Entity.MUD;
               Current.BackData[x, y] = App.RandomIntRange(0, 63);
               break;
 
-            // These tiles split into a front entity over a back tile 7 with random data.
-            case 12:
-              Current.Front[x, y] = 11;
-              Current.Back[x, y] = 7;
+            // These tiles split into a front entity over mud with random data.
+            case Entity.BOULDER_IN_MUD:
+              Current.Front[x, y] = Entity.BOULDER;
+              Current.Back[x, y] = Entity.MUD;
               Current.BackData[x, y] = App.RandomIntRange(0, 63);
               break;
-            case 27:
-              Current.Front[x, y] = 26;
-              Current.Back[x, y] = 7;
+            case Entity.BOMB_IN_MUD:
+              Current.Front[x, y] = Entity.BOMB;
+              Current.Back[x, y] = Entity.MUD;
               Current.BackData[x, y] = App.RandomIntRange(0, 63);
               break;
 
-            case 33:
-              Current.Front[x, y] = 33;
+            case Entity.DYNAMITE_LIT:
+              Current.Front[x, y] = Entity.DYNAMITE_LIT;
               Current.FrontData[x, y] = 0;
               break;
 
-            case 39:
-              Current.Back[x, y] = 38;
+            case Entity.BEACON_ACTIVE:
+              Current.Back[x, y] = Entity.BEACON;
               Current.BackData[x, y] = 0;
               Current.BeaconX = x;
               Current.BeaconY = y;
               break;
 
             // Six-tile variant groups collapse into one base tile, with the variant index 0 to 5
-            // kept in data: tile 67 becomes 64 with data 2.
-            case 65:
-            case 66:
-            case 67:
-            case 68:
-            case 69:
-            case 70:
-              Current.Front[x, y] = 64;
-              Current.FrontData[x, y] = TileIndex - 65;
+            // kept in data: KEY_COLOR_2 becomes KEY with data 2.
+            case Entity.KEY_COLOR_0:
+            case Entity.KEY_COLOR_1:
+            case Entity.KEY_COLOR_2:
+            case Entity.KEY_COLOR_3:
+            case Entity.KEY_COLOR_4:
+            case Entity.KEY_COLOR_5:
+              Current.Front[x, y] = Entity.KEY;
+              Current.FrontData[x, y] = TileIndex - Entity.KEY_COLOR_0;
               break;
 
-            case 84:
-            case 85:
-            case 86:
-            case 87:
-            case 88:
-            case 89:
-              Current.Back[x, y] = 83;
-              Current.BackData[x, y] = TileIndex - 84;
+            case Entity.DOOR_CLOSED_COLOR_0:
+            case Entity.DOOR_CLOSED_COLOR_1:
+            case Entity.DOOR_CLOSED_COLOR_2:
+            case Entity.DOOR_CLOSED_COLOR_3:
+            case Entity.DOOR_CLOSED_COLOR_4:
+            case Entity.DOOR_CLOSED_COLOR_5:
+              Current.Back[x, y] = Entity.DOOR_CLOSED;
+              Current.BackData[x, y] = TileIndex - Entity.DOOR_CLOSED_COLOR_0;
               break;
 
-            case 75:
-            case 76:
-            case 77:
-            case 78:
-            case 79:
-            case 80:
-              Current.Back[x, y] = 74;
-              Current.BackData[x, y] = TileIndex - 75;
+            case Entity.DOOR_OPEN_COLOR_0:
+            case Entity.DOOR_OPEN_COLOR_1:
+            case Entity.DOOR_OPEN_COLOR_2:
+            case Entity.DOOR_OPEN_COLOR_3:
+            case Entity.DOOR_OPEN_COLOR_4:
+            case Entity.DOOR_OPEN_COLOR_5:
+              Current.Back[x, y] = Entity.DOOR_OPEN;
+              Current.BackData[x, y] = TileIndex - Entity.DOOR_OPEN_COLOR_0;
               break;
 
-            case 46:
-            case 47:
-            case 48:
-            case 49:
-            case 50:
-            case 51:
-              Current.Back[x, y] = 90;
-              Current.BackData[x, y] = TileIndex - 46;
+            case Entity.DOOR_REMOTE_BUTTON_COLOR_0:
+            case Entity.DOOR_REMOTE_BUTTON_COLOR_1:
+            case Entity.DOOR_REMOTE_BUTTON_COLOR_2:
+            case Entity.DOOR_REMOTE_BUTTON_COLOR_3:
+            case Entity.DOOR_REMOTE_BUTTON_COLOR_4:
+            case Entity.DOOR_REMOTE_BUTTON_COLOR_5:
+              Current.Back[x, y] = Entity.DOOR_REMOTE_BUTTON;
+              Current.BackData[x, y] = TileIndex - Entity.DOOR_REMOTE_BUTTON_COLOR_0;
               break;
 
-            case 58:
-            case 59:
-            case 60:
-            case 61:
-            case 62:
-            case 63:
-              Current.Back[x, y] = 95;
-              Current.BackData[x, y] = TileIndex - 58;
+            case Entity.DOOR_REMOTE_CLOSED_COLOR_0:
+            case Entity.DOOR_REMOTE_CLOSED_COLOR_1:
+            case Entity.DOOR_REMOTE_CLOSED_COLOR_2:
+            case Entity.DOOR_REMOTE_CLOSED_COLOR_3:
+            case Entity.DOOR_REMOTE_CLOSED_COLOR_4:
+            case Entity.DOOR_REMOTE_CLOSED_COLOR_5:
+              Current.Back[x, y] = Entity.DOOR_REMOTE_CLOSED;
+              Current.BackData[x, y] = TileIndex - Entity.DOOR_REMOTE_CLOSED_COLOR_0;
               // Each remote's cell index is filed under its colour so the matching door can find
               // it.
-              Level.DoorRemotes[TileIndex - 58].Add(Current.CoordsToIndex(x, y));
+              Level.DoorRemotes[TileIndex - Entity.DOOR_REMOTE_CLOSED_COLOR_0].Add(Current.CoordsToIndex(x, y));
               break;
 
-            case 52:
-            case 53:
-            case 54:
-            case 55:
-            case 56:
-            case 57:
-              Current.Back[x, y] = 92;
-              Current.BackData[x, y] = TileIndex - 52;
-              Level.DoorRemotes[TileIndex - 52].Add(Current.CoordsToIndex(x, y));
+            case Entity.DOOR_REMOTE_OPEN_COLOR_0:
+            case Entity.DOOR_REMOTE_OPEN_COLOR_1:
+            case Entity.DOOR_REMOTE_OPEN_COLOR_2:
+            case Entity.DOOR_REMOTE_OPEN_COLOR_3:
+            case Entity.DOOR_REMOTE_OPEN_COLOR_4:
+            case Entity.DOOR_REMOTE_OPEN_COLOR_5:
+              Current.Back[x, y] = Entity.DOOR_REMOTE_OPEN;
+              Current.BackData[x, y] = TileIndex - Entity.DOOR_REMOTE_OPEN_COLOR_0;
+              Level.DoorRemotes[TileIndex - Entity.DOOR_REMOTE_OPEN_COLOR_0].Add(Current.CoordsToIndex(x, y));
               break;
 
             // Direction tiles become one moving entity with a unit velocity; -1 on Y is up, -1 on
             // X is left.
-            case 97: Current.Front[x, y] = 96; Current.FrontDY[x, y] = -1; break;
-            case 98: Current.Front[x, y] = 96; Current.FrontDY[x, y] = 1; break;
-            case 99: Current.Front[x, y] = 96; Current.FrontDX[x, y] = -1; break;
-            case 100: Current.Front[x, y] = 96; Current.FrontDX[x, y] = 1; break;
+            case Entity.FIREFLY_UP: Current.Front[x, y] = Entity.FIREFLY; Current.FrontDY[x, y] = -1; break;
+            case Entity.FIREFLY_DOWN: Current.Front[x, y] = Entity.FIREFLY; Current.FrontDY[x, y] = 1; break;
+            case Entity.FIREFLY_LEFT: Current.Front[x, y] = Entity.FIREFLY; Current.FrontDX[x, y] = -1; break;
+            case Entity.FIREFLY_RIGHT: Current.Front[x, y] = Entity.FIREFLY; Current.FrontDX[x, y] = 1; break;
 
-            case 102: Current.Front[x, y] = 101; Current.FrontDY[x, y] = -1; break;
-            case 103: Current.Front[x, y] = 101; Current.FrontDY[x, y] = 1; break;
-            case 104: Current.Front[x, y] = 101; Current.FrontDX[x, y] = -1; break;
-            case 105: Current.Front[x, y] = 101; Current.FrontDX[x, y] = 1; break;
+            case Entity.BUTTERFLY_UP: Current.Front[x, y] = Entity.BUTTERFLY; Current.FrontDY[x, y] = -1; break;
+            case Entity.BUTTERFLY_DOWN: Current.Front[x, y] = Entity.BUTTERFLY; Current.FrontDY[x, y] = 1; break;
+            case Entity.BUTTERFLY_LEFT: Current.Front[x, y] = Entity.BUTTERFLY; Current.FrontDX[x, y] = -1; break;
+            case Entity.BUTTERFLY_RIGHT: Current.Front[x, y] = Entity.BUTTERFLY; Current.FrontDX[x, y] = 1; break;
 
             default: Print(string.Format("Unknown entity {0}", TileIndex)); break;
           }
