@@ -470,10 +470,7 @@ public class EntityImage : Node
 
 	public Texture[] MakeWallCombinations( Texture SquareTexture, Texture RoundTexture )
 	{
-		Image SquareImage = SquareTexture.GetData();
-		Image RoundImage = RoundTexture.GetData();
-
-		return MakeWallCombinations( SquareImage, RoundImage );
+		return MakeWallCombinations( SquareTexture.GetData(), RoundTexture.GetData() );
 	}
 
 	/// <summary>
@@ -803,79 +800,79 @@ public class EntityImage : Node
 	{
 		// Each direction uses its own nut frame and its own emerald frame, so the result for key n
 		// ends on the emerald facing that direction.
-		NutCracking[1] = await ImageTools.MakeTransition( Nut.UpFrames[0][0], Emerald.UpFrames[0][0], 2, 4 );
-		NutCracking[2] = await ImageTools.MakeTransition( Nut.DownFrames[0][0], Emerald.DownFrames[0][0], 2, 4 );
-		NutCracking[3] = await ImageTools.MakeTransition( Nut.LeftFrames[0][0], Emerald.LeftFrames[0][0], 2, 4 );
-		NutCracking[4] = await ImageTools.MakeTransition( Nut.RightFrames[0][0], Emerald.RightFrames[0][0], 2, 4 );
+		NutCracking[1] = await ImageTools.MakeTransition( Nut.UpFrames[0][0], Emerald.UpFrames[0][0], ImageTools.TRANSITION_FADE_OUT, ImageTools.TRANSITION_ZOOM_IN );
+		NutCracking[2] = await ImageTools.MakeTransition( Nut.DownFrames[0][0], Emerald.DownFrames[0][0], ImageTools.TRANSITION_FADE_OUT, ImageTools.TRANSITION_ZOOM_IN );
+		NutCracking[3] = await ImageTools.MakeTransition( Nut.LeftFrames[0][0], Emerald.LeftFrames[0][0], ImageTools.TRANSITION_FADE_OUT, ImageTools.TRANSITION_ZOOM_IN );
+		NutCracking[4] = await ImageTools.MakeTransition( Nut.RightFrames[0][0], Emerald.RightFrames[0][0], ImageTools.TRANSITION_FADE_OUT, ImageTools.TRANSITION_ZOOM_IN );
 	}
 
 	public async Task MakeAmoebaMorphingToBoulder()
 	{
-		AmoebaMorphingToBoulder[1] = await ImageTools.MakeTransition( Amoeba[0], Boulder.UpFrames[0][0], 2, 4 );
-		AmoebaMorphingToBoulder[2] = await ImageTools.MakeTransition( Amoeba[0], Boulder.DownFrames[0][0], 2, 4 );
-		AmoebaMorphingToBoulder[3] = await ImageTools.MakeTransition( Amoeba[0], Boulder.LeftFrames[0][0], 2, 4 );
-		AmoebaMorphingToBoulder[4] = await ImageTools.MakeTransition( Amoeba[0], Boulder.RightFrames[0][0], 2, 4 );
+		AmoebaMorphingToBoulder[1] = await ImageTools.MakeTransition( Amoeba[0], Boulder.UpFrames[0][0], ImageTools.TRANSITION_FADE_OUT, ImageTools.TRANSITION_ZOOM_IN );
+		AmoebaMorphingToBoulder[2] = await ImageTools.MakeTransition( Amoeba[0], Boulder.DownFrames[0][0], ImageTools.TRANSITION_FADE_OUT, ImageTools.TRANSITION_ZOOM_IN );
+		AmoebaMorphingToBoulder[3] = await ImageTools.MakeTransition( Amoeba[0], Boulder.LeftFrames[0][0], ImageTools.TRANSITION_FADE_OUT, ImageTools.TRANSITION_ZOOM_IN );
+		AmoebaMorphingToBoulder[4] = await ImageTools.MakeTransition( Amoeba[0], Boulder.RightFrames[0][0], ImageTools.TRANSITION_FADE_OUT, ImageTools.TRANSITION_ZOOM_IN );
 	}
 
 	public async Task MakeAmoebaMorphingToEmerald()
 	{
 		// A single sequence ending on the downward emerald frame. Emerald results here and
 		// elsewhere are not split by direction.
-		AmoebaMorphingToEmerald = await ImageTools.MakeTransition( Amoeba[0], Emerald.DownFrames[0][0], 2, 4 );
+		AmoebaMorphingToEmerald = await ImageTools.MakeTransition( Amoeba[0], Emerald.DownFrames[0][0], ImageTools.TRANSITION_FADE_OUT, ImageTools.TRANSITION_ZOOM_IN );
 	}
 
 	public async Task MakeBoulderMorphingToEmerald()
 	{
-		BoulderMorphingToEmerald[1] = await ImageTools.MakeTransition( Boulder.UpFrames[0][0], Emerald.UpFrames[0][0], 2, 1 );
-		BoulderMorphingToEmerald[2] = await ImageTools.MakeTransition( Boulder.DownFrames[0][0], Emerald.DownFrames[0][0], 2, 1 );
-		BoulderMorphingToEmerald[3] = await ImageTools.MakeTransition( Boulder.LeftFrames[0][0], Emerald.LeftFrames[0][0], 2, 1 );
-		BoulderMorphingToEmerald[4] = await ImageTools.MakeTransition( Boulder.RightFrames[0][0], Emerald.RightFrames[0][0], 2, 1 );
+		BoulderMorphingToEmerald[1] = await ImageTools.MakeTransition( Boulder.UpFrames[0][0], Emerald.UpFrames[0][0], ImageTools.TRANSITION_FADE_OUT, ImageTools.TRANSITION_FADE_IN );
+		BoulderMorphingToEmerald[2] = await ImageTools.MakeTransition( Boulder.DownFrames[0][0], Emerald.DownFrames[0][0], ImageTools.TRANSITION_FADE_OUT, ImageTools.TRANSITION_FADE_IN );
+		BoulderMorphingToEmerald[3] = await ImageTools.MakeTransition( Boulder.LeftFrames[0][0], Emerald.LeftFrames[0][0], ImageTools.TRANSITION_FADE_OUT, ImageTools.TRANSITION_FADE_IN );
+		BoulderMorphingToEmerald[4] = await ImageTools.MakeTransition( Boulder.RightFrames[0][0], Emerald.RightFrames[0][0], ImageTools.TRANSITION_FADE_OUT, ImageTools.TRANSITION_FADE_IN );
 	}
 
 	public async Task MakeEmeraldMorphingToSapphire()
 	{
-		EmeraldMorphingToSapphire[1] = await ImageTools.MakeTransition( Emerald.UpFrames[0][0], Sapphire.UpFrames[0][0], 2, 1 );
-		EmeraldMorphingToSapphire[2] = await ImageTools.MakeTransition( Emerald.DownFrames[0][0], Sapphire.DownFrames[0][0], 2, 1 );
-		EmeraldMorphingToSapphire[3] = await ImageTools.MakeTransition( Emerald.LeftFrames[0][0], Sapphire.LeftFrames[0][0], 2, 1 );
-		EmeraldMorphingToSapphire[4] = await ImageTools.MakeTransition( Emerald.RightFrames[0][0], Sapphire.RightFrames[0][0], 2, 1 );
+		EmeraldMorphingToSapphire[1] = await ImageTools.MakeTransition( Emerald.UpFrames[0][0], Sapphire.UpFrames[0][0], ImageTools.TRANSITION_FADE_OUT, ImageTools.TRANSITION_FADE_IN );
+		EmeraldMorphingToSapphire[2] = await ImageTools.MakeTransition( Emerald.DownFrames[0][0], Sapphire.DownFrames[0][0], ImageTools.TRANSITION_FADE_OUT, ImageTools.TRANSITION_FADE_IN );
+		EmeraldMorphingToSapphire[3] = await ImageTools.MakeTransition( Emerald.LeftFrames[0][0], Sapphire.LeftFrames[0][0], ImageTools.TRANSITION_FADE_OUT, ImageTools.TRANSITION_FADE_IN );
+		EmeraldMorphingToSapphire[4] = await ImageTools.MakeTransition( Emerald.RightFrames[0][0], Sapphire.RightFrames[0][0], ImageTools.TRANSITION_FADE_OUT, ImageTools.TRANSITION_FADE_IN );
 	}
 
 	public async Task MakeSapphireMorphingToBoulder()
 	{
-		SapphireMorphingToBoulder[1] = await ImageTools.MakeTransition( Sapphire.UpFrames[0][0], Boulder.UpFrames[0][0], 2, 1 );
-		SapphireMorphingToBoulder[2] = await ImageTools.MakeTransition( Sapphire.DownFrames[0][0], Boulder.DownFrames[0][0], 2, 1 );
-		SapphireMorphingToBoulder[3] = await ImageTools.MakeTransition( Sapphire.LeftFrames[0][0], Boulder.LeftFrames[0][0], 2, 1 );
-		SapphireMorphingToBoulder[4] = await ImageTools.MakeTransition( Sapphire.RightFrames[0][0], Boulder.RightFrames[0][0], 2, 1 );
+		SapphireMorphingToBoulder[1] = await ImageTools.MakeTransition( Sapphire.UpFrames[0][0], Boulder.UpFrames[0][0], ImageTools.TRANSITION_FADE_OUT, ImageTools.TRANSITION_FADE_IN );
+		SapphireMorphingToBoulder[2] = await ImageTools.MakeTransition( Sapphire.DownFrames[0][0], Boulder.DownFrames[0][0], ImageTools.TRANSITION_FADE_OUT, ImageTools.TRANSITION_FADE_IN );
+		SapphireMorphingToBoulder[3] = await ImageTools.MakeTransition( Sapphire.LeftFrames[0][0], Boulder.LeftFrames[0][0], ImageTools.TRANSITION_FADE_OUT, ImageTools.TRANSITION_FADE_IN );
+		SapphireMorphingToBoulder[4] = await ImageTools.MakeTransition( Sapphire.RightFrames[0][0], Boulder.RightFrames[0][0], ImageTools.TRANSITION_FADE_OUT, ImageTools.TRANSITION_FADE_IN );
 	}
 
 	public async Task MakeBoulderDissolving()
 	{
 		// A null target is passed so the boulder is transitioned towards nothing rather than into
 		// another sprite.
-		BoulderDissolving[1] = await ImageTools.MakeTransition( Boulder.UpFrames[0][0], null, 2, 0 );
-		BoulderDissolving[2] = await ImageTools.MakeTransition( Boulder.DownFrames[0][0], null, 2, 0 );
-		BoulderDissolving[3] = await ImageTools.MakeTransition( Boulder.LeftFrames[0][0], null, 2, 0 );
-		BoulderDissolving[4] = await ImageTools.MakeTransition( Boulder.RightFrames[0][0], null, 2, 0 );
+		BoulderDissolving[1] = await ImageTools.MakeTransition( Boulder.UpFrames[0][0], null, ImageTools.TRANSITION_FADE_OUT, 0 );
+		BoulderDissolving[2] = await ImageTools.MakeTransition( Boulder.DownFrames[0][0], null, ImageTools.TRANSITION_FADE_OUT, 0 );
+		BoulderDissolving[3] = await ImageTools.MakeTransition( Boulder.LeftFrames[0][0], null, ImageTools.TRANSITION_FADE_OUT, 0 );
+		BoulderDissolving[4] = await ImageTools.MakeTransition( Boulder.RightFrames[0][0], null, ImageTools.TRANSITION_FADE_OUT, 0 );
 	}
 
 	public async Task MakeEmeraldDissolving()
 	{
-		EmeraldDissolving = await ImageTools.MakeTransition( Emerald.DownFrames[0][0], null, 2, 0 );
+		EmeraldDissolving = await ImageTools.MakeTransition( Emerald.DownFrames[0][0], null, ImageTools.TRANSITION_FADE_OUT, 0 );
 	}
 
 	public async Task MakeSapphireDissolving()
 	{
-		SapphireDissolving[1] = await ImageTools.MakeTransition( Sapphire.UpFrames[0][0], null, 2, 0 );
-		SapphireDissolving[2] = await ImageTools.MakeTransition( Sapphire.DownFrames[0][0], null, 2, 0 );
-		SapphireDissolving[3] = await ImageTools.MakeTransition( Sapphire.LeftFrames[0][0], null, 2, 0 );
-		SapphireDissolving[4] = await ImageTools.MakeTransition( Sapphire.RightFrames[0][0], null, 2, 0 );
+		SapphireDissolving[1] = await ImageTools.MakeTransition( Sapphire.UpFrames[0][0], null, ImageTools.TRANSITION_FADE_OUT, 0 );
+		SapphireDissolving[2] = await ImageTools.MakeTransition( Sapphire.DownFrames[0][0], null, ImageTools.TRANSITION_FADE_OUT, 0 );
+		SapphireDissolving[3] = await ImageTools.MakeTransition( Sapphire.LeftFrames[0][0], null, ImageTools.TRANSITION_FADE_OUT, 0 );
+		SapphireDissolving[4] = await ImageTools.MakeTransition( Sapphire.RightFrames[0][0], null, ImageTools.TRANSITION_FADE_OUT, 0 );
 	}
 
 	public async Task MakeBeaconActive()
 	{
 		// The inactive beacon goes to the beacon light. Frame [0] of the result is used as the
 		// active beacon's tile in MakeTileSet.
-		BeaconActive = await ImageTools.MakeTransition( BeaconInactive, BeaconLight, 0, 2 );
+		BeaconActive = await ImageTools.MakeTransition( BeaconInactive, BeaconLight, 0, ImageTools.TRANSITION_FADE_OUT );
 	}
 
 	/// <summary>
@@ -884,15 +881,15 @@ public class EntityImage : Node
 	/// </summary>
 	public async Task MakeKeyTaken()
 	{
-		for ( int KeyColor = 1; KeyColor <= 4; ++KeyColor )
+		for ( int Gravity = 1; Gravity <= 4; ++Gravity )
 		{
-			KeyTaken[KeyColor] = new Texture[6, 12];
+			KeyTaken[Gravity] = new Texture[6, 12];
 			for ( int color = 0; color < 6; color++ )
 			{
-				Texture[] Textures = await ImageTools.MakeTransition( Key[KeyColor][color], null, 8, 0 );
+				Texture[] Textures = await ImageTools.MakeTransition( Key[Gravity][color], null, ImageTools.TRANSITION_ZOOM_OUT, 0 );
 				for ( int frame = 0; frame < 12; frame++ )
 				{
-					KeyTaken[KeyColor][color, frame] = Textures[frame];
+					KeyTaken[Gravity][color, frame] = Textures[frame];
 				}
 			}
 		}
@@ -932,31 +929,31 @@ public class EntityImage : Node
 
 	public async Task MakeDynamitePlacing()
 	{
-		DynamitePlacing[1] = await ImageTools.MakeTransition( Dynamite[1], null, 4, 0 );
-		DynamitePlacing[2] = await ImageTools.MakeTransition( Dynamite[2], null, 4, 0 );
-		DynamitePlacing[3] = await ImageTools.MakeTransition( Dynamite[3], null, 4, 0 );
-		DynamitePlacing[4] = await ImageTools.MakeTransition( Dynamite[4], null, 4, 0 );
+		DynamitePlacing[1] = await ImageTools.MakeTransition( Dynamite[1], null, ImageTools.TRANSITION_ZOOM_IN, 0 );
+		DynamitePlacing[2] = await ImageTools.MakeTransition( Dynamite[2], null, ImageTools.TRANSITION_ZOOM_IN, 0 );
+		DynamitePlacing[3] = await ImageTools.MakeTransition( Dynamite[3], null, ImageTools.TRANSITION_ZOOM_IN, 0 );
+		DynamitePlacing[4] = await ImageTools.MakeTransition( Dynamite[4], null, ImageTools.TRANSITION_ZOOM_IN, 0 );
 	}
 
 	public async Task MakeDynamiteTaken()
 	{
-		DynamiteTaken[1] = await ImageTools.MakeTransition( Dynamite[1], null, 8, 0 );
-		DynamiteTaken[2] = await ImageTools.MakeTransition( Dynamite[2], null, 8, 0 );
-		DynamiteTaken[3] = await ImageTools.MakeTransition( Dynamite[3], null, 8, 0 );
-		DynamiteTaken[4] = await ImageTools.MakeTransition( Dynamite[4], null, 8, 0 );
+		DynamiteTaken[1] = await ImageTools.MakeTransition( Dynamite[1], null, ImageTools.TRANSITION_ZOOM_OUT, 0 );
+		DynamiteTaken[2] = await ImageTools.MakeTransition( Dynamite[2], null, ImageTools.TRANSITION_ZOOM_OUT, 0 );
+		DynamiteTaken[3] = await ImageTools.MakeTransition( Dynamite[3], null, ImageTools.TRANSITION_ZOOM_OUT, 0 );
+		DynamiteTaken[4] = await ImageTools.MakeTransition( Dynamite[4], null, ImageTools.TRANSITION_ZOOM_OUT, 0 );
 	}
 
 	public async Task MakeEmeraldTaken()
 	{
-		EmeraldTaken = await ImageTools.MakeTransition( Emerald.DownFrames[0][0], null, 8, 0 );
+		EmeraldTaken = await ImageTools.MakeTransition( Emerald.DownFrames[0][0], null, ImageTools.TRANSITION_ZOOM_OUT, 0 );
 	}
 
 	public async Task MakeSapphireTaken()
 	{
-		SapphireTaken[1] = await ImageTools.MakeTransition( Sapphire.UpFrames[0][0], null, 8, 0 );
-		SapphireTaken[2] = await ImageTools.MakeTransition( Sapphire.DownFrames[0][0], null, 8, 0 );
-		SapphireTaken[3] = await ImageTools.MakeTransition( Sapphire.LeftFrames[0][0], null, 8, 0 );
-		SapphireTaken[4] = await ImageTools.MakeTransition( Sapphire.RightFrames[0][0], null, 8, 0 );
+		SapphireTaken[1] = await ImageTools.MakeTransition( Sapphire.UpFrames[0][0], null, ImageTools.TRANSITION_ZOOM_OUT, 0 );
+		SapphireTaken[2] = await ImageTools.MakeTransition( Sapphire.DownFrames[0][0], null, ImageTools.TRANSITION_ZOOM_OUT, 0 );
+		SapphireTaken[3] = await ImageTools.MakeTransition( Sapphire.LeftFrames[0][0], null, ImageTools.TRANSITION_ZOOM_OUT, 0 );
+		SapphireTaken[4] = await ImageTools.MakeTransition( Sapphire.RightFrames[0][0], null, ImageTools.TRANSITION_ZOOM_OUT, 0 );
 	}
 
 	/// <summary>
@@ -1066,7 +1063,7 @@ public class EntityImage : Node
 	/// Lays out the 48 explosion frames side by side and captures them in one render. From frame 24
 	/// onward, the gem is added under the explosion, because it is added to the viewport first.
 	/// </summary>
-	public async Task<Texture[]> MakeExplodeToGem( Texture Entity )
+	public async Task<Texture[]> MakeExplodeToGem( Texture Gem )
 	{
 		Viewport Viewport = ImageTools.SetUpViewport( 48 );
 
@@ -1075,7 +1072,7 @@ public class EntityImage : Node
 			if ( i >= 24 )
 			{
 				Sprite Layer1 = new Sprite();
-				Layer1.Texture = Entity;
+				Layer1.Texture = Gem;
 				Layer1.Position = new Vector2( 16 + 64 * i + 24, 40 );
 				// The gem fades in over the second half: alpha is 0 at frame 24, 0.5 at frame 36
 				// and 23/24 at frame 47. It is never fully opaque within these 48 frames.
@@ -1272,12 +1269,12 @@ public class EntityImage : Node
 	{
 		// Requires MakeWall to have run, because Wall[0] (all four corners square) is the starting
 		// image.
-		WallMagicFading = await ImageTools.MakeTransition( Wall[0], WallMagic, 0, 2 );
+		WallMagicFading = await ImageTools.MakeTransition( Wall[0], WallMagic, 0, ImageTools.TRANSITION_FADE_OUT );
 	}
 
 	public async Task MakeWallTitaniumMagicFading()
 	{
-		WallTitaniumMagicFading = await ImageTools.MakeTransition( WallTitanium[0], WallTitaniumMagic, 0, 2 );
+		WallTitaniumMagicFading = await ImageTools.MakeTransition( WallTitanium[0], WallTitaniumMagic, 0, ImageTools.TRANSITION_FADE_OUT );
 	}
 
 	/// <summary>

@@ -152,25 +152,25 @@ public class ImageTools : Node {
 		var Viewport = SetUpViewport(12);
 		// Rotation angles rise to 45 degrees at the middle frames and fall back; they are further
 		// scaled by Frame / 12, so frame 0 is never rotated.
-		var ToRotations = new float[] { -10, -20, -29, -37, -42, -45, -45, -42, -37, -29, -20, -10 };
-		var ToCounterRotations = new float[] { 10, 20, 29, 37, 42, 45, 45, 42, 37, 29, 20, 10 };
+		var LeftRotations = new float[] { -10, -20, -29, -37, -42, -45, -45, -42, -37, -29, -20, -10 };
+		var RightRotations = new float[] { 10, 20, 29, 37, 42, 45, 45, 42, 37, 29, 20, 10 };
 		for(int Frame = 0; Frame < 12; Frame++) {
-			// FromStep runs 0 to 11/12 and ToStep runs 1 down to 1/12; neither reaches the far
+			// Progress runs 0 to 11/12 and Remaining runs 1 down to 1/12; neither reaches the far
 			// end, so a fade out never reaches full transparency.
-			var FromStep = (float)Frame / 12;
-			var ToStep = 1.0f - (float)Frame / 12;
+			var Progress = (float)Frame / 12;
+			var Remaining = 1.0f - (float)Frame / 12;
 			var FromSprite = new Sprite() {
 				Texture = FromTexture,
 				Position = new Vector2(VIEWPORT_MARGIN + 64 * Frame + 24, 40)
 			};
 			// Effect flags are bits that may be combined; when two conflicting flags are set, the
 			// later line wins.
-			if((FromEffects & TRANSITION_FADE_IN) > 0) FromSprite.Modulate = new Color(1, 1, 1, FromStep);
-			if((FromEffects & TRANSITION_FADE_OUT) > 0) FromSprite.Modulate = new Color(1, 1, 1, ToStep);
-			if((FromEffects & TRANSITION_ZOOM_IN) > 0) FromSprite.Scale = new Vector2(FromStep, FromStep);
-			if((FromEffects & TRANSITION_ZOOM_OUT) > 0) FromSprite.Scale = new Vector2(ToStep, ToStep);
-			if((FromEffects & TRANSITION_ROTATE_LEFT) > 0) FromSprite.RotationDegrees = ((float)Frame / 12) * ToRotations[Frame];
-			if((FromEffects & TRANSITION_ROTATE_RIGHT) > 0) FromSprite.RotationDegrees = ((float)Frame / 12) * ToCounterRotations[Frame];
+			if((FromEffects & TRANSITION_FADE_IN) > 0) FromSprite.Modulate = new Color(1, 1, 1, Progress);
+			if((FromEffects & TRANSITION_FADE_OUT) > 0) FromSprite.Modulate = new Color(1, 1, 1, Remaining);
+			if((FromEffects & TRANSITION_ZOOM_IN) > 0) FromSprite.Scale = new Vector2(Progress, Progress);
+			if((FromEffects & TRANSITION_ZOOM_OUT) > 0) FromSprite.Scale = new Vector2(Remaining, Remaining);
+			if((FromEffects & TRANSITION_ROTATE_LEFT) > 0) FromSprite.RotationDegrees = ((float)Frame / 12) * LeftRotations[Frame];
+			if((FromEffects & TRANSITION_ROTATE_RIGHT) > 0) FromSprite.RotationDegrees = ((float)Frame / 12) * RightRotations[Frame];
 			Viewport.AddChild(FromSprite);
 			// A null ToTexture gives a single-sprite transition; rotation flags apply only to the
 			// from sprite.
@@ -179,10 +179,10 @@ public class ImageTools : Node {
 					Texture = ToTexture,
 					Position = new Vector2(VIEWPORT_MARGIN + 64 * Frame + 24, 40)
 				};
-				if((ToEffects & TRANSITION_FADE_IN) > 0) ToSprite.Modulate = new Color(1, 1, 1, FromStep);
-				if((ToEffects & TRANSITION_FADE_OUT) > 0) ToSprite.Modulate = new Color(1, 1, 1, ToStep);
-				if((ToEffects & TRANSITION_ZOOM_IN) > 0) ToSprite.Scale = new Vector2(FromStep, FromStep);
-				if((ToEffects & TRANSITION_ZOOM_OUT) > 0) ToSprite.Scale = new Vector2(ToStep, ToStep);
+				if((ToEffects & TRANSITION_FADE_IN) > 0) ToSprite.Modulate = new Color(1, 1, 1, Progress);
+				if((ToEffects & TRANSITION_FADE_OUT) > 0) ToSprite.Modulate = new Color(1, 1, 1, Remaining);
+				if((ToEffects & TRANSITION_ZOOM_IN) > 0) ToSprite.Scale = new Vector2(Progress, Progress);
+				if((ToEffects & TRANSITION_ZOOM_OUT) > 0) ToSprite.Scale = new Vector2(Remaining, Remaining);
 				Viewport.AddChild(ToSprite);
 			}
 		}
