@@ -38,7 +38,7 @@ public class Randomizer : Node
 		GemsNeededOverride = 0;
 
 		//Draw indestructible borders
-		Level.DrawBox(0, 0, Level.Width, Level.Height, 0xf0);
+		Level.DrawBox(0, 0, Level.Width, Level.Height, Entity.WALL_TITANIUM_0000);
 		
 		//Level generation techniques
 		int Technique = App.RandomIntRange(1, 8);
@@ -49,15 +49,15 @@ public class Randomizer : Node
 			case 8:
 				
 				//Draw base of clustered dirt and diggable walls with no enemies
-				DrawFilledBoxWithDensity(1, 1, Level.Width - 2, Level.Height - 2, 5, 0, 80);
-				AddRandomWalls(0xf0);
+				DrawFilledBoxWithDensity(1, 1, Level.Width - 2, Level.Height - 2, Entity.DIRT, Entity.SPACE, 80);
+				AddRandomWalls(Entity.WALL_TITANIUM_0000);
 				
 				//Add timebombs
-				AddEntityPercent(96, 1);
-				AddEntityPercent(101, 1);
+				AddEntityPercent(Entity.FIREFLY, 1);
+				AddEntityPercent(Entity.BUTTERFLY, 1);
 				
 				//Add rock monsters
-				AddEntityPercent(30, 2);
+				AddEntityPercent(Entity.DYNAMITE, 2);
 				
 				//Set gems needed percent
 				GemsNeededPercent = 25;
@@ -67,12 +67,12 @@ public class Randomizer : Node
 			case 7:
 				
 				//Draw base of clustered dirt with no enemies
-				DrawFilledBoxWithDensity(1, 1, Level.Width - 2, Level.Height - 2, 5, 0, 80);
+				DrawFilledBoxWithDensity(1, 1, Level.Width - 2, Level.Height - 2, Entity.DIRT, Entity.SPACE, 80);
 
 				//Add fake walls and magic walls
-				AddEntityPercent(11, 12);
-				AddEntityPercent(96, 0.5f);
-				AddEntityPercent(26, 0.5f);
+				AddEntityPercent(Entity.BOULDER, 12);
+				AddEntityPercent(Entity.FIREFLY, 0.5f);
+				AddEntityPercent(Entity.BOMB, 0.5f);
 				
 				//Draw 1% magic walls of 5 length
 				int MagicWallCount = Mathf.CeilToInt((Level.Width * Level.Height) / 100f);
@@ -85,7 +85,7 @@ public class Randomizer : Node
 					//Draw 5 consecutive magic walls
 					for (int X2 = X; X2 < X + 5; X2++)
 					{
-						Level.Draw(X2, Y, 205);
+						Level.Draw(X2, Y, Entity.WALL_MAGIC);
 					}
 				}
 				
@@ -100,7 +100,7 @@ public class Randomizer : Node
 				{
 					for (int X = 0; X < Level.Width; X++)
 					{
-						if (Level.GetTile(X, Y) == 11) GemCount++;
+						if (Level.GetTile(X, Y) == Entity.BOULDER) GemCount++;
 					}
 				}
 				// Integer division truncates: 245 tiles gives 24 needed; fewer than 10 gives 0,
@@ -112,16 +112,16 @@ public class Randomizer : Node
 			case 6:
 				
 				//Draw base of clustered dirt with few walls and no enemies
-				DrawFilledBoxWithDensity(1, 1, Level.Width - 2, Level.Height - 2, 5, 0, 50);
+				DrawFilledBoxWithDensity(1, 1, Level.Width - 2, Level.Height - 2, Entity.DIRT, Entity.SPACE, 50);
 				AddRandomWalls();
 				
 				//Add beacons
-				AddEntityPercent(115, 8);
+				AddEntityPercent(Entity.GHOST, 8);
 				
 				//Add gem entities
-				AddEntityPercent(15, 2);
-				AddEntityPercent(20, 1);
-				AddEntityPercent(38, 1);
+				AddEntityPercent(Entity.EMERALD, 2);
+				AddEntityPercent(Entity.SAPPHIRE, 1);
+				AddEntityPercent(Entity.BEACON, 1);
 				
 				//Set beacon time limit to 10
 				Level.BeaconTimeLimit = 10;
@@ -134,17 +134,17 @@ public class Randomizer : Node
 			case 5:
 				
 				//Draw base of clustered dirt
-				DrawFilledBoxWithDensity(1, 1, Level.Width - 2, Level.Height - 2, 5, 0, 50);
-				AddRandomWalls(0xf0);
+				DrawFilledBoxWithDensity(1, 1, Level.Width - 2, Level.Height - 2, Entity.DIRT, Entity.SPACE, 50);
+				AddRandomWalls(Entity.WALL_TITANIUM_0000);
 				
 				//Add gas traps
-				AddEntityPercent(208, 9);
+				AddEntityPercent(Entity.WALL_0000, 9);
 				
 				//Add entities
-				AddEntityPercent(17, 4);
-				AddEntityPercent(23, 2);
-				AddEntityPercent(96, 2);
-				AddEntityPercent(30, 3);
+				AddEntityPercent(Entity.EMERALD_IN_WALL, 4);
+				AddEntityPercent(Entity.SAPPHIRE_IN_WALL, 2);
+				AddEntityPercent(Entity.FIREFLY, 2);
+				AddEntityPercent(Entity.DYNAMITE, 3);
 				
 				//Set gems needed percent
 				GemsNeededPercent = 25;
@@ -154,20 +154,20 @@ public class Randomizer : Node
 			case 4:
 				
 				//Draw base of clustered dirt and diggable walls with no enemies
-				DrawFilledBoxWithDensity(1, 1, Level.Width - 2, Level.Height - 2, 5, 0, 70);
+				DrawFilledBoxWithDensity(1, 1, Level.Width - 2, Level.Height - 2, Entity.DIRT, Entity.SPACE, 70);
 				
 				//Add fake walls
-				AddEntityPercent(11, 12);
+				AddEntityPercent(Entity.BOULDER, 12);
 				
 				//Add gems
-				AddEntityPercent(28, 2);
+				AddEntityPercent(Entity.NUT, 2);
 
 				//Add timebombs
-				AddEntityPercent(96, 1);
+				AddEntityPercent(Entity.FIREFLY, 1);
 				
 				//Add bombs
-				AddEntityPercent(199, 1);
-				AddEntityPercent(202, 1);
+				AddEntityPercent(Entity.WALL_GROWING_HORIZONTAL, 1);
+				AddEntityPercent(Entity.WALL_GROWING_VERTICAL, 1);
 				
 				//Set gems needed percent
 				GemsNeededPercent = 25;
@@ -177,16 +177,16 @@ public class Randomizer : Node
 			case 3:
 				
 				//Draw base of dirt
-				DrawFilledBoxWithDensity(1, 1, Level.Width - 2, Level.Height - 2, 5, 0, 40);
+				DrawFilledBoxWithDensity(1, 1, Level.Width - 2, Level.Height - 2, Entity.DIRT, Entity.SPACE, 40);
 				
 				//Add locks
-				AddEntityPercent(106, 3);
+				AddEntityPercent(Entity.AMOEBA, 3);
 				
 				//Add timebombs
-				AddEntityPercent(101, 2);
+				AddEntityPercent(Entity.BUTTERFLY, 2);
 				
 				//Add rock monsters
-				AddEntityPercent(30, 2);
+				AddEntityPercent(Entity.DYNAMITE, 2);
 				
 				//Set gems needed percent
 				GemsNeededPercent = 10;
@@ -196,17 +196,17 @@ public class Randomizer : Node
 			case 2:
 				
 				//Draw base of dirt with few walls and no enemies
-				DrawFilledBoxWithDensity(1, 1, Level.Width - 2, Level.Height - 2, 5, 0, 65);
+				DrawFilledBoxWithDensity(1, 1, Level.Width - 2, Level.Height - 2, Entity.DIRT, Entity.SPACE, 65);
 				AddRandomWalls();
 				
 				//Add fake walls
-				AddEntityPercent(11, 12);
+				AddEntityPercent(Entity.BOULDER, 12);
 				
 				//Add gem entities
-				AddEntityPercent(26, 5);
-				AddEntityPercent(15, 3);
-				AddEntityPercent(20, 1);
-				AddEntityPercent(115, 1);
+				AddEntityPercent(Entity.BOMB, 5);
+				AddEntityPercent(Entity.EMERALD, 3);
+				AddEntityPercent(Entity.SAPPHIRE, 1);
+				AddEntityPercent(Entity.GHOST, 1);
 				
 				//Set gems needed percent
 				GemsNeededPercent = 25;
@@ -219,15 +219,15 @@ public class Randomizer : Node
 			default:
 				
 				//Draw base of clustered dirt with few walls and no enemies
-				DrawFilledBoxWithDensity(1, 1, Level.Width - 2, Level.Height - 2, 5, 0, 80);
+				DrawFilledBoxWithDensity(1, 1, Level.Width - 2, Level.Height - 2, Entity.DIRT, Entity.SPACE, 80);
 				AddRandomWalls();
 				
 				//Draw bugs
-				AddEntityPercent(11, 18);
+				AddEntityPercent(Entity.BOULDER, 18);
 				
 				//Draw gem entities
-				AddEntityPercent(15, 4);
-				AddEntityPercent(96, 1);
+				AddEntityPercent(Entity.EMERALD, 4);
+				AddEntityPercent(Entity.FIREFLY, 1);
 				
 				//Set gems needed percent
 				GemsNeededPercent = 75;
@@ -284,24 +284,24 @@ public class Randomizer : Node
 		}
 
 		//Draw dirt around the start
-		Level.DrawFilledBox(StartX, StartY, 5, 5, 5);
+		Level.DrawFilledBox(StartX, StartY, 5, 5, Entity.DIRT);
 		
 		//Move player
-		Level.Draw(StartX + 2, StartY + 2, 0x3);
+		Level.Draw(StartX + 2, StartY + 2, Entity.ENTRY);
 
 		//Draw dirt around the exit
-		Level.DrawFilledBox(EndX, EndY, 5, 5, 5);
+		Level.DrawFilledBox(EndX, EndY, 5, 5, Entity.DIRT);
 		
 		//Draw exit
-		Level.Draw(EndX + 2, EndY + 2, 0x4);
+		Level.Draw(EndX + 2, EndY + 2, Entity.EXIT);
 
 		//If the exit is being protected
 		if (ProtectExit)
 		{
 			//Draw entrance behind the exit
-			Level.Draw(EndX + 1, EndY + 1, 0xf5);
-			Level.Draw(EndX + 2, EndY + 1, 0xf0);
-			Level.Draw(EndX + 3, EndY + 1, 0xfa);
+			Level.Draw(EndX + 1, EndY + 1, Entity.WALL_TITANIUM_0101);
+			Level.Draw(EndX + 2, EndY + 1, Entity.WALL_TITANIUM_0000);
+			Level.Draw(EndX + 3, EndY + 1, Entity.WALL_TITANIUM_1010);
 		}
 		
 		//Set gems needed
@@ -328,23 +328,23 @@ public class Randomizer : Node
 				switch (Level.GetTile(X, Y))
 				{
 					//Red, green or blue gem
-					case 0x0f:
-					case 0x11:
-					case 0x1c:
+					case Entity.EMERALD:
+					case Entity.EMERALD_IN_WALL:
+					case Entity.NUT:
 						GemCount += 1;
 						break;
 					
 					//Single rainbow gem
-					case 0x14:
-					case 0x17:
+					case Entity.SAPPHIRE:
+					case Entity.SAPPHIRE_IN_WALL:
 						GemCount += 3;
 						break;
 					
 					//Multi rainbow gem
-					case 0x66:
-					case 0x67:
-					case 0x68:
-					case 0x69:
+					case Entity.BUTTERFLY_UP:
+					case Entity.BUTTERFLY_DOWN:
+					case Entity.BUTTERFLY_LEFT:
+					case Entity.BUTTERFLY_RIGHT:
 						GemCount += 11;
 						break;
 				}
@@ -374,8 +374,8 @@ public class Randomizer : Node
 		//If no entity was specified, it can be either diggable or indestructible
 		if (ThisEntity == -1)
 		{
-			if (App.RandomIntRange(1, 2) == 1) ThisEntity = 0xd0;
-			else ThisEntity = 0xf0;
+			if (App.RandomIntRange(1, 2) == 1) ThisEntity = Entity.WALL_0000;
+			else ThisEntity = Entity.WALL_TITANIUM_0000;
 		}
 		
 		//Select a configuration
@@ -464,13 +464,13 @@ public class Randomizer : Node
 		int X2 = Mathf.CeilToInt((Level.Width - 1) * EndPercent / 100f);
 		
 		//Calculate Y position
-		int Height = ((Level.Height - 2 - Count) / (Count + 1) + 1) * Num;
+		int Y = ((Level.Height - 2 - Count) / (Count + 1) + 1) * Num;
 		
 		//Create wall
 		for (int X = X1; X <= X2; X++)
 		{
-			// Tiles already holding 0xf0, including the border, are left unchanged.
-			if (Level.GetTile(X, Height) != 0xf0) Level.Draw(X, Height, ThisEntity);
+			// Tiles already holding titanium wall, including the border, are left unchanged.
+			if (Level.GetTile(X, Y) != Entity.WALL_TITANIUM_0000) Level.Draw(X, Y, ThisEntity);
 		}
 	}
 
@@ -482,12 +482,12 @@ public class Randomizer : Node
 		int Y2 = Mathf.CeilToInt((Level.Height - 1) * EndPercent / 100f);
 		
 		//Calculate X position
-		int Width = ((Level.Width - 2 - Count) / (Count + 1) + 1) * Num;
+		int X = ((Level.Width - 2 - Count) / (Count + 1) + 1) * Num;
 		
 		//Create wall
 		for (int Y = Y1; Y <= Y2; Y++)
 		{
-			if (Level.GetTile(Width, Y) != 0xf0) Level.Draw(Width, Y, ThisEntity);
+			if (Level.GetTile(X, Y) != Entity.WALL_TITANIUM_0000) Level.Draw(X, Y, ThisEntity);
 		}
 	}
 
@@ -508,19 +508,19 @@ public class Randomizer : Node
 				X = App.RandomIntRange(1, Level.Width - 2);
 				Y = App.RandomIntRange(1, Level.Height - 2);
 				int Tile = Level.GetTile(X, Y);
-				if (Tile != 0xcd && (Tile < 0xd0 || Tile > 0xdf) && (Tile < 0xe0 || Tile > 0xef) && (Tile < 0xf0 || Tile > 0xff)) break;
+				if (Tile != Entity.WALL_MAGIC && (Tile < Entity.WALL_0000 || Tile > Entity.WALL_1111) && (Tile < Entity.WALL_ACID_0000 || Tile > Entity.WALL_ACID_1111) && (Tile < Entity.WALL_TITANIUM_0000 || Tile > Entity.WALL_TITANIUM_1111)) break;
 			}
 			
 			//Draw the entity
-			if (ThisEntity == 0x60)
+			if (ThisEntity == Entity.FIREFLY)
 			{
 				//Blue bomb
-				Level.Draw(X, Y, App.RandomIntRange(0x61, 0x64));
+				Level.Draw(X, Y, App.RandomIntRange(Entity.FIREFLY_UP, Entity.FIREFLY_RIGHT));
 			}
-			else if (ThisEntity == 0x65)
+			else if (ThisEntity == Entity.BUTTERFLY)
 			{
 				//Rainbow gem
-				Level.Draw(X, Y, App.RandomIntRange(0x66, 0x69));
+				Level.Draw(X, Y, App.RandomIntRange(Entity.BUTTERFLY_UP, Entity.BUTTERFLY_RIGHT));
 			}
 			else
 			{
@@ -540,8 +540,8 @@ public class Randomizer : Node
 			{
 				//Check this location for a wall
 				int Tile = Level.GetTile(X, Y);
-				// Only 0xd0..0xdf and 0xf0..0xff count as blocking here; 0xe0..0xef do not.
-				if ((Tile >= 0xd0 && Tile <= 0xdf) || (Tile >= 0xf0 && Tile <= 0xff)) return true;
+				// Only plain and titanium walls count as blocking here; acid walls do not.
+				if ((Tile >= Entity.WALL_0000 && Tile <= Entity.WALL_1111) || (Tile >= Entity.WALL_TITANIUM_0000 && Tile <= Entity.WALL_TITANIUM_1111)) return true;
 			}
 		}
 		
