@@ -265,7 +265,7 @@ public class EntityImage : Node
 		await Sapphire.Init();
 		await Nut.Init();
 
-		Mud = LoadFrames( "Mud/Mud", 64 );
+		Mud = LoadFrames( "Mud/Mud", Entity.MUD_VARIATIONS );
 		GravityFlip = GD.Load<Texture>( "res://Graphics/Entity/Gravity/Gravity Flip.png" );
 		GravityTurnCW = GD.Load<Texture>( "res://Graphics/Entity/Gravity/Gravity Turn CW.png" );
 		GravityTurnCCW = GD.Load<Texture>( "res://Graphics/Entity/Gravity/Gravity Turn CCW.png" );
@@ -274,7 +274,7 @@ public class EntityImage : Node
 		GravityLeft = GD.Load<Texture>( "res://Graphics/Entity/Gravity/Gravity Left.png" );
 		GravityRight = GD.Load<Texture>( "res://Graphics/Entity/Gravity/Gravity Right.png" );
 
-		WallHole = LoadFrames( "Wall/Wall Hole", 4 );
+		WallHole = LoadFrames( "Wall/Wall Hole", Entity.WALL_HOLE_VARIATIONS );
 		WallSquare = GD.Load<Texture>( "res://Graphics/Entity/Wall/Wall Square.png" );
 		WallRound = GD.Load<Texture>( "res://Graphics/Entity/Wall/Wall Round.png" );
 		WallGrowingHorizontal = GD.Load<Texture>( "res://Graphics/Entity/Wall/Wall Growing Horizontal.png" );
@@ -309,12 +309,12 @@ public class EntityImage : Node
 		ButterflyLeft = new Texture[12];
 		ButterflyRight = new Texture[12];
 		ButterflyRotating = LoadFrames( "Butterfly/Butterfly Rotating", 12 );
-		Char = LoadFrames( "Char/Char", 58 );
+		Char = LoadFrames( "Char/Char", Entity.CHAR_COUNT );
 		DigUp = LoadFrames( "Dirt/Dig Up", 12 );
 		DigDown = new Texture[12];
 		DigLeft = new Texture[12];
 		DigRight = new Texture[12];
-		Dirt = LoadFrames( "Dirt/Dirt", 64 );
+		Dirt = LoadFrames( "Dirt/Dirt", Entity.DIRT_VARIATIONS );
 		Door = new Texture[6, 13];
 		DoorRemote = new Texture[6, 13];
 		DynamiteLit = new Dictionary<int, Texture[]>();
@@ -374,8 +374,7 @@ public class EntityImage : Node
 		WallMagic = ImageTools.AddAlphaChannel( WallMagic );
 		WallTitaniumMagic = ImageTools.AddAlphaChannel( WallTitaniumMagic );
 
-		// The bound 64 must match the frame count passed to LoadFrames for Mud.
-		for ( int i = 0; i < 64; i++ )
+		for ( int i = 0; i < Entity.MUD_VARIATIONS; i++ )
 		{
 			Mud[i] = ImageTools.AddAlphaChannel( Mud[i] );
 		}
@@ -488,10 +487,10 @@ public class EntityImage : Node
 			NewImage.Create( 48, 48, false, Image.Format.Rgba8 );
 			// Each quadrant is copied from the same position in the source, so both source images
 			// must be at least 48x48 and aligned on the same grid.
-			NewImage.BlendRect( ( i & 0x1 ) > 0 ? RoundImage : SquareImage, new Rect2(  0.0f,  0.0f, 24, 24 ), new Vector2(  0.0f,  0.0f ) );
-			NewImage.BlendRect( ( i & 0x2 ) > 0 ? RoundImage : SquareImage, new Rect2( 24.0f,  0.0f, 24, 24 ), new Vector2( 24.0f,  0.0f ) );
-			NewImage.BlendRect( ( i & 0x4 ) > 0 ? RoundImage : SquareImage, new Rect2(  0.0f, 24.0f, 24, 24 ), new Vector2(  0.0f, 24.0f ) );
-			NewImage.BlendRect( ( i & 0x8 ) > 0 ? RoundImage : SquareImage, new Rect2( 24.0f, 24.0f, 24, 24 ), new Vector2( 24.0f, 24.0f ) );
+			NewImage.BlendRect( ( i & Entity.CORNER_BIT_TOP_LEFT ) > 0 ? RoundImage : SquareImage, new Rect2(  0.0f,  0.0f, 24, 24 ), new Vector2(  0.0f,  0.0f ) );
+			NewImage.BlendRect( ( i & Entity.CORNER_BIT_TOP_RIGHT ) > 0 ? RoundImage : SquareImage, new Rect2( 24.0f,  0.0f, 24, 24 ), new Vector2( 24.0f,  0.0f ) );
+			NewImage.BlendRect( ( i & Entity.CORNER_BIT_BOTTOM_LEFT ) > 0 ? RoundImage : SquareImage, new Rect2(  0.0f, 24.0f, 24, 24 ), new Vector2(  0.0f, 24.0f ) );
+			NewImage.BlendRect( ( i & Entity.CORNER_BIT_BOTTOM_RIGHT ) > 0 ? RoundImage : SquareImage, new Rect2( 24.0f, 24.0f, 24, 24 ), new Vector2( 24.0f, 24.0f ) );
 
 			ImageTexture NewTexture = new ImageTexture();
 			NewTexture.CreateFromImage( NewImage );
@@ -1360,7 +1359,7 @@ public class EntityImage : Node
 		ImageTexture WallTitaniumTexture = new ImageTexture();
 		WallTitaniumTexture.CreateFromImage( WallTitaniumSquare );
 
-		for ( int i = 0; i < 58; i++ )
+		for ( int i = 0; i < Entity.CHAR_COUNT; i++ )
 		{
 			Char[i] = OverlayTextures( WallTitaniumTexture, Char[i] );
 		}
@@ -1441,7 +1440,7 @@ public class EntityImage : Node
 			AddTile( 240 + i, WallTitanium[i] );
 		}
 
-		for ( int i = 0; i < 58; i++ )
+		for ( int i = 0; i < Entity.CHAR_COUNT; i++ )
 		{
 			AddTile( 128 + i, Char[i] );
 		}

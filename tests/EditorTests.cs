@@ -19,7 +19,7 @@ public class EditorTests
 	/// </summary>
 	static void Mouse(GameHarness Game, int TileX, int TileY, int Mask, int OffsetX = 24, int OffsetY = 24)
 	{
-		InputEventMouse Event = Mask == 0 ? (InputEventMouse)new InputEventMouseMotion() : new InputEventMouseButton { Pressed = true, ButtonIndex = (Mask & 1) != 0 ? 1 : 2 };
+		InputEventMouse Event = Mask == 0 ? new InputEventMouseMotion() : new InputEventMouseButton { Pressed = true, ButtonIndex = (Mask & 1) != 0 ? 1 : 2 };
 		Event.Position = new Vector2(TileX * 48 + OffsetX, TileY * 48 + OffsetY);
 		Event.ButtonMask = Mask;
 		Game.Find<ColorRect>("LevelColorRect").EmitSignal("gui_input", Event);

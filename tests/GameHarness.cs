@@ -169,7 +169,7 @@ public class GameHarness : IDisposable
 	}
 
 	/// <summary>
-	/// Holds an action for one cycle, then lets it go.
+	/// Holds an action for Count cycles, then lets it go.
 	/// </summary>
 	public void Hold(string Action, int Count = 1)
 	{
